@@ -1,0 +1,8 @@
+namespace Registrator.Core.Usb
+{
+    public enum AttachUsbError
+    {
+        Undefined,
+        FormatNotsupported
+    }
+}

@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using ICSharpCode.SharpZipLib.Core;
+using ICSharpCode.SharpZipLib.Zip;
+using Jalmenex.Base;
+using Registrator.DAL.Db.Models;
+using Registrator.DAL.Extensions;
+using Registrator.DAL.Importer.File;
+
+namespace Registrator.DAL.Importer
+{
+    class ZipImporterVersion2 : ZipImporterVersion1
+    {
+        public ZipImporterVersion2(DateTime date, long readBytes, long totalBytes) : base(date, readBytes, totalBytes)
+        {
+        }
+
+        public override Jalmenex.Base.Result<IImportDataEx, DALError> Read(IZipDataImporterProgressor progress, Stream stream, ImportType importType, string password, bool isBinImportData, CancellationToken token)
+        {
+            long pos = stream.Position;
+            ZipFile testZipFile = new ZipFile(stream);
+            if (!String.IsNullOrEmpty(password))
+            {
+                testZipFile.Password = password;
+            }
+            long prereadBytes = readBytes;
+            long total = totalBytes + GetTotalBytes(testZipFile, importType, isBinImportData);
+            
+            if (progress != null)
+            {
+                progress.Report(prereadBytes, total);
+            }
+
+            stream.Seek(pos, SeekOrigin.Begin);
+
+            using (ZipInputStream zipInputStream = new ZipInputStream(stream))
+            { 
+                if (!String.IsNullOrEmpty(password))
+                {
+                    zipInputStream.Password = password;
+                }
+
+                IImportData impData = null;
+                IImportEvent importEvent = null;
+
+                ZipEntry entry;
+                while ((entry = zipInputStream.GetNextEntry()) != null)
+                {
+                    if (token.IsCancellationRequested)
+                    {
+                        return new Jalmenex.Base.Result<IImportDataEx, DALError>(
+                            DALError.Cancel,
+                            String.Empty);
+                    }
+
+                    long prevValueReads = entry.Size;
+                    MemoryStream ms = ReadItem(zipInputStream, entry);
+
+                    string fileName = entry.Name;
+                    
+                    // event.csv
+                    if (fileName == "event.csv" && importType.HasFlag(ImportType.@event))
+                    {
+                        using (var sr = new StreamReader(ms, Encoding.UTF8))
+                        {
+                            var eventImporter = new EventCsvImporter(new ZipProgress(
+                                    progress: progress,
+                                    allReadBytes: prereadBytes,
+                                    itemTotalBytes: prevValueReads,
+                                    totalBytes: total), 
+                                date,
+                                token);
+                            Jalmenex.Base.Result<IImportEvent, DALError> importEventResult = eventImporter.Read(sr);
+                            
+                            if (importEventResult.IsError)
+                            {
+                                return new Jalmenex.Base.Result<IImportDataEx, DALError>(importEventResult.ErrorCode, importEventResult.Message);
+                            }
+                            importEvent = importEventResult.Data;
+                            prereadBytes += prevValueReads;
+                            if (progress != null)
+                            {
+                                progress.Report(prereadBytes, total);
+                            }
+                        }
+                    }
+                    
+                    if (!isBinImportData && fileName == "data.csv" && importType.HasFlag(ImportType.data))
+                    {
+                        using (var sr = new StreamReader(ms, Encoding.UTF8))
+                        {
+                            var dataImporter = new DataCsvImporter(new ZipProgress(progress: progress,
+                                    allReadBytes: prereadBytes,
+                                    itemTotalBytes: prevValueReads,
+                                    totalBytes: total),
+                                date, true);
+                            Jalmenex.Base.Result<IImportData, DALError> importDataResult = dataImporter.Read(sr);
+                            
+                            if (importDataResult.IsError)
+                            {
+                                return new Jalmenex.Base.Result<IImportDataEx, DALError>(importDataResult.ErrorCode, importDataResult.Message);
+                            }
+                            impData = importDataResult.Data;
+                            prereadBytes += prevValueReads;
+                            
+                            if (progress != null)
+                            {
+                                progress.Report(prereadBytes, total);
+                            }
+                        }
+                    }
+                    
+                    if (isBinImportData && 
+                        importType.HasFlag(ImportType.data) && 
+                        fileName == "data.bin")
+                    {
+                        var dataImporter = new DataBinaryImporter(
+                            new ZipProgress(progress: progress,
+                                allReadBytes: prereadBytes,
+                                itemTotalBytes: prevValueReads,
+                                totalBytes: total), token, 2);
+                        var importDataResult = dataImporter.Read(ms);
+                        if (importDataResult.IsError)
+                        {
+                            ms.Close();
+                            return new Jalmenex.Base.Result<IImportDataEx, DALError>(importDataResult.ErrorCode, importDataResult.Message);
+                        }
+                        impData = importDataResult.Data;
+                        prereadBytes += prevValueReads;
+                        if (progress != null)
+                        {
+                            progress.Report(prereadBytes, total);
+                        }
+                    }
+                    ms.Close();
+                }
+
+                return new Jalmenex.Base.Result<IImportDataEx, DALError>(new ImportDataEx(null, impData, importEvent));
+            }
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using Android.App;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using MvvmCross.Droid.Support.V4;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using Registrator.UI.ViewModels;
+
+namespace Registrator.Droid.Fragments
+{
+    /// <summary>
+    /// Non-cancelable admin password reset dialog with a transparent window, shown over the lock
+    /// screen.
+    /// </summary>
+    [MvxDialogFragmentPresentation()]
+    [Register("DialogResetPasswordAdminView")]
+    class DialogResetPasswordAdminView : MvxDialogFragment<DialogResetAdminPasswordViewModel>
+    {
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            base.OnCreateView(inflater, container, savedInstanceState);
+
+            var contentLayout = this.BindingInflate(Resource.Layout.dialog_reset_password_admin, null);
+            contentLayout.Background = Resources.GetDrawable(Resource.Drawable.BackIconAnim, Application.Context.Theme);
+            this.Dialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
+            // Back and outside touches are ignored, so the reset has to be finished or closed
+            // through the view model.
+            this.Cancelable = false;
+            this.Dialog.SetCanceledOnTouchOutside(false);
+
+            return contentLayout;
+        }
+
+        public override Dialog OnCreateDialog(Bundle savedInstanceState)
+        {
+            var dialog = base.OnCreateDialog(savedInstanceState);
+            // The flags show the dialog over the lock screen and dismiss the keyguard.
+            dialog.Window.AddFlags(WindowManagerFlags.ShowWhenLocked | WindowManagerFlags.DismissKeyguard);
+
+            return dialog;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+namespace Registrator.UI.Models
+{
+    public class DialogProgressModel
+    {
+        public enum DialogCloseEnum
+        {
+            Finish,
+            Force
+        }
+
+        public delegate void ForceCloseDelegate(DialogCloseEnum closeEnum);
+
+        public event ForceCloseDelegate ForceCloseDialog;
+
+        public DialogProgressModel(bool isCancelable, string progressTitle = "", string finishTitle = "", IDialogClose dialogClose = null)
+        {
+            ProgressTitle = progressTitle;
+            FinishTitle = finishTitle;
+            // The dialogClose argument is ignored and the field always starts null; set it
+            // afterwards if it is needed.
+            DialogClose = null;
+            IsCancelable = isCancelable;
+        }
+
+        public string ProgressTitle { get; }
+        public string FinishTitle { get; }
+
+        public IDialogClose DialogClose;
+
+        public bool IsCancelable { get; }
+
+
+        /// <summary>
+        /// Signals the listeners with Force rather than Finish, so they can tell a cancel from
+        /// normal completion.
+        /// </summary>
+        public void Close()
+        {
+            ForceCloseDialog?.Invoke(DialogCloseEnum.Force);
+        }
+    }
+}

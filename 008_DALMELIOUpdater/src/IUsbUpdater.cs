@@ -1,0 +1,7 @@
+namespace DALMELIO.Updater
+{
+    public interface IUsbUpdater : IBaseUpdater
+    {
+        void UsbDetached();
+    }
+}
