@@ -24,7 +24,6 @@ using Xamarin.Essentials;
 using System.Linq;
 using Newtonsoft.Json;
 using Microsoft.AppCenter.Crashes;
-using Jalmenex.Base.VersionUpdater;
 using Registrator.Core.Usb;
 using Registrator.Core.EventLog;
 using Registrator.Core.Triggers;

@@ -1,7 +1,6 @@
 using Android.Util;
 using Java.IO;
 using Jalmenex.Base;
-using Jalmenex.Base.Common;
 using Jalmenex.Base.Extensions;
 using Registrator.DAL.ColorData;
 using Registrator.DAL.ContainerData;

@@ -5,7 +5,6 @@ using MiscUtil.Conversion;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Jalmenex.Base;
-using Jalmenex.Extensions;
 using Registrator.Core.Common;
 using Registrator.Core.Communication;
 using Registrator.Core.Templates;

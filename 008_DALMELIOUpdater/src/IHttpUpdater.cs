@@ -1,0 +1,6 @@
+namespace DALMELIO.Updater
+{
+    public interface IHttpUpdater : IBaseUpdater
+    {
+    }
+}
