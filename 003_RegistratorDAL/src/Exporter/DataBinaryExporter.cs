@@ -7,6 +7,7 @@ namespace Registrator.DAL.Exporter
     using System.Linq;
 
     using Jalmenex.Base;
+    using Registrator.DAL.Db.Models;
 
     /// <summary>
     /// Формат бинарных файлов данных

@@ -4,7 +4,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Jalmenex.Base.Extensions;
-using Registrator.DAL.Db.Enums;
 using Registrator.DAL.Db.Models;
 using Registrator.DAL.Models;
 

@@ -117,7 +117,7 @@ namespace Registrator.DAL.Importer
                 // + 3 + 8 + 8 + 8 = 41 bytes.
                 int progressState = (j == 0 && i == 0) ? 4 : (j == 0 ? 3 : 0);
 
-                IChannelData cd = new ChannelData()
+                ChannelData cd = new ChannelData()
                 {
                     ChannelId = channelId,
                     DateTime = binaryReader.ReadInt64(),

@@ -112,7 +112,7 @@ namespace Registrator.DAL.Importer
                 // present on the very first sample: 4 + 10 + 5 + 5 × 8 = 59 bytes.
                 int progressState = (j == 0 && i == 0) ? 4 : (j == 0 ? 3 : 0);
 
-                IChannelData cd = new ChannelData()
+                ChannelData cd = new ChannelData()
                 {
                     ChannelId = channelId,
                     DateTime = binaryReader.ReadInt64(),

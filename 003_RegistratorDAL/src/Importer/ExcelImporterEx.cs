@@ -6,7 +6,6 @@ using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using Jalmenex.Base;
-using Registrator.DAL.Db.Converters;
 using Registrator.DAL.Db.Models;
 
 namespace Registrator.DAL.Importer

@@ -4,6 +4,11 @@ using System.IO;
 namespace Registrator.DAL.Importer
 {
     /// <summary>
+    /// Интерфейс импортируемых данных
+    /// </summary>
+    public interface IBaseImportData { }
+
+    /// <summary>
     /// Интерфейс для реализации неспецифичного импортера файлов
     /// </summary>
     public interface IBaseImporter

@@ -1,4 +1,3 @@
-using Registrator.DAL.DbWork;
 
 namespace Registrator.DAL.Importer
 {

@@ -7,6 +7,10 @@ namespace Registrator.DAL.Importer
     public enum ParseType
     {
         DOM,
-        SAX
+        SAX,
+        /// <summary>
+        /// The importer picks the mode itself (the Excel importers read it as DOM).
+        /// </summary>
+        Auto
     }
 }

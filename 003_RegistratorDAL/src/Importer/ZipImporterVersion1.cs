@@ -5,7 +5,6 @@ using System.Threading;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using Registrator.DAL.Extensions;
-using Registrator.DAL.Importer.File;
 
 namespace Registrator.DAL.Importer
 {

@@ -8,7 +8,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using Jalmenex.Base;
 using Registrator.DAL.Db.Models;
 using Registrator.DAL.Extensions;
-using Registrator.DAL.Importer.File;
 
 namespace Registrator.DAL.Importer
 {

@@ -710,7 +710,7 @@ namespace Registrator.DAL.Sync
             else
             {
                 if (sdDataSyncManager.IsRunning)
-                    return new DALResult(false, DALError.SyncIsRunning, "Синхронизация уже запущена");
+                    return new DALResult(false, DALError.SyncIsRunning, "Синхронизация уже запущена", OperationResultState.IN_PROGRESS);
             }
 
             var syncResult = fileDataSyncManager.Sync(conf, path);

@@ -1,6 +1,5 @@
 using Jalmenex.Base;
 using Jalmenex.Base.Extensions;
-using Registrator.DAL.Model;
 using Registrator.DAL.Sync;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using FastExcel;
 using Jalmenex.Base;
 using Jalmenex.Base.Extensions;
 using Registrator.DAL.Db.Manager;

@@ -1,7 +1,6 @@
 using Registrator.DAL.Db.Manager;
 using Registrator.DAL.Db.Models;
 using Registrator.DAL.Exporter;
-using Registrator.DAL.IO;
 
 namespace Registrator.DAL.Sync
 {

@@ -28,6 +28,12 @@ namespace Jalmenex.Base.Extensions
         public static int SetBit(this int value, int index, bool bit) => bit ? value | 1 << index : value & ~(1 << index);
     }
 
+    public static class EnumExtension
+    {
+        /// <summary>The underlying number of an enum value.</summary>
+        public static int ToInt(this Enum value) => Convert.ToInt32(value);
+    }
+
     /// <summary>The text forms of dates and times that the project's importers parse back.</summary>
     public static class DateTimeExtension
     {
@@ -56,6 +62,29 @@ namespace Jalmenex.Base.Extensions
         {
             stream.Seek(offset, origin);
             return stream.ReadBytes();
+        }
+
+        /// <summary>Writes the whole stream, from its start, to a file.</summary>
+        public static void SaveFile(this Stream stream, string path, FileMode mode)
+        {
+            using (var file = new FileStream(path, mode, FileAccess.Write))
+                stream.CopyStream(file);
+        }
+
+        /// <summary>Copies the whole stream, from its start, to another stream.</summary>
+        public static void CopyStream(this Stream stream, Stream destination)
+        {
+            if (stream.CanSeek)
+                stream.Seek(0, SeekOrigin.Begin);
+            stream.CopyTo(destination);
+            destination.Flush();
+        }
+
+        /// <summary>Writes the text as UTF-8 (no byte order mark) at the stream's position.</summary>
+        public static void WriteUTF8(this Stream stream, string text)
+        {
+            var bytes = new System.Text.UTF8Encoding(false).GetBytes(text ?? string.Empty);
+            stream.Write(bytes, 0, bytes.Length);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Registrator.DAL.Db.Manager
         #region Private and public methods
 
         /// <summary>
-        /// Returns the first row whose Number matches; a missing row is reported as DbReadNoData
+        /// Returns the first row whose Number matches; a missing row is reported as DbDataIsNotFound
         /// rather than as a null result.
         /// </summary>
         public Result<IChannelConfData> GetByNumber(byte number)
@@ -29,13 +29,13 @@ namespace Registrator.DAL.Db.Manager
                 var channelConf = Db.FindWithQuery<ChannelConfData>("SELECT * FROM ChannelConfData " + "WHERE Number = ?", number);
 
                 if (channelConf == null)
-                    return new Result<IChannelConfData>((int)DALError.DbReadNoData, string.Format("Запись с номером {0} в базе данных не найдена.", number));
+                    return new Result<IChannelConfData>((int)DALError.DbDataIsNotFound, string.Format("Запись с номером {0} в базе данных не найдена.", number));
 
                 return new Result<IChannelConfData>(CreateItem(channelConf));
             }
             catch (Exception ex)
             {
-                return new Result<IChannelConfData>((int)DALError.DbReadException, ex.Message);
+                return new Result<IChannelConfData>((int)DALError.DbReadError, ex.Message);
             }
         }
 
@@ -84,7 +84,7 @@ namespace Registrator.DAL.Db.Manager
         }
         /// <summary>
         /// Same limit edit as Set, but the row is located by channel Number instead of Id; a Number
-        /// with no row returns the DbReadNoData error from GetByNumber.
+        /// with no row returns the DbDataIsNotFound error from GetByNumber.
         /// </summary>
         public DALResult SetByNumber(byte number, double alarmMinLevel, double alarmMaxLevel,
             double warningMinLevel, double warningMaxLevel)
@@ -279,7 +279,7 @@ namespace Registrator.DAL.Db.Manager
             }
             catch (Exception ex)
             {
-                return new Result<IEnumerable<IChannelConfData>>((int)DALError.DbReadException, ex.Message);
+                return new Result<IEnumerable<IChannelConfData>>((int)DALError.DbReadError, ex.Message);
             }
         }
 
@@ -302,7 +302,7 @@ namespace Registrator.DAL.Db.Manager
             }
             catch (Exception ex)
             {
-                return new Result<IEnumerable<IChannelConfData>>((int)DALError.DbReadException, ex.Message);
+                return new Result<IEnumerable<IChannelConfData>>((int)DALError.DbReadError, ex.Message);
             }
         }
 

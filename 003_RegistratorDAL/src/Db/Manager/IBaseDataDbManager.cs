@@ -262,4 +262,13 @@ namespace Registrator.DAL.Db.Manager
         /// <param name="dataTimeConf">Конфигурация периода записи данных</param>
         void SetReadDataTimeConf(IDataTimeConf dataTimeConf);
     }
+
+    /// <summary>
+    /// Интерфейс менеджера БД записи и чтения базовых данных с типом записи в базе данных
+    /// </summary>
+    /// <typeparam name="TDataDb">Тип записи в базе данных</typeparam>
+    /// <typeparam name="T">Тип данных записи и чтения</typeparam>
+    public interface IBaseDataDbManager<TDataDb, T> : IBaseDataDbManager<T>, IDbRWManager<TDataDb, T, long> where T : IBaseDataItem<long> where TDataDb : class, IBaseDbData<T, long>, new()
+    {
+    }
 }

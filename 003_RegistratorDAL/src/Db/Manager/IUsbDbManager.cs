@@ -66,4 +66,19 @@ namespace Registrator.DAL.Db.Manager
         /// <returns>Возвращает true или false успешности удаления или exception</returns>
         DALResult Remove(string uuid);
     }
+
+    /// <summary>
+    /// Интерфейс менеджера БД USB устройств
+    /// </summary>
+    public interface IUsbDbManager : Jalmenex.Base.Db.IDbManager<IUsbData, int>, IUsbDbRwManager
+    {
+        /// <summary>
+        /// Сбрасывать ли изменения сразу после записи
+        /// </summary>
+        bool IsFlush { get; set; }
+        /// <summary>
+        /// Сбросить изменения
+        /// </summary>
+        void Flush();
+    }
 }

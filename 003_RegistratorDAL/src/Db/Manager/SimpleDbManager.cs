@@ -24,11 +24,11 @@ namespace Registrator.DAL.Db.Manager
         {
             try
             {
-                // Null or empty input is rejected as DbInitError before the database state is
+                // Null or empty input is rejected as DbWriteIncorrectDataError before the database state is
                 // checked.
                 if (modelList == null || !modelList.Any())
                 {
-                    return new Result<int>((int)DALError.DbInitError, "Данные на запись в базу данных не корректны.");
+                    return new Result<int>((int)DALError.DbWriteIncorrectDataError, "Данные на запись в базу данных не корректны.");
                 }
 
                 if (IsClosed())
@@ -52,7 +52,7 @@ namespace Registrator.DAL.Db.Manager
                 }
                 if (!(modelList is System.Collections.Generic.IEnumerable<TDataDb> modelDb))
                 {
-                    return new Result<int>((int) DALError.DbInitError, "Данные на запись в базу данных не корректны.");
+                    return new Result<int>((int) DALError.DbWriteIncorrectDataError, "Данные на запись в базу данных не корректны.");
                 }
 
                 return new Result<int>(Db.InsertAll(modelDb, typeof(TDataDb)));

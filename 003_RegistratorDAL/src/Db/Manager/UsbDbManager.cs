@@ -15,7 +15,7 @@ namespace Registrator.DAL.Db.Manager
         }
 
         /// <summary>
-        /// A missing Uuid is reported as DbDataNoFount instead of a null result.
+        /// A missing Uuid is reported as DbDataIsNotFound instead of a null result.
         /// </summary>
         public Result<IUsbData> Get(string uuid)
         {
@@ -30,7 +30,7 @@ namespace Registrator.DAL.Db.Manager
 
                 if (item == null)
                 {
-                    return new Result<IUsbData>((int)DALError.DbDataNoFount, string.Format("Запись с идентификатором {0} в базе данных не найдена.", uuid));
+                    return new Result<IUsbData>((int)DALError.DbDataIsNotFound, string.Format("Запись с идентификатором {0} в базе данных не найдена.", uuid));
                 }
 
                 // In copy mode a detached copy is returned; otherwise the stored row itself is

@@ -37,6 +37,10 @@ namespace Registrator.DAL.Db.Models
         /// Ошибка транзакции в базе данных
         /// </summary>
         public const int DB_TRACTACTION_ERROR = 8;
+        /// <summary>
+        /// Прочая ошибка
+        /// </summary>
+        public const int ERROR = 9;
 
         /// <summary>
         /// Сообщение записываемые данные некорректны
@@ -162,5 +166,18 @@ namespace Registrator.DAL.Db.Models
         /// синхронизация запущена
         /// </summary>
         public const string SYNC_IS_RUNNING_MSG = "Синхронизация уже запущена";
+    }
+
+    /// <summary>
+    /// Коды ошибок базы данных в виде перечисления (значения — коды ErrorCode)
+    /// </summary>
+    public enum DbErrorEnum
+    {
+        Open = ErrorCode.DB_OPEN_ERROR,
+        Sql = ErrorCode.DB_READ_ERROR,
+        Write = ErrorCode.DB_WRITE_ERROR,
+        Other = ErrorCode.DB_WRITE_INCORRECT_DATA_ERROR,
+        Closed = ErrorCode.DB_IS_CLOSED,
+        NotFind = ErrorCode.DB_DATA_IS_NOT_FOUND
     }
 }

@@ -3,6 +3,11 @@ using Jalmenex.Base.Db;
 namespace Registrator.DAL.Db.Models
 {
     /// <summary>
+    /// Интерфейс записи в базе данных (без типа данных)
+    /// </summary>
+    public interface IBaseDbData { }
+
+    /// <summary>
     /// Интерфейс записи в базе данных
     /// </summary>
     /// <typeparam name="T">Тип данных записи</typeparam>

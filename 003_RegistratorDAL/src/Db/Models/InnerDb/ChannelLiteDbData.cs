@@ -1,6 +1,5 @@
 using Jalmenex.Base.Db;
 using Registrator.DAL.Db.Models;
-using Registrator.DAL.DbContext.Drivers.Comtrade.Models.Old;
 using SQLite;
 using System;
 

@@ -1,0 +1,11 @@
+using Registrator.DAL.Models;
+
+namespace Registrator.DAL.Sync
+{
+    /// <summary>
+    /// Пользовательский шаблон для экспорта: имя (полный код шаблона) и содержимое.
+    /// </summary>
+    public interface IUserTemplateData : IFileData
+    {
+    }
+}
