@@ -51,6 +51,12 @@ namespace Jalmenex.Base.Android
             }
         }
 
+        // Call a method without parameters.
+        public static Java.Lang.Object CallMethod(Java.Lang.Object obj, string methodName)
+        {
+            return CallMethod(obj, methodName, new string[] { }, new Java.Lang.Object[] { });
+        }
+
         // Call a method
         public static Java.Lang.Object CallMethod(Java.Lang.Object obj, string methodName, string[] parameterTypes, Java.Lang.Object[] parameterValues)
         {

@@ -64,6 +64,9 @@ namespace Jalmenex.Base.Extensions
             return stream.ReadBytes();
         }
 
+        /// <summary>The bytes a memory stream can still take, from its position up to its capacity.</summary>
+        public static long RemainingCapacity(this MemoryStream stream) => stream.Capacity - stream.Position;
+
         /// <summary>Writes the whole stream, from its start, to a file.</summary>
         public static void SaveFile(this Stream stream, string path, FileMode mode)
         {
