@@ -5,7 +5,6 @@ using Registrator.DAL.Sync;
 using System.Threading.Tasks;
 using UsbFlash.Android;
 using System;
-using Registrator.DAL.Mapping;
 using Jalmenex.Base;
 using System.Threading;
 using Registrator.DAL.Importer;

@@ -9,8 +9,6 @@ using Registrator.DAL.Db.Models;
 using Jalmenex.Base;
 using Android.Content;
 using Registrator.DAL.Sync;
-using Registrator.DAL.Utils;
-using Registrator.DAL.Conf;
 using Registrator.DAL.Models;
 using Registrator.Export.Extensions;
 using Xamarin.Essentials;
@@ -79,7 +77,7 @@ namespace Registrator.Export
                 Directory.CreateDirectory(path);
                 var conf = this.usbDeviceDataSyncManager.Conf;
                 this.usbDeviceDataSyncManager.ChangeConf(new SdDataSyncConf(path,
-                    conf?.FileType ?? FileType.CsvXls, 
+                    conf?.FileType ?? FileType.excel_csv, 
                     conf?.CsvExportConf, 
                     conf?.ExcelExportConf,
                     conf?.ZipExportConf?.Password));
@@ -126,7 +124,7 @@ namespace Registrator.Export
             }
             else
             {
-                return new DALResult(DALError.ServiceDBInitError, "Ошибка инициализации синхронизации данных");
+                return new DALResult(DALError.SyncDataError, "Ошибка инициализации синхронизации данных");
             }
         }
 
@@ -142,7 +140,7 @@ namespace Registrator.Export
             }
             else
             {
-                return new DALResult(DALError.ServiceDBInitError, "Ошибка инициализации синхронизации данных");
+                return new DALResult(DALError.SyncDataError, "Ошибка инициализации синхронизации данных");
             }
         }
 
@@ -292,7 +290,7 @@ namespace Registrator.Export
             }
             var conf = new SdDataSyncConf(
                     path,
-                    Conf?.FileType ?? FileType.Csv, 
+                    Conf?.FileType ?? FileType.csv, 
                     Conf?.CsvExportConf, 
                     Conf?.ExcelExportConf,
                     Conf?.ZipExportConf?.Password);
@@ -338,7 +336,7 @@ namespace Registrator.Export
                 }
                 else
                 {
-                    return new Result<ISettingsData, DALError>(DALError.USBDataError, "Отсутствует флеш-накопитель");
+                    return new Result<ISettingsData, DALError>(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
             });
         }
@@ -353,7 +351,7 @@ namespace Registrator.Export
                 }
                 else
                 {
-                    return new DALResult(DALError.USBDataError, "Отсутствует флеш-накопитель");
+                    return new DALResult(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
             });
         }
@@ -368,7 +366,7 @@ namespace Registrator.Export
                 }
                 else
                 {
-                    return new DALResult(DALError.USBDataError, "Отсутствует флеш-накопитель");
+                    return new DALResult(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
             });
         }
@@ -401,7 +399,7 @@ namespace Registrator.Export
                 return;
             }
             // The result is ignored here. The outcome comes back through OnResultByTimer.
-            var res = await manager.FullAsyncByTimer(delay, ticks);
+            await manager.FullAsyncByTimer(delay, ticks);
         }
 
         protected override void OnAttachActiveDevice(IUsbMassStorageDeviceData device)
@@ -568,7 +566,7 @@ namespace Registrator.Export
         /// </summary>
         private void SetEndSyncDateTime(DALResult result)
         {
-            if (!result.IsError && result.Data > 0 && result.ErrorCode != DALError.OnSyncFromNoError)
+            if (!result.IsError && result.Data > 0 && result.ErrorCode != DALError.SyncIsRunning)
             {
                 endSyncDateTime = DateTime.Now;
             }
@@ -583,7 +581,7 @@ namespace Registrator.Export
             // way, so the eject goes ahead even if the files never show up.
             while (index < 60 && errorIndex < 5)
             {
-                var checkResult = usbDeviceDataSyncManager.CheckFiles(fileType, dateTime);
+                var checkResult = usbDeviceDataSyncManager.CheckFiles(fileType, dateTime, 1);
                 // A failed check waits one second here and another second at the bottom of the
                 // loop, so each error costs about two seconds and counts toward both limits.
                 if (checkResult.IsError)
@@ -593,7 +591,7 @@ namespace Registrator.Export
                 }
                 // Csv, Xls and Zip exports are done once one file is found. Every other type, such
                 // as the CsvXls default, waits for two files.
-                if ((fileType == FileType.Csv || fileType == FileType.Xls || fileType == FileType.Zip))
+                if ((fileType == FileType.csv || fileType == FileType.excel || fileType == FileType.zip_csv))
                 {
                     if (checkResult.Data >= 1)
                     {

@@ -47,7 +47,7 @@ namespace Registrator.Export.Exporter
             }
             catch (Java.Lang.Exception ioEx)
             {
-                return new Result<bool, DALError>(DALError.FILE_OPEN, ioEx.Message);
+                return new Result<bool, DALError>(DALError.JsonOpenError, ioEx.Message);
             }
         }
 
@@ -77,7 +77,7 @@ namespace Registrator.Export.Exporter
                 // Invalid data returns before Open, so an existing file at path is left untouched.
                 if (data == null || !data.IsValid)
                 {
-                    return new DALResult(DALError.EXPORT_DATA_INVALID, "Данные на запись в файл не корректны");
+                    return new DALResult(DALError.JsonWriteIncorrectDataError, "Данные на запись в файл не корректны");
                 }
 
                 Result<bool, DALError> result = Open(path);
@@ -113,11 +113,11 @@ namespace Registrator.Export.Exporter
             }
             catch (Java.Lang.Exception ioEx)
             {
-                return new DALResult(DALError.JSON_EXPORT, ioEx.Message);
+                return new DALResult(DALError.JsonWriteError, ioEx.Message);
             }
             catch (Exception ex)
             {
-                return new DALResult(DALError.JSON_EXPORT, ex.Message);
+                return new DALResult(DALError.JsonWriteError, ex.Message);
             }
         }
 
@@ -149,11 +149,11 @@ namespace Registrator.Export.Exporter
             }
             catch (Java.Lang.Exception ioEx)
             {
-                return new DALResult(DALError.JSON_EXPORT, ioEx.Message);
+                return new DALResult(DALError.JsonWriteError, ioEx.Message);
             }
             catch (Exception ex)
             {
-                return new DALResult(DALError.JSON_EXPORT, ex.Message);
+                return new DALResult(DALError.JsonWriteError, ex.Message);
             }
         }
     }

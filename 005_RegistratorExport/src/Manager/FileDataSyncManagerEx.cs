@@ -2,10 +2,7 @@ using Android.Util;
 using Java.IO;
 using Jalmenex.Base;
 using Jalmenex.Base.Extensions;
-using Registrator.DAL.ColorData;
-using Registrator.DAL.ContainerData;
 using Registrator.DAL.Db;
-using Registrator.DAL.Gsi;
 using Registrator.DAL.Sync;
 using System;
 using Environment = Android.OS.Environment;
@@ -15,7 +12,7 @@ namespace Registrator.Export.Manager
 {
     class FileDataSyncManagerEx: FileDataSyncManager
     {
-        public FileDataSyncManagerEx(FileType fileType = FileType.ALL) : base(fileType, true)
+        public FileDataSyncManagerEx(FileType fileType = FileType.all) : base(fileType, true)
         {
         }
 

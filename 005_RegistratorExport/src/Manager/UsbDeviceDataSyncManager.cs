@@ -53,7 +53,7 @@ namespace Registrator.Export.Manager {
         /// </summary>
         public async Task<DALResult> Async(ISdDataSyncConf conf, int delay = 0, long ticks = 0) {
             if (UsbMSDeviceData == null) {
-                return new DALResult(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                return new DALResult(DALError.PathDefineError, "Отсутствует флеш-накопитель");
             }
             return await base.Async(conf, GetFullOutPath(Path, DirName), delay, ticks);
         }
@@ -61,16 +61,16 @@ namespace Registrator.Export.Manager {
         public async Task<DALResult> FullAsync(ISdDataSyncConf conf, DateTime beginDateTime, DateTime endDateTime) {
             // With no drive attached Path is null, so this check stands in for the explicit drive
             // check the other entry points make.
-            string path = GetFullOutPath(Path, DirName);
+            string path = Path == null ? null : GetFullOutPath(Path, DirName);
             if (string.IsNullOrEmpty(path)) {
-                return new DALResult(DALError.FILE_PATH_NULL_OR_WHITESPACE, "Не корректный путь");
+                return new DALResult(DALError.SyncOutPathError, "Не корректный путь");
             }
             return await Task.Run(() => {
                 DALResult _result = FullSync(conf, path, beginDateTime, endDateTime);
                 // A running channel-group sync is returned with its own message so callers can
                 // tell it apart from other errors.
-                if (_result.ErrorCode == DALError.CHANNEL_GROUP_RUNNING) {
-                    return new DALResult(DALError.CHANNEL_GROUP_RUNNING, "Синхронизация запущена");
+                if (_result.ErrorCode == DALError.SyncIsRunning) {
+                    return new DALResult(DALError.SyncIsRunning, "Синхронизация запущена");
                 }
                 return _result;
             });
@@ -104,7 +104,7 @@ namespace Registrator.Export.Manager {
         /// <returns>Результат</returns>
         public Result<System.Collections.Generic.IEnumerable<IDayInfo>, DALError> Get() {
             if (UsbMSDeviceData == null) {
-                return new Result<System.Collections.Generic.IEnumerable<IDayInfo>, DALError>(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                return new Result<System.Collections.Generic.IEnumerable<IDayInfo>, DALError>(DALError.PathDefineError, "Отсутствует флеш-накопитель");
             }
             return Get(GetFullOutPath(Path, DirName));
         }
@@ -119,7 +119,7 @@ namespace Registrator.Export.Manager {
         public async Task<Result<IImportDataEx, DALError>> GetAsyncDataFromFile(IProgress<int> progress, DateTime date, ImportDataConf importDataConf, CancellationToken token) {
             return await Task.Run(() => {
                 if (UsbMSDeviceData == null) {
-                    return new Result<IImportDataEx, DALError>(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                    return new Result<IImportDataEx, DALError>(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
                 // Data on the drive is grouped by month folder "yyyy-MM" of the requested date,
                 // the same layout the file copy writes.
@@ -146,7 +146,7 @@ namespace Registrator.Export.Manager {
         public async Task<Result<IImportDataEx, DALError>> GetAsyncDataFromFile(IProgress<int> progress, DateTime date, ImportDataConf importDataConf, int channelNumber, CancellationToken token) {
             return await Task.Run(() => {
                 if (UsbMSDeviceData == null) {
-                    return new Result<IImportDataEx, DALError>(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                    return new Result<IImportDataEx, DALError>(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
                 // Same month-folder rule as the single-day import; the channel number only narrows
                 // what is read.
@@ -171,7 +171,7 @@ namespace Registrator.Export.Manager {
         public async Task<Result<IImportDataEx, DALError>> GetAsyncDataFromFile(IProgress<int> progress, DateTime date, ImportDataConf importDataConf, int[] channelNumbers, CancellationToken token) {
             return await Task.Run(() => {
                 if (UsbMSDeviceData == null) {
-                    return new Result<IImportDataEx, DALError>(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                    return new Result<IImportDataEx, DALError>(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
                 // Same month-folder rule; the channel array selects which channels are imported.
                 string _dir = System.IO.Path.Combine(GetFullOutPath(Path, DirName), date.ToString("yyyy-MM"));
@@ -191,7 +191,7 @@ namespace Registrator.Export.Manager {
         public async Task<DALResult> SaveConfig(byte[] bytes, string fileName) {
             return await Task.Run(() => {
                 if (UsbMSDeviceData == null) {
-                    return new DALResult(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                    return new DALResult(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
                 string _outPath = System.IO.Path.Combine(GetFullOutPath(Path, DirName), fileName);
                 return new BinaryExporter().Write(_outPath, bytes);
@@ -201,7 +201,7 @@ namespace Registrator.Export.Manager {
         public async Task<DALResult> SaveConfig(Stream stream, string fileName) {
             return await Task.Run(() => {
                 if (UsbMSDeviceData == null) {
-                    return new DALResult(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                    return new DALResult(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
                 string _outPath = System.IO.Path.Combine(GetFullOutPath(Path, DirName), fileName);
                 return new BinaryExporter().Write(_outPath, stream);
@@ -215,7 +215,7 @@ namespace Registrator.Export.Manager {
         public async Task<Result<byte[], DALError>> LoadConfig(string fileName) {
             return await Task.Run(() => {
                 if (UsbMSDeviceData == null) {
-                    return new Result<byte[], DALError>(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                    return new Result<byte[], DALError>(DALError.PathDefineError, "Отсутствует флеш-накопитель");
                 }
                 string _outPath = System.IO.Path.Combine(GetFullOutPath(Path, DirName), fileName);
                 return new BinaryImporter().Read(_outPath);
@@ -241,7 +241,7 @@ namespace Registrator.Export.Manager {
         /// </summary>
         internal async Task<DALResult> FullAsync(ISdDataSyncConf conf, int delay = 0, long ticks = 0) {
             if (UsbMSDeviceData == null) {
-                return new DALResult(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                return new DALResult(DALError.PathDefineError, "Отсутствует флеш-накопитель");
             }
             return await base.FullAsync(conf, GetFullOutPath(Path, DirName), delay, ticks, true);
         }
@@ -256,7 +256,7 @@ namespace Registrator.Export.Manager {
         /// </summary>
         internal async Task FullAsyncByTimer(ISdDataSyncConf conf, int delay = 0, long ticks = 0) {
             if (UsbMSDeviceData == null) {
-                listener?.OnResultByTimer(new DALResult(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель"));
+                listener?.OnResultByTimer(new DALResult(DALError.PathDefineError, "Отсутствует флеш-накопитель"));
                 return;
             }
             // The optional delay runs before switching to the main thread so the UI thread is not
@@ -280,7 +280,7 @@ namespace Registrator.Export.Manager {
                     listener?.OnResultByTimer(result);
                     return;
                 }
-                else if (result.ErrorCode == DALError.CHANNEL_GROUP_RUNNING) {
+                else if (result.ErrorCode == DALError.SyncIsRunning) {
                     IsAsyncRunning = false;
                     listener?.OnResultByTimer(result);
                     return;
@@ -296,7 +296,7 @@ namespace Registrator.Export.Manager {
             // Re-checks the drive path because the drive can be removed while the device sync is
             // running.
             if (string.IsNullOrEmpty(Path)) {
-                return new DALResult(DALError.USB_DRIVE_UNAVAILABLE, "Отсутствует флеш-накопитель");
+                return new DALResult(DALError.PathDefineError, "Отсутствует флеш-накопитель");
             }
             return FileSync(conf, Path, DirName);
         }
