@@ -1,6 +1,4 @@
 using Registrator.Core.EventLog;
-using Registrator.Core.Repository;
-using Registrator.Core.Storage;
 using Registrator.Core.Triggers;
 using Registrator.DAL;
 using Registrator.DAL.Db.Manager;

@@ -1,4 +1,3 @@
-using Registrator.DAL.Entities;
 using System.Collections.Generic;
 using Jalmenex.Base;
 
@@ -13,7 +12,8 @@ namespace Registrator.Core
         None,
         Undefined,
         IsNotEditable,
-        ConflictName
+        ConflictName,
+        InternalError
     }
 
 

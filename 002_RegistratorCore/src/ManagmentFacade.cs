@@ -1,16 +1,12 @@
 using AutoMapper;
 using Registrator.Core.Managment;
 using Registrator.Core.Models;
-using Registrator.Core.Models.L0Models.Authorization;
-using Registrator.Core.Models.L0Models.Managment;
 using Registrator.Core.Models.LowLevelModels;
 using Registrator.Core.Models.Managment;
 using Registrator.Core.Models.TemplateModels;
 using Registrator.Core.Settings;
-using Registrator.Core.SmsEvents;
 using Registrator.Core.Templates;
 using Registrator.Core.Utils;
-using Registrator.DAL.Db.Exceptions;
 using Registrator.DAL.Db.Manager;
 using Registrator.DAL.Db.Models;
 using Jalmenex.Base;

@@ -12,6 +12,7 @@ namespace DALMELIO.Updater
         InvalidUpdateInfo = 202,
         InvalidFolder = 203,
         RequestedRangeNotSatisfiable = 204,
-        DownloadingProgress = 205
+        DownloadingProgress = 205,
+        NotFound = 206
     }
 }

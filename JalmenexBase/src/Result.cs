@@ -16,7 +16,8 @@ namespace Jalmenex.Base
         {
         }
 
-        public Result(Error<E> error) : this(true, error.Code, error.Message, default)
+        /// <summary>A failure carrying the error; no error (null, as a successful result's Error) is a success.</summary>
+        public Result(Error<E> error) : this(error != null, error != null ? error.Code : default, error?.Message, default)
         {
         }
 

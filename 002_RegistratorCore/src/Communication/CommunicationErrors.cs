@@ -56,5 +56,13 @@ namespace Registrator.Core.Communication
         /// Ошибка соединения с устройством.
         /// </summary>
         ConnectionError = 255,
+        /// <summary>
+        /// Настройки контроллера не заданы
+        /// </summary>
+        SetsControllerIsUndefined = 2,
+        /// <summary>
+        /// Истекло время инициализации соединения
+        /// </summary>
+        InitTimeout = 3,
     }
 }

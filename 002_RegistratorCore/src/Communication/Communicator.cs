@@ -105,7 +105,7 @@ namespace Registrator.Core.Communication
                     // A Float32 reading below -1e10 is the device's sensor-error value. It is left
                     // out of limit checks here, and CheckSensorError turns it into an error code.
                     double.TryParse(channel.Value.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var parsed);
-                    if (channel.Register.DataType == DataType.Float32 && parsed < -1.0E+10)
+                    if (channel.Register.DataType == Common.DataType.Float32 && parsed < -1.0E+10)
                         continue;
 
                     // The value is read again with the invariant culture. A comma decimal makes
@@ -779,14 +779,14 @@ namespace Registrator.Core.Communication
                 }
 
                 var infos = infosResult.Data;
-                var list = new List<ChannelData>();
+                var list = new List<Registrator.DAL.Db.Models.ChannelData>();
 
                 foreach (var channel in channels)
                 {
                     //Если канал отмечен записать в базу
                     if (infos.Any(it => it.Number == channel.Number && it.IsRecord))
                     {
-                        list.Add(new ChannelData((byte)channel.Number, channel.UpdateTime.Ticks, channel.DValue, channel.ErrorCode.ToInt()));
+                        list.Add(new Registrator.DAL.Db.Models.ChannelData((byte)channel.Number, channel.UpdateTime.Ticks, channel.DValue, channel.ErrorCode.ToInt()));
                     }
                 }
 
@@ -849,7 +849,7 @@ namespace Registrator.Core.Communication
 
         /// <summary>
         /// Sets HasAlarms when a communication, max or min alarm is active. HasUnreadedAlarms is
-        /// false only when every alarm info looked up reports NotRead, relay alarms included.
+        /// false only when every alarm looked up is read, relay alarms included.
         /// </summary>
         internal void CheckNotReadedAlarms(IEnumerable<Channel> channels, IEnumerable<Relay> relays)
         {
@@ -863,18 +863,18 @@ namespace Registrator.Core.Communication
 
                 var rels = relays.Where(x => x.ChannelId == channel.Id);
 
-                hasAlarms = commAlarmData.Active || alarmMax.Active || alarmMin.Active;
+                hasAlarms = commAlarmData.hasAlarm || alarmMax.hasAlarm || alarmMin.hasAlarm;
 
-                var channelNotReadedAlarms = commAlarmData.NotRead
-                    && alarmMax.NotRead
-                    && alarmMin.NotRead;
+                var channelNotReadedAlarms = commAlarmData.isReaded
+                    && alarmMax.isReaded
+                    && alarmMin.isReaded;
 
                 foreach (var rel in rels)
                 {
                     var relayarmData = _alarmManager.GetAlarmInfo(
                         TriggerKeyWrapper.RelayCommunication(channel.Number, rel.Number));
 
-                    channelNotReadedAlarms &= relayarmData.NotRead;
+                    channelNotReadedAlarms &= relayarmData.isReaded;
                 }
 
                 channel.HasAlarms = hasAlarms;
@@ -984,7 +984,7 @@ namespace Registrator.Core.Communication
             {
                 var canParse = double.TryParse(channel.Value.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var d);
 
-                if (channel.Register.DataType == DataType.Float32 && (canParse && d < -1.0E+10))
+                if (channel.Register.DataType == Common.DataType.Float32 && (canParse && d < -1.0E+10))
                 {
                     channel.ErrorCode = CommunicationErrors.JalmenexSensorError;
                 }
@@ -1012,7 +1012,7 @@ namespace Registrator.Core.Communication
             {
                 foreach (var info in infosResult.Data)
                 {
-                    _dataDbManager.Create(new ChannelData((byte)info.Number, DateTime.Now.Ticks, 0, 200));
+                    _dataDbManager.Create(new Registrator.DAL.Db.Models.ChannelData((byte)info.Number, DateTime.Now.Ticks, 0, 200));
                 }
             }
         }

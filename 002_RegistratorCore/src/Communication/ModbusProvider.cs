@@ -106,8 +106,6 @@ namespace Registrator.Core.Communication
                     // marked successful with a fresh time stamp.
                     case ModbusReadFunction.None:
                         break;
-                    case ModbusReadFunction.Undefined:
-                        break;
                     default:
                         break;
                 }

@@ -15,21 +15,21 @@ namespace Registrator.Core.EventLog
     public class EventLogger
     {
         private IEventDataDbManager _dbManager;
-        private Func<(int id, string name)> _getActualUserFunc;
+        private Func<(int id, string userName)> _getActualUserFunc;
         private object _locker = new object();
 
         public event EventHandler<EventModel> OnNewEvent;
 
         public event EventHandler<IEnumerable<EventModel>> OnNewEvents;
 
-        public (int id, string name) GetCurrentUser()
+        public (int id, string userName) GetCurrentUser()
         {
             // Invokes the delegate supplied at construction each time, so it always reflects the
             // user at the moment of the call.
             return _getActualUserFunc.Invoke();
         }
     
-        public EventLogger(IEventDataDbManager dbManager, Func<(int id, string name)> getActualUserFunc)
+        public EventLogger(IEventDataDbManager dbManager, Func<(int id, string userName)> getActualUserFunc)
         {
             _dbManager = dbManager;
             _getActualUserFunc = getActualUserFunc;

@@ -273,7 +273,7 @@ namespace Registrator.Core.EventLog
         {
             switch (error)
             {
-                case SyncError.NoUsbFlash:
+                case SyncError.NoSyncTarget:
                     return "Отсутствует USB накопитель";
                 case SyncError.InternalError:
                     return "Ошибка записи";

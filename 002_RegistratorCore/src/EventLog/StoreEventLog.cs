@@ -65,7 +65,7 @@ namespace Registrator.Core.EventLog
                                 // already loaded are dropped.
                                 if (token.IsCancellationRequested)
                                 {
-                                    return new ArchiveDataResult<IReadOnlyList<EventModel>>(DALError.OperationCancled, string.Empty);
+                                    return new ArchiveDataResult<IReadOnlyList<EventModel>>(DALError.Cancel, string.Empty);
                                 }
                                 var date = start.AddDays(i);
                                 var loadResult = await _usbFacade.ImportEventsDataFromFile(progress, date, token);
@@ -101,7 +101,7 @@ namespace Registrator.Core.EventLog
                 catch (Exception e)
                 {
                     Crashes.TrackError(e);
-                    return new ArchiveDataResult<IReadOnlyList<EventModel>>(DALError.Exception, e.Message);
+                    return new ArchiveDataResult<IReadOnlyList<EventModel>>(DALError.ExceptionError, e.Message);
                 }
             });
 

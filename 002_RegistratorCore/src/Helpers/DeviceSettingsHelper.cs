@@ -19,7 +19,7 @@ namespace Registrator.Core.Helpers
         /// is the order the properties appear in the journal message. An empty array means nothing
         /// changed, and the log methods then write nothing.
         /// </summary>
-        public static PropertyWrapper<DeviceProperty>[] CheckChanges(IDeviceConfData oldDevice, EditDeviceForm newDevice)
+        public static PropertyWrapper<DeviceProperty>[] CheckChanges(this IDeviceConfData oldDevice, EditDeviceForm newDevice)
         {
             var lstModified = new List<PropertyWrapper<DeviceProperty>>();
             if (oldDevice.Name != newDevice.Name)

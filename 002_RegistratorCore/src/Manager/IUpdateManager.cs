@@ -38,9 +38,9 @@ namespace Registrator.Core.Manager
         /// </summary>
         bool IsNewVersion { get; }
 
-        (bool Available, IUpdateInfo Info) VersionOnServer { get; }
+        (bool isAvailable, IUpdateInfo info) VersionOnServer { get; }
 
-        (bool Available, IUpdateInfo Info) VersionOnUsb { get; }
+        (bool isAvailable, IUpdateInfo info) VersionOnUsb { get; }
 
         /// <summary>
         /// Событие: появилась новая версия

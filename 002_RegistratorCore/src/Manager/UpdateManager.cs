@@ -56,12 +56,12 @@ namespace Registrator.Core.Manager
             this.httpUpdater = new HttpUpdater(
                 ServerList.FirstOrDefault()?.Url ?? "not found",
                 jsonFileName,
-                folder: targetFolder);
+                destinationPath: targetFolder);
 
             this.usbUpdater = new UsbUpdater(
                 "",
                 jsonFileName,
-                folder: targetFolder);
+                destinationPath: targetFolder);
 
             timer.Elapsed += (sender, e) => InnerHandleTimer();
 
@@ -231,7 +231,7 @@ namespace Registrator.Core.Manager
             {
                 if (isDownloading)
                 {
-                    return new Result<IUpdateInfo, DownloadUpdateError>(DownloadUpdateError.Downloading,
+                    return new Result<IUpdateInfo, DownloadUpdateError>(DownloadUpdateError.DownloadingProgress,
                         string.Empty);
                 }
 
@@ -311,7 +311,7 @@ namespace Registrator.Core.Manager
             {
                 if (isDownloadingFromUsb)
                 {
-                    return new Result<IUpdateInfo, DownloadUpdateError>(DownloadUpdateError.Downloading,
+                    return new Result<IUpdateInfo, DownloadUpdateError>(DownloadUpdateError.DownloadingProgress,
                         String.Empty);
                 }
 
@@ -402,7 +402,7 @@ namespace Registrator.Core.Manager
         {
             if (isUpdateInfoGettingFromUsb)
             {
-                return new Result<IUpdateInfo, UpdateInfoError>(UpdateInfoError.Updating, string.Empty);
+                return new Result<IUpdateInfo, UpdateInfoError>(UpdateInfoError.GettingProgress, string.Empty);
             }
 
             try
@@ -454,7 +454,7 @@ namespace Registrator.Core.Manager
             if (force == false && isDownloading == true)
             {
                 if (httpUpdater.UpdateInfo == null) 
-                    return new UpdateInfoOrErrorEmpty(UpdateInfoError.Updating, string.Empty);
+                    return new UpdateInfoOrErrorEmpty(UpdateInfoError.GettingProgress, string.Empty);
 
                 this.currentResult = new UpdateInfoOrErrorEmpty(httpUpdater.UpdateInfo);
                 return this.currentResult;
@@ -462,7 +462,7 @@ namespace Registrator.Core.Manager
 
             if (isUpdateInfoGetting)
             {
-                return new UpdateInfoOrErrorEmpty(UpdateInfoError.Updating, string.Empty);
+                return new UpdateInfoOrErrorEmpty(UpdateInfoError.GettingProgress, string.Empty);
             }
 
             

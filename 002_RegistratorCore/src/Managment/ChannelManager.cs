@@ -129,7 +129,7 @@ namespace Registrator.Core.Managment
                 return new Result<int, ChannelError>(ChannelError.ParamNotFound, "ParamNotFound");
             }
 
-            var enabledByte = ModelsConvertExtension.ToByte(new[] { form.AlarmMaxEnable, form.AlarmMinEnable, form.WarningMaxEnable, form.WarningMinEnable });
+            var enabledByte = Core.ModelsConvertExtension.ToByte(new[] { form.AlarmMaxEnable, form.AlarmMinEnable, form.WarningMaxEnable, form.WarningMinEnable });
 
             _channelDbManager.Create(new ChannelConfData
             {
@@ -156,7 +156,7 @@ namespace Registrator.Core.Managment
                 return new Result<int, ChannelError>(ChannelError.InternalError, "internal error");
             }
 
-            var alarmWarnEnable = ModelsConvertExtension.ToByte(new[] { form.AlarmMaxEnable, form.AlarmMinEnable,
+            var alarmWarnEnable = Core.ModelsConvertExtension.ToByte(new[] { form.AlarmMaxEnable, form.AlarmMinEnable,
                     form.WarningMaxEnable, form.WarningMinEnable});
 
             if (_channelConfDbManager.Add((byte)form.Number, DateTime.Now.Ticks, form.AlarmMin,
@@ -233,7 +233,7 @@ namespace Registrator.Core.Managment
                 return new Result<int, ChannelError>(ChannelError.ChannelNameConflict, "name conflict");
             }
             var channel = GetChannel(form.Id).Data;
-            var enabledByte = ModelsConvertExtension.ToByte(new[] { form.AlarmMaxEnable, form.AlarmMinEnable,
+            var enabledByte = Core.ModelsConvertExtension.ToByte(new[] { form.AlarmMaxEnable, form.AlarmMinEnable,
                 form.WarningMaxEnable, form.WarningMinEnable});
 
             var result = _channelDbManager.Edit(new ChannelConfData
@@ -292,7 +292,7 @@ namespace Registrator.Core.Managment
 
             var ch = channel.Data;
             var settings = channel.Data.Settings;
-            var enabledByte = ModelsConvertExtension.ToByte(new[] { settings.AlarmMaxEnable, settings.AlarmMinEnable,
+            var enabledByte = Core.ModelsConvertExtension.ToByte(new[] { settings.AlarmMaxEnable, settings.AlarmMinEnable,
                     settings.WarningMaxEnable, settings.WarningMinEnable});
 
             // Ставил нули, чтобы блокировать данные (после удаления данные также не должны 
@@ -366,7 +366,7 @@ namespace Registrator.Core.Managment
             {
                 _dataManager.Open();
             }
-            _dataManager.Create(new ChannelData(channelNumber, DateTime.Now.Ticks, value, errorCode));
+            _dataManager.Create(new Registrator.DAL.Db.Models.ChannelData(channelNumber, DateTime.Now.Ticks, value, errorCode));
         }
 
         public IReadOnlyList<byte> GetChannelNumbers()
@@ -582,7 +582,7 @@ namespace Registrator.Core.Managment
                 .ToArray();
         }
 
-        private Result<(double, int, bool)> GetLastData(int channelNumber)
+        private Result<(double Value, int ErrorCode, bool HasData)> GetLastData(int channelNumber)
         {
             if (_dataManager.IsClosed())
             {
@@ -595,7 +595,7 @@ namespace Registrator.Core.Managment
             var hasData = lastItem != null;
             var value = lastItem?.Value ?? 0;
             short errorCode = lastItem?.ErrorCode ?? 0;
-            return new Result<(double, int, bool)>(lastDataRes.IsError, lastDataRes.ErrorCode, lastDataRes.Message, (value, errorCode, hasData));
+            return new Result<(double Value, int ErrorCode, bool HasData)>(lastDataRes.IsError, lastDataRes.ErrorCode, lastDataRes.Message, (value, errorCode, hasData));
         }
 
         #endregion

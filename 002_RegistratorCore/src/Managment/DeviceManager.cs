@@ -11,7 +11,7 @@ using Registrator.Core.Models.Managment;
 using Registrator.DAL;
 using Registrator.DAL.Db.Manager;
 using Registrator.DAL.Db.Models;
-using Registrator.DAL.Helpers;
+using Registrator.Core.Models.TemplateModels;
 
 namespace Registrator.Core.Managment
 {

@@ -106,7 +106,7 @@ namespace Registrator.Core.Managment
 							{
 								if (token.IsCancellationRequested)
 								{
-									return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.APP_STOPING, string.Empty);
+									return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.Cancel, string.Empty);
 								}
 
 								var day = item.Key;
@@ -143,7 +143,7 @@ namespace Registrator.Core.Managment
 								{
 									if (token.IsCancellationRequested)
 									{
-										return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.APP_STOPING, string.Empty);
+										return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.Cancel, string.Empty);
 									}
 
 									var json = JsonConvert.SerializeObject(result);
@@ -162,14 +162,14 @@ namespace Registrator.Core.Managment
 				var res2 = _channelDbManager.GetAllByMarked(false);
 				if (res2.IsError)
 				{
-					return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.DB_ERROR, "error get all channels");
+					return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.DbReadError, "error get all channels");
 				}
 
 				foreach (var channelNumber in channelsNumbers)
 				{
 					if (token.IsCancellationRequested)
 					{
-						return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.APP_STOPING, string.Empty);
+						return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.Cancel, string.Empty);
 					}
 
 					var res = _dataManager.GetAll(channelNumber, startTime.Ticks, endTime.Ticks);

@@ -6,7 +6,6 @@ using Registrator.Core.Models.LowLevelModels;
 using Registrator.Core.Models.Managment;
 using Registrator.Core.Models.TemplateModels;
 using Registrator.DAL.Db.Models;
-using Registrator.DAL.Helpers;
 
 namespace Registrator.Core.Managment
 {

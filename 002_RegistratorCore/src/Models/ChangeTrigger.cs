@@ -3,8 +3,7 @@ using System;
 namespace Registrator.Core.Models
 { 
     /// <summary>
-    /// Holds a key and an old value with callbacks; the set callback is stored but never called
-    /// here.
+    /// Holds a key and an old value with callbacks.
     /// </summary>
     public class ChangeTrigger<T>
     {
@@ -23,6 +22,16 @@ namespace Registrator.Core.Models
         }
 
         public bool IsChanged { get; private set; }
+
+        public bool Set(T value)
+        {
+            if (Equals(oldValue, value))
+                return false;
+            oldValue = value;
+            IsChanged = true;
+            _setAction?.Invoke(value);
+            return true;
+        }
 
         public void Reset()
         {

@@ -74,7 +74,7 @@ namespace Registrator.Core.Templates {
         /// <summary>
         /// Получить все шаблоны девайсов
         /// </summary>
-        Result<IReadOnlyCollection<(TemplateCode code, Template template)>> GetAllDevicesTemplates();
+        Result<IReadOnlyCollection<(TemplateCode Code, Template Template)>> GetAllDevicesTemplates();
 
         /// <summary>
         /// Импортировать шаблоны устройств

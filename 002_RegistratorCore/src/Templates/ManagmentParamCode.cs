@@ -27,6 +27,10 @@ namespace Registrator.Core.Templates {
         /// <summary>
         /// Не найден
         /// </summary>
-        NotFound
+        NotFound,
+        /// <summary>
+        /// Неизвестная ошибка
+        /// </summary>
+        UnknownError
     }
 }

@@ -5,12 +5,10 @@ using Registrator.Core.Models.TemplateModels;
 using Jalmenex.Base;
 using Registrator.Core.Communication;
 using Registrator.DAL.Db.Manager;
-using Registrator.DAL.Db.Mapper;
 using Microsoft.AppCenter.Crashes;
 using Registrator.Core.EventLog;
 using Registrator.Core.Helpers;
 using Registrator.Core.Models;
-using static Registrator.Core.Misc.Constants;
 
 namespace Registrator.Core.Templates
 {
@@ -377,7 +375,7 @@ namespace Registrator.Core.Templates
             List<ExtendedTemplateInfo> templates = _readOnlyTemplateManager.LoadSupportedTemplates().Select(x => new ExtendedTemplateInfo(x, x.Code == "user")).ToList();
 
             if (deviceFilter == DeviceFilter.Input)
-                return templates.Where(x => x.Type == DeviceType.Input || x.Type == DeviceType.Input_Output);
+                return templates.Where(x => x.Type == DeviceType.InputModule || x.Type == DeviceType.Input_Output);
             else if (deviceFilter == DeviceFilter.Output)
                 return templates.Where(x => x.Type == DeviceType.OutputModule || x.Type == DeviceType.Input_Output);
 

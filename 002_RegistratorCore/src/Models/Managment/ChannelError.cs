@@ -37,6 +37,14 @@ namespace Registrator.Core.Models.Managment
         /// Недостаточно данных для заполнения
         /// </summary>
         NotEnoughData,
+        /// <summary>
+        /// Неизвестная ошибка канала
+        /// </summary>
+        UnknownError,
+        /// <summary>
+        /// Устройство не найдено
+        /// </summary>
+        DeviceNotFound,
         
     }
 }

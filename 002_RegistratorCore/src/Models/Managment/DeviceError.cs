@@ -37,5 +37,13 @@ namespace Registrator.Core.Models.Managment
         /// Устройство не найдено
         /// </summary>
         NotFound,
+        /// <summary>
+        /// Неизвестная ошибка устройства
+        /// </summary>
+        UnknownError,
+        /// <summary>
+        /// Ошибка порта
+        /// </summary>
+        PortError,
     }
 }
