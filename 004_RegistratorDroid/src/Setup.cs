@@ -17,6 +17,9 @@ using MvvmCross.Platforms.Android.Core;
 using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.Platforms.Android.Views;
 using Registrator.Core;
+using Registrator.Core.Communication;
+using Registrator.Core.Managment;
+using Registrator.Core.Models;
 using Registrator.Core.EventLog;
 using Registrator.Core.Manager;
 using Registrator.Core.Service;
@@ -241,9 +244,6 @@ namespace Registrator.Droid
 					_managmentFacade?.RestartUpdate();
 				});
 	
-			// Сервис для реле
-			var relayManagmentFacade = new RelayManagmentFacade(relayDb, relayDataDb);
-	
 			// Класс для работы с USB
 			var usbFacade = new UsbFacade();
 			
@@ -307,15 +307,23 @@ namespace Registrator.Droid
 			var deviceEventLog = new DeviceEventLog(eventDataLogger);
 			var registratorEventLog = new RegistratorEventLog(eventDataLogger);
 			
+			// Сервис для реле
+			var relayManagmentFacade = new RelayManagmentFacade(relayDb, relayDataDb, channelDb, channelEventLog);
+	
 			// Для работы с тревогами
 			var alarmManager = new AlarmManager(alarmDb, mainEventLog);
 			var triggerFactory = new TriggerFactory(triggerDb);
 		
 			// Основные объекты регистратора
+			// New modules default to the first USB port and the Modbus TCP port 502.
+			var communicator = new Communicator(deviceDb, channelDb, dataDb, relayManagmentFacade, usbSerialFacade, mainEventLog, triggerFactory, alarmManager, usbFacade);
+			var deviceManager = new DeviceManager(deviceDb, channelDb, templateManagmentFacade, relayManagmentFacade, deviceEventLog, InterfacePort.USBCOM1, 502);
+			var channelManager = new ChannelManager(deviceDb, channelDb, dataDb, channelConfDb, communicator, templateManagmentFacade, relayManagmentFacade,
+				channelEventLog, alarmManager, triggerFactory, deviceManager);
 			_managmentFacade = new ManagmentFacade(deviceDb, channelDb, channelConfDb, dataDb,
-					templateManagmentFacade, relayManagmentFacade, usbFacade, usbSerialFacade, alarmManager, triggerFactory, deviceEventLog, channelEventLog,
-					mainEventLog)
-				.InitDefaults()
+					templateManagmentFacade, relayManagmentFacade, usbFacade, usbSerialFacade, alarmManager, triggerFactory,
+					mainEventLog, deviceManager, channelManager,
+					new HistoryManager(channelDb, channelConfDb, dataDb, usbFacade, channelManager.GetChannelNumbers), new GraphManager(), communicator)
 					.Start();
 			
 			var groupManager = new GroupManager(
@@ -329,7 +337,7 @@ namespace Registrator.Droid
 			pathService.UpdateInfoFileName, 
 			PathService.UpdatePath, 
 			pathService.ServerListPath, 
-			updateInfo, userManager);
+			updateInfo, userManager, usbFacade);
 			
 			// Регистрация singleton 
 			Mvx.IoCProvider.RegisterSingleton<ISystemSettings>(systemSettings);
@@ -426,7 +434,7 @@ namespace Registrator.Droid
 		{
 			// The three in the Excel configuration and the three flags are the same in both
 			// builders, so a change here must be mirrored in the changed-configuration builder.
-			return new SdDataSyncConf(null, FileType.Excel, null,
+			return new SdDataSyncConf(null, FileType.excel, null,
 				new ExcelExportConf(password, 3, true, true, true), string.Empty);
 		}
 		
@@ -451,12 +459,14 @@ namespace Registrator.Droid
 			dataDb,
 			channelConfDb,
 			eventDataDbManager,
-			exportConf: GetNewExcelExportConf(userManager));
+			dataConf: GetNewExcelExportConf(userManager));
 
 		// The handler reapplies file type and device name on every settings change; the direct
 		// call right after applies the current values once, because the handler does not run on
 		// registration.
-		settingsFacade.InitChange(settings => SetupSettings(settings, registratorInfo, controller));
+		// The archiving dialog starts and stops the USB sync itself, so the archiving change has
+		// nothing left to do here.
+		settingsFacade.InitChange(settings => SetupSettings(settings, registratorInfo, controller), archiving => { });
 		SetupSettings(settingsFacade, registratorInfo, controller);
 
 		controller.Init(Android.App.Application.Context);
@@ -477,17 +487,17 @@ namespace Registrator.Droid
 
 	private void SetupSettings(SettingsFacade settings, RegistratorInfo registratorInfo, UsbDeviceController controller)
 	{
-		// Any format other than Zip, including values added later, falls back to Excel.
+		// Any format other than Csv, including values added later, falls back to Excel + Csv.
 		switch (settings.ExportFileFormat)
 		{
-			case ExportFileFormat.Excel:
-				controller.ChangeFileType(FileType.Excel);
+			case ExportFileFormat.All:
+				controller.ChangeFileType(FileType.excel_csv);
 				break;
-			case ExportFileFormat.Zip:
-				controller.ChangeFileType(FileType.Zip);
+			case ExportFileFormat.Csv:
+				controller.ChangeFileType(FileType.csv);
 				break;
 			default:
-				controller.ChangeFileType(FileType.Excel);
+				controller.ChangeFileType(FileType.excel_csv);
 				break;
 		}
 

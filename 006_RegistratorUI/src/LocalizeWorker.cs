@@ -44,15 +44,15 @@ namespace Registrator.UI
         {
             switch (rangeSource)
             {
-                case RangeSource.Custom:
+                case RangeSource.StaticValue:
                     return "Статичное значение";
-                case RangeSource.AlarmLow:
+                case RangeSource.AlarmMin:
                     return "Авар. мин.";
-                case RangeSource.AlarmHigh:
+                case RangeSource.AlarmMax:
                     return "Авар. макс.";
-                case RangeSource.WarningLow:
+                case RangeSource.WarningMin:
                     return "Пред. мин.";
-                case RangeSource.WarningHigh:
+                case RangeSource.WarningMax:
                     return "Пред. макс.";
             }
 
@@ -65,15 +65,15 @@ namespace Registrator.UI
         {
             switch (compare)
             {
-                case Compare.GT:
+                case Compare.More:
                     return ">";
-                case Compare.LT:
+                case Compare.Less:
                     return "<";
-                case Compare.GTE:
+                case Compare.MoreOrEqual:
                     return ">=";
-                case Compare.LTE:
+                case Compare.LessOrEqual:
                     return "<=";
-                case Compare.E:
+                case Compare.Equal:
                     return "=";
             }
 
@@ -87,17 +87,17 @@ namespace Registrator.UI
             {
                 case ChannelError.UnknownError:
                     return "Неизвестная ошибка канала";
-                case ChannelError.AddressError:
+                case ChannelError.ChannelNumberConflict:
                     return "Канал с данным номером уже зарегистрирован";
-                case ChannelError.NameError:
+                case ChannelError.ChannelNameConflict:
                     return "Канал с данным именем уже зарегистрирован";
                 case ChannelError.InternalError:
                     return "Внутренняя ошибка, попробуйте ещё раз";
-                case ChannelError.BadParameters:
+                case ChannelError.NotEnoughData:
                     return "Недостаточно данных";
                 case ChannelError.DeviceNotFound:
                     return "Устройство не найдено";
-                case ChannelError.ParameterNotFound:
+                case ChannelError.ParamNotFound:
                     return "Параметр не найден в шаблоне";
             }
 
@@ -113,16 +113,16 @@ namespace Registrator.UI
                     return "Неизвестная ошибка устройства";
                 case DeviceError.InternalError:
                     return "Внутренняя ошибка, попробуйте ещё раз";
-                case DeviceError.AddressError:
+                case DeviceError.DeviceConflictAddress:
                     return "Устройство с данным адресом уже зарегистрировано на данном интерфейсе";
-                case DeviceError.NameError:
+                case DeviceError.DeviceConflictName:
                     return "Устройство с данным именем уже зарегистрировано";
                 case DeviceError.PortError:
                     // PortError yields an empty string, so callers showing it get a blank message.
                     return "";
-                case DeviceError.RegisteringError:
+                case DeviceError.DeviceIsUsed:
                     return "Текущее устройство используется для регистрации";
-                case DeviceError.BadParameters:
+                case DeviceError.NotEnoughData:
                     return "Недостаточно данных";
             }
 
@@ -138,15 +138,15 @@ namespace Registrator.UI
                     return "Неизвестная ошибка";
                 case ManagmentParamCode.InternalError:
                     return "Внутренняя ошибка";
-                case ManagmentParamCode.ReadonlyError:
+                case ManagmentParamCode.TemplateIsNotEditable:
                     return "Шаблон невозможно редактировать";
-                case ManagmentParamCode.AddressError:
+                case ManagmentParamCode.AlreadyExist:
                     return "Параметр с текущим адресом уже зарегистрирован";
-                case ManagmentParamCode.NameError:
+                case ManagmentParamCode.ParameterConflictName:
                     return "Параметр с данным именем уже зарегистрирован";
-                case ManagmentParamCode.UsedInRegistartion:
+                case ManagmentParamCode.ParameterIsUsed:
                     return "Параметр используется для регистрации";
-                case ManagmentParamCode.ParameterNotFound:
+                case ManagmentParamCode.NotFound:
                     return "Параметр не найден";
             }
 
@@ -159,12 +159,12 @@ namespace Registrator.UI
             switch (groupError)
             {
                 // UnknownError and InternalError deliberately give the same text.
-                case GroupError.UnknownError:
+                case GroupError.Undefined:
                 case GroupError.InternalError:
                     return "Неизвестная ошибка";
-                case GroupError.ReadonlyError:
+                case GroupError.IsNotEditable:
                     return "Группа не может быть изменена";
-                case GroupError.NameError:
+                case GroupError.ConflictName:
                     return "Группа с данным именем уже зарегистрирована";
 
             }
@@ -178,13 +178,13 @@ namespace Registrator.UI
             {
                 // Successful also maps to a text, so callers can show it without checking for
                 // success first.
-                case RelayManagmentError.Successful:
+                case RelayManagmentError.None:
                     return "Нет ошибки";
                 case RelayManagmentError.InternalError:
                     return "Внутрення ошибка";
-                case RelayManagmentError.AddressError:
+                case RelayManagmentError.ConflictNumber:
                     return "Выбранный адрес занят";
-                case RelayManagmentError.BadParametrs:
+                case RelayManagmentError.MaxCount:
                     return "Превышено допустимое количество реле";
             }
 
@@ -196,7 +196,7 @@ namespace Registrator.UI
         {
             switch (exportFileFormat)
             {
-                case ExportFileFormat.ExcelAndCsv:
+                case ExportFileFormat.All:
                     return "Excel + Csv";
                 case ExportFileFormat.Csv:
                     return "Csv";
@@ -244,9 +244,9 @@ namespace Registrator.UI
         {
             switch (screenType)
             {
-                case ScreenType.Tile:
+                case ScreenType.Cells:
                     return "Плитка";
-                case ScreenType.ArchiveChart:
+                case ScreenType.Charts:
                     return "Графики";
                 default:
                     // Other screen types show their enum name untranslated.
@@ -260,17 +260,17 @@ namespace Registrator.UI
             {
                 // Texts are data bits, parity letter and stop bits, e.g. 8O2 is 8 data bits, odd
                 // parity, 2 stop bits.
-                case SerialSetup.SerialSetup_8N1:
+                case SerialSetup._8N1:
                     return "8N1";
-                case SerialSetup.SerialSetup_8N2:
+                case SerialSetup._8N2:
                     return "8N2";
-                case SerialSetup.SerialSetup_8O1:
+                case SerialSetup._8O1:
                     return "8O1";
-                case SerialSetup.SerialSetup_8O2:
+                case SerialSetup._8O2:
                     return "8O2";
-                case SerialSetup.SerialSetup_8E1:
+                case SerialSetup._8E1:
                     return "8E1";
-                case SerialSetup.SerialSetup_8E2:
+                case SerialSetup._8E2:
                     return "8E2";
             }
 
@@ -302,7 +302,7 @@ namespace Registrator.UI
         {
             switch (eventCategory)
             {
-                case EventCategory.User:
+                case EventCategory.UserAction:
                     return "Пользовательские";
                 case EventCategory.System:
                     return "Системные";
@@ -317,11 +317,11 @@ namespace Registrator.UI
         {
             switch (eventType)
             {
-                case EventType.Information:
+                case EventType.Info:
                     return "Информационные";
                 case EventType.Warning:
                     return "Предупредительные";
-                case EventType.Error:
+                case EventType.Alarm:
                     return "Аварийные";
                 default:
                     return eventType.ToString();

@@ -9,9 +9,6 @@ using Android.Widget;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using Registrator.Droid.Customs;
-using Registrator.UI.Dialogs;
-using Registrator.UI.Dialogs.Args;
-using Registrator.UI.Dialogs.Base;
 using Registrator.UI.ViewModels;
 using System;
 using Xamarin.Essentials;
@@ -84,6 +81,12 @@ namespace Registrator.Droid.Activities
         {
             // A full battery is drawn like a charging one.
             _battery.BatteryInfoChanged(e.State == BatteryState.Full || e.State == BatteryState.Charging, e.ChargeLevel);
+
+            // On battery the view model starts the shutdown countdown; mains power back stops it.
+            if (e.PowerSource == BatteryPowerSource.Battery)
+                ViewModel.TurnOffPower();
+            else
+                ViewModel.TurnOnPower();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

@@ -40,7 +40,7 @@ namespace Registrator.Droid.Adapters
             return _channels;
         }
 
-        public class ViewHolder : RecyclerView.ViewHolder
+        internal class ViewHolder : RecyclerView.ViewHolder
         {
             public ChannelConstraintLayout ChannelLayout;
             public TextView Name;

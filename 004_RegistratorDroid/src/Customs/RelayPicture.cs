@@ -10,7 +10,7 @@ using Registrator.UI.Models;
 namespace Registrator.Droid.Customs
 {
     /// <summary>
-    /// Draws a relay box: hidden when Normal, filled with the alarm colour when Alarm, and crossed
+    /// Draws a relay box: hidden when Nope, filled with the alarm colour when On, and crossed
     /// out when Error.
     /// </summary>
     [Register("custom.views.RelayPicture")]
@@ -62,7 +62,7 @@ namespace Registrator.Droid.Customs
         
         private Paint ConfigurePaint(Paint paint)
         {
-            if (_state == ChannelRelayModel.UiRelayState.Alarm)
+            if (_state == ChannelRelayModel.UiRelayState.On)
             {
                 paint.Color = new Color(ContextCompat.GetColor(Context, Resource.Color.RelayAlarm));
             }
@@ -96,10 +96,10 @@ namespace Registrator.Droid.Customs
         protected override void OnDraw(Canvas canvas)
         {
             base.OnDraw(canvas);
-            if (_state == ChannelRelayModel.UiRelayState.Normal)
+            if (_state == ChannelRelayModel.UiRelayState.Nope)
             {
                 // Visibility is toggled from inside the draw pass. Invisible views are not drawn,
-                // so going from Normal back to visible relies on the State setter requesting a
+                // so going from Nope back to visible relies on the State setter requesting a
                 // layout and redraw.
                 Visibility = ViewStates.Invisible;
                 return;

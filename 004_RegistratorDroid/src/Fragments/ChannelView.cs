@@ -6,6 +6,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using OxyPlot;
@@ -133,7 +134,7 @@ namespace Registrator.Droid.Fragments
 		{
 			if (enableTracker)
 			{
-				_tracker.ShowTracker(_trackerHitResult, Converters.ChannelConverter(MeasureType.UNITS, ViewModel.Model.MeasureType));
+				_tracker.ShowTracker(_trackerHitResult, Converters.ChannelConverter(Channel.Register.Precision, ViewModel.Model.MeasureType));
 				enableTracker = false;
 				return;
 			}

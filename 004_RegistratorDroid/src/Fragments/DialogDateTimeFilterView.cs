@@ -11,6 +11,7 @@ using MvvmCross.Commands;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using Registrator.UI.Commands;
+using Registrator.UI.Models;
 using Registrator.UI.ViewModels;
 
 namespace Registrator.Droid.Fragments
@@ -150,11 +151,11 @@ namespace Registrator.Droid.Fragments
 
         private void StartDateSelect(object sender, DatePickerDialog.DateSetEventArgs e)
         {
-            // Picking a date resets the start to midnight; in TimeDate mode a time picker follows
+            // Picking a date resets the start to midnight; in DateTime mode a time picker follows
             // to set hour and minute.
             ViewModel.StartDate = new DateTime(e.Year, e.Month + 1, e.DayOfMonth, 0, 0, 0);
 
-            if (ViewModel.DateTimeType == DateTimeFilterType.TimeDate)
+            if (ViewModel.DateTimeType == DateTimeFilterType.DateTime)
             {
                 TimePickerDialog timePickerDialog = new TimePickerDialog(Context, StartTimeSelect, 0, 0, true);
 
@@ -168,7 +169,7 @@ namespace Registrator.Droid.Fragments
             // March 23:59:59.
             ViewModel.FinishDate = new DateTime(e.Year, e.Month + 1, e.DayOfMonth).AddDays(1).AddSeconds(-1);
 
-            if (ViewModel.DateTimeType == DateTimeFilterType.TimeDate)
+            if (ViewModel.DateTimeType == DateTimeFilterType.DateTime)
             {
                 TimePickerDialog timePickerDialog = new TimePickerDialog(Context, FinishTimeSelect, 0, 0, true);
 

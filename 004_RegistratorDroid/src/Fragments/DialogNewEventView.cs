@@ -72,12 +72,12 @@ namespace Registrator.Droid.Fragments
 
                     _recyclerView.ScrollToPosition(0);
                     break;
-                case NewAlarmInteraction.NewAlarmType.Range:
+                case NewAlarmInteraction.NewAlarmType.Multi:
                     // Range inserts use a full data-set refresh instead of a range notice.
                     _adapter.Items.InsertRange(0, e.Value.List);
                     _adapter.NotifyDataSetChanged();
                     break;
-                case NewAlarmInteraction.NewAlarmType.Remove:
+                case NewAlarmInteraction.NewAlarmType.Delete:
                     // Removes the trailing DeleteItems entries. With 30 items and DeleteItems 5,
                     // entries 25 to 29 go.
                     _adapter.Items.RemoveRange(_adapter.ItemCount - e.Value.DeleteItems, e.Value.DeleteItems);
@@ -85,7 +85,7 @@ namespace Registrator.Droid.Fragments
                     // reports positions 20 to 24.
                     _adapter.NotifyItemRangeRemoved(_adapter.ItemCount - e.Value.DeleteItems, e.Value.DeleteItems);
                     break;
-                case NewAlarmInteraction.NewAlarmType.New:
+                case NewAlarmInteraction.NewAlarmType.Notification:
                     // A new alarm only bumps the unread badge while the list is scrolled away from
                     // the top.
                     if (ViewModel.ScrollPosition != 0)
@@ -96,8 +96,8 @@ namespace Registrator.Droid.Fragments
                         _imageUpCount.Visibility = ViewStates.Visible;
                     }
                     break;
-                case NewAlarmInteraction.NewAlarmType.UpdateEnable:
-                case NewAlarmInteraction.NewAlarmType.UpdateDisable:
+                case NewAlarmInteraction.NewAlarmType.Active:
+                case NewAlarmInteraction.NewAlarmType.DeActive:
                     // The match uses Compare on the incoming item, and only the first match is
                     // updated.
                     var item = _adapter.Items.FirstOrDefault(x => x.Compare(e.Value.Singe));
@@ -106,10 +106,10 @@ namespace Registrator.Droid.Fragments
                     {
                         switch (e.Value.Type)
                         {
-                            case NewAlarmInteraction.NewAlarmType.UpdateEnable:
+                            case NewAlarmInteraction.NewAlarmType.Active:
                                 item.IsActive = true;
                                 break;
-                            case NewAlarmInteraction.NewAlarmType.UpdateDisable:
+                            case NewAlarmInteraction.NewAlarmType.DeActive:
                                 item.IsActive = false;
                                 break;
                         }

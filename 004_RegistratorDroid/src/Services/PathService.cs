@@ -6,14 +6,16 @@ namespace Registrator.Droid.Services
     public class PathService : IPathService
     {
         /// <summary>
-        /// All paths are fixed under the same storage root; the store, update, templates and info
+        /// All paths are under the app's files folder; the store, update, templates and info
         /// folders sit inside MainPath.
         /// </summary>
-        public static string MainPath { get; } = "/storage/sdcard0" + "/jalmenex";
-        public static string AppPath { get; } = "/storage/sdcard0" + "/jalmenex/store";
-        public static string UpdatePath { get; } = "/storage/sdcard0" + "/jalmenex/update";
-        public static string TemplatesPath { get; } = "/storage/sdcard0" + "/jalmenex/store/templates";
-        public static string InfoPath { get; } = "/storage/sdcard0" + "/jalmenex/info";
+        public static string MainPath => Root + "/jalmenex";
+        public static string AppPath => Root + "/jalmenex/store";
+        public static string UpdatePath => Root + "/jalmenex/update";
+        public static string TemplatesPath => Root + "/jalmenex/store/templates";
+        public static string InfoPath => Root + "/jalmenex/info";
+
+        private static string Root => Android.App.Application.Context.FilesDir.AbsolutePath;
 
         public string ActualVersionFileName { get; } = "actual_version.json";
         public string UpdateInfoFileName { get; } = "update_info.json";

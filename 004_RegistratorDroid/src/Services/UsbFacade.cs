@@ -12,9 +12,13 @@ using Registrator.Export.Manager;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using MvvmCross;
+using Registrator.DAL.Models;
 using UsbFlash.Android;
 using UsbFlash.Android.Data;
+using ChannelData = Registrator.Core.ChannelData;
 
 namespace Registrator.Droid.Services
 {
@@ -34,6 +38,39 @@ namespace Registrator.Droid.Services
         public event EventHandler<UsbChangedEventArgs> Changed;
         public event EventHandler<AttachUsbError> AttachError;
         public event EventHandler<Result<bool, SyncError>> OnSyncResult;
+        public event EventHandler<Result<bool, SyncError>> OnSyncResultByTimer;
+
+        public bool IsSyncActive => _usbDevController.IsSyncActive;
+
+        public bool IsUsbAvailable => _usbDevController.ActiveUsbMassStorageDeviceData != null;
+
+        public string UsbPath => _usbDevController.ActiveUsbMassStorageDeviceData?.Path;
+
+        public void StartSync() => _usbDevController.StartSync();
+
+        public void StopSync() => _usbDevController.StopSync();
+
+        /// <summary>
+        /// The channel groups of the group manager are handed to the controller, which exports each
+        /// group's channels with the data.
+        /// </summary>
+        public void StartGroupChannel() => _usbDevController.StartGroupChannel(new ChannelGroups(
+            Mvx.IoCProvider.Resolve<IGroupManager>().GetAll().Select(x => new ChannelGroup(x.Id, x.Name, x.ChannelNumbers.ToArray())).ToArray()));
+
+        public void StopGroupChannel() => _usbDevController.StopGroupChannel();
+
+        /// <summary>
+        /// Groups were added, edited or deleted: the controller gets them again if it exports them.
+        /// </summary>
+        public void ChangeGroupChannel()
+        {
+            if (_usbDevController.ChannelGroups != null)
+                StartGroupChannel();
+        }
+
+        public int GetGroupChannelCount() => _usbDevController.ChannelGroups?.Groups.Sum(x => x.ChannelNumbers.Length) ?? 0;
+
+        public Result<IEnumerable<IDayInfo>, DALError> DataFromUsb() => _usbDevController.GetDataFromUsb();
 
         public Task<DALResult> WaitSync() => _usbDevController.WaitSync();
 
@@ -69,13 +106,14 @@ namespace Registrator.Droid.Services
         }
 
         [Obsolete("Will be changed")]
-        public async Task<Result<List<ChannelData>, DAL.DALError>> ImportDataFromFile(IProgress<int> progress, DateTime date, int precision, int channelNumber)
+        public async Task<Result<List<ChannelData>, DAL.DALError>> ImportDataFromFile(IProgress<int> progress, DateTime date, int precision, int channelNumber, CancellationToken token)
         {
             List<ChannelData> list = new List<ChannelData>();
             Result<IImportDataEx, DALError> res
                 = await _usbDevController.GetDataFromFile(progress,
                                                           date,
-                                                          new ImportDataConf(FileType.CSV));
+                                                          token,
+                                                          new ImportDataConf(FileType.csv));
 
             if (res.IsError)
                 return new Result<List<ChannelData>, DAL.DALError>(res.ErrorCode, res.Message);
@@ -89,14 +127,22 @@ namespace Registrator.Droid.Services
             return new Result<List<ChannelData>, DAL.DALError>(list);
         }
 
-        public async Task<Result<Dictionary<byte, HistoryData>, DAL.DALError>> ImportDataFromFile(IProgress<int> progress, DateTime date)
+        public async Task<Result<Dictionary<byte, HistoryData>, DAL.DALError>> ImportDataFromFile(IProgress<int> progress, DateTime date, CancellationToken token)
+            => ToHistoryData(await _usbDevController.GetDataFromFile(progress,
+                                                          date,
+                                                          token,
+                                                          new ImportDataConf(FileType.csv)));
+
+        public async Task<Result<Dictionary<byte, HistoryData>, DAL.DALError>> ImportDataFromFile(IProgress<int> progress, DateTime date, int precision, int[] channelNumbers, CancellationToken token)
+            => ToHistoryData(await _usbDevController.GetDataFromFile(progress,
+                                                          date,
+                                                          channelNumbers,
+                                                          token,
+                                                          new ImportDataConf(FileType.csv)));
+
+        private static Result<Dictionary<byte, HistoryData>, DAL.DALError> ToHistoryData(Result<IImportDataEx, DALError> res)
         {
             Dictionary<byte, HistoryData> dict = new Dictionary<byte, HistoryData>();
-
-            Result<IImportDataEx, DALError> res
-                = await _usbDevController.GetDataFromFile(progress,
-                                                          date,
-                                                          new ImportDataConf(FileType.CSV));
 
             if (res.IsError)
                 return new Result<Dictionary<byte, HistoryData>, DAL.DALError>(res.ErrorCode, res.Message);
@@ -128,14 +174,15 @@ namespace Registrator.Droid.Services
         }
 
         /// <summary>
-        /// Uses the same CSV import with ImportType.Event. Records are mapped in file order.
+        /// Uses the same CSV import with ImportType.@event. Records are mapped in file order.
         /// </summary>
-        public async Task<Result<IList<EventModel>, DAL.DALError>> ImportEventsDataFromFile(IProgress<int> progress, DateTime date)
+        public async Task<Result<IList<EventModel>, DAL.DALError>> ImportEventsDataFromFile(IProgress<int> progress, DateTime date, CancellationToken token)
         {
             Result<IImportDataEx, DALError> res
                 = await _usbDevController.GetDataFromFile(progress,
                                                           date,
-                                                          new ImportDataConf(FileType.CSV, DEFAULT_PASSWORD, ImportType.Event));
+                                                          token,
+                                                          new ImportDataConf(FileType.csv, DEFAULT_PASSWORD, ImportType.@event));
 
             if (res.IsError)
                 return new Result<IList<EventModel>, DAL.DALError>(res.ErrorCode, res.Message);
@@ -189,6 +236,11 @@ namespace Registrator.Droid.Services
             return Task.Run(() => _usbDevController.Extract(uuid, 5000, forceSync));
         }
 
+        public Task<Result<bool>> SaveRemove(string uuid, DateTime beginTime, DateTime endTime)
+        {
+            return Task.Run(() => _usbDevController.Extract(uuid, beginTime, endTime, 5000));
+        }
+
         /// <summary>
         /// SetPath runs synchronously, so the returned task is already complete.
         /// </summary>
@@ -230,16 +282,16 @@ namespace Registrator.Droid.Services
 
         public void OnDeviceAttachError(Jalmenex.Base.Error error)
         {
-            // Every attach error code other than 102 maps to the generic AttachError.
-            AttachUsbError err = AttachUsbError.AttachError;
+            // Every attach error code other than 102 maps to the generic Undefined.
+            AttachUsbError err = AttachUsbError.Undefined;
             if (error.Code == 102)//возможно, повреждена файловая система
-                err = AttachUsbError.FileSystemError;
+                err = AttachUsbError.FormatNotsupported;
             AttachError?.Invoke(this, err);
         }
 
         public void OnInitError(Jalmenex.Base.Error error)
         {
-            AttachError?.Invoke(this, AttachUsbError.AttachError);
+            AttachError?.Invoke(this, AttachUsbError.Undefined);
         }
 
         public void OnDeviceDeattachError(Jalmenex.Base.Error error)
@@ -259,6 +311,7 @@ namespace Registrator.Droid.Services
         public void OnResultByTimer(DALResult result)
         {
             // выполняется синхронизация данных по таймеру (каждые X минут). Result - результат этой операции
+            OnSyncResultByTimer?.Invoke(this, new Result<bool, SyncError>(result.IsError, ConvertToSyncError(result.ErrorCode), result.Message, !result.IsError));
         }
 
         public void OnStartByTimer()
@@ -281,16 +334,24 @@ namespace Registrator.Droid.Services
 
         private SyncError ConvertToSyncError(DALError error)
         {
-            // A full drive and no access to the import folder both surface as NoFreeSpace. Any
-            // other code becomes SyncError.
+            // A missing drive surfaces as NoSyncTarget. Any other code becomes InternalError.
             switch (error)
             {
-                case DALError.NoFreeSpace:
-                case DALError.NoAccessToImportFolder:
-                    return SyncError.NoFreeSpace;
+                case DALError.PathDefineError:
+                    return SyncError.NoSyncTarget;
                 default:
-                    return SyncError.SyncError;
+                    return SyncError.InternalError;
             }
+        }
+
+        private class ChannelGroups : IChannelGroups
+        {
+            public ChannelGroups(IChannelGroup[] groups)
+            {
+                Groups = groups;
+            }
+
+            public IChannelGroup[] Groups { get; }
         }
     }
 }

@@ -3,12 +3,14 @@ using Android.Hardware.Usb;
 using Hoho.Android.UsbSerial.Driver;
 using Hoho.Android.UsbSerial.Extensions;
 using Modbus.IO;
+using Registrator.Core.Models.Managment;
 using Registrator.Core.Usb;
 using SerialTester;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using UsbDevice = Android.Hardware.Usb.UsbDevice;
 
 namespace Registrator.Droid.Services
 {
@@ -39,11 +41,11 @@ namespace Registrator.Droid.Services
             Devices[e.DeviceId] = e;
         }
 
-        public async Task<IStreamResource> CreatePortStream(int id, int baudRate)
+        public async Task<IStreamResource> CreatePortStream(int id, int baudRate, SerialSetup serialSetup)
         {
             // The driver is resolved from a fresh device list, not from Devices.
             var list = await _manager.GetConnectedDevices();
-            var resource = new UsbSerialWrapper(CreateManager(GetPort(list,id), baudRate));
+            var resource = new UsbSerialWrapper(CreateManager(GetPort(list,id), baudRate, serialSetup));
             resource.Open(_manager.UsbManager);
             // The 500 ms timeouts are set after Open.
             resource.ReadTimeout = 500;
@@ -52,15 +54,16 @@ namespace Registrator.Droid.Services
         }
 
         /// <summary>
-        /// Fixed 8N1 framing; only the baud rate comes from the caller.
+        /// Eight data bits; parity and stop bits come from the module's serial setup (8N1, 8O2 ...).
         /// </summary>
-        private SerialInputOutputManager CreateManager(UsbSerialPort port, int baud)
+        private SerialInputOutputManager CreateManager(UsbSerialPort port, int baud, SerialSetup serialSetup)
         {
             var proto = new SerialInputOutputManager(port);
             proto.BaudRate = baud;
             proto.DataBits = 8;
-            proto.StopBits = StopBits.One;
-            proto.Parity = Parity.None;
+            proto.StopBits = serialSetup == SerialSetup._8N2 || serialSetup == SerialSetup._8O2 || serialSetup == SerialSetup._8E2 ? StopBits.Two : StopBits.One;
+            proto.Parity = serialSetup == SerialSetup._8O1 || serialSetup == SerialSetup._8O2 ? Parity.Odd
+                : serialSetup == SerialSetup._8E1 || serialSetup == SerialSetup._8E2 ? Parity.Even : Parity.None;
 
             return proto;
         }

@@ -3,7 +3,6 @@ using Android.Views;
 using Registrator.UI.ViewModels;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Droid.Support.V4;
-using Registrator.Droid.Views.Graphs;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Droid.Support.V7.RecyclerView;
 using Android.Support.V7.Widget;

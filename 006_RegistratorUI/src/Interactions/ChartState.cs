@@ -8,7 +8,12 @@ namespace Registrator.UI.Interactions
         Create,
         Live,
         Archive,
-        Crop
+        Crop,
+
+        // The same four states under the names the chart interactions and views use.
+        Actual = Create, Filter = Crop,
+        NEW = Create, LIVE = Live, ARCHIVE = Archive, CROP = Crop,
+        CreateChart = Create, UpdateChart = Live, ArchiveChart = Archive, CropChart = Crop
     }
 
 }

@@ -416,10 +416,10 @@ namespace Registrator.UI.Models
         {
             switch (error)
             {
-                case Registrator.Core.Communication.CommunicationErrors.WithOutError:
+                case Registrator.Core.Communication.CommunicationErrors.None:
                     return existData ? coreValue : "----";
                 case Registrator.Core.Communication.CommunicationErrors.SetsControllerIsUndefined:
-                case Registrator.Core.Communication.CommunicationErrors.ExceptionConnect:
+                case Registrator.Core.Communication.CommunicationErrors.ConnectionError:
                 case Registrator.Core.Communication.CommunicationErrors.InitTimeout:
                     return "----";
                 default:
@@ -432,7 +432,7 @@ namespace Registrator.UI.Models
         /// </summary>
         private static bool ErrorConvert(CommunicationErrors error)
         {
-            return error != Registrator.Core.Communication.CommunicationErrors.WithOutError;
+            return error != Registrator.Core.Communication.CommunicationErrors.None;
         }
     }
 }

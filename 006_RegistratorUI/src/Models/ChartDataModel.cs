@@ -19,7 +19,7 @@ namespace Registrator.UI.Models
         /// One less than the configured day count; live points older than Today minus DAYS are
         /// dropped by CutActualData.
         /// </summary>
-        public static readonly int DAYS = Manager.DataTimeConf.DAYS - 1;
+        public static readonly int DAYS = DAL.Db.Manager.DataTimeConf.DAYS - 1;
         
         private State                                             _state;
 

@@ -25,7 +25,7 @@ namespace Registrator.UI.Models
         public DialogDateTimeFilterModel(DateTime startDateTime,
             DateTime finishDateTime,
             DateTimeFilterType filterType,
-            IDialogClose dialogClose)
+            IDialogClose dialogClose = null)
         {
             DialogClose = dialogClose;
             StartDateTime = startDateTime;

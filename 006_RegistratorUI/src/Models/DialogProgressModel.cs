@@ -4,7 +4,7 @@ namespace Registrator.UI.Models
     {
         public enum DialogCloseEnum
         {
-            Finish,
+            FinishWork,
             Force
         }
 
@@ -37,6 +37,14 @@ namespace Registrator.UI.Models
         public void Close()
         {
             ForceCloseDialog?.Invoke(DialogCloseEnum.Force);
+        }
+
+        /// <summary>
+        /// Signals FinishWork: the dialog stays open with the finish title and no cancel.
+        /// </summary>
+        public void Finish()
+        {
+            ForceCloseDialog?.Invoke(DialogCloseEnum.FinishWork);
         }
     }
 }

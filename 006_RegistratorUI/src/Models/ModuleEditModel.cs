@@ -30,7 +30,7 @@ namespace Registrator.UI.Models
             _isRestore = true;
         }
 
-        public ModuleEditModel(BackModuleNavigation backNavigationParam, int deviceId)
+        public ModuleEditModel(BackModuleNavigation backNavigationParam, int deviceId = -1)
         {
             BackNavigation = backNavigationParam;
             DeviceId = deviceId;

@@ -4,7 +4,6 @@ using MvvmCross.ViewModels;
 using Registrator.Core.Common;
 using Registrator.Core.Communication;
 using Registrator.DAL.Importer;
-using Registrator.Templates.Models;
 using Registrator.UI.ViewModels;
 
 namespace Registrator.UI.Models
@@ -166,14 +165,14 @@ namespace Registrator.UI.Models
             Precision = parameter.Precision.ToString();
             RecyclerItem = recyclerItem;
             var name = new System.Collections.Generic.Dictionary<string, string> {
-                { Configurations.Cultures[0].Name, Name }
+                { "ru-RU", Name }
             };
             _modbus = new ModbusParameter(Code,
                 parameter.RegisterAddress,
                 name,
                 DataTypeConvertor.Convert(DataType),
                 (ModbusReadFunction)parameter.ReadFunction,
-                ModbusWriteFunction.NotUsing,
+                ModbusWriteFunction.None,
                 parameter.LowRegisterFirst ? Endianness.BigEndian : Endianness.LittleEndian,
                 parameter.LowByteFirst ? Endianness.BigEndian : Endianness.LittleEndian,
                 parameter.BitmaskEnable,
@@ -189,7 +188,7 @@ namespace Registrator.UI.Models
             Code = code;
             Number = counter;
             // Throws if the name dictionary has no entry for the first configured culture.
-            Name = parameter.Name[Configurations.Cultures[0].Name];
+            Name = parameter.Name["ru-RU"];
             ReadFunction = parameter.ReadFunction.ToString("D");
             Address = parameter.Address.ToString();
             DataType = parameter.DataType.ToString("G");
@@ -208,7 +207,7 @@ namespace Registrator.UI.Models
         {
             Code = code;
             Number = counter;
-            Name = parameter.Name[Configurations.Cultures[0].Name];
+            Name = parameter.Name["ru-RU"];
             ReadFunction = parameter.ReadFunction.ToString("D");
             Address = parameter.Address.ToString();
             DataType = parameter.DataType.ToString("G");

@@ -34,17 +34,17 @@ namespace Registrator.UI.Models
             {
                 switch (item)
                 {
-                    case Permission.EditChannels:
+                    case Permission.ChannelManagment:
                         IsEditChannels = true;
                         break;
-                    case Permission.EditModules:
+                    case Permission.DeviceManagment:
                         IsEditModules = true;
                         break;
                     // EditRegistrator maps to IsEditDevice.
-                    case Permission.EditRegistrator:
+                    case Permission.RegistratorManagment:
                         IsEditDevice = true;
                         break;
-                    case Permission.EditUsers:
+                    case Permission.UserManagment:
                         IsEditUsers = true;
                         break;
                 }

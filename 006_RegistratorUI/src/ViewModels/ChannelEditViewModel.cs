@@ -296,7 +296,7 @@ namespace Registrator.UI.ViewModels
             Model = new ChannelEditModel(_managment.InitAddChannel());
 
             var emptyNumbers = _managment.GetEmptyNumbers();
-            var devices = _managment.GetDevices(DeviceFilter.Module);
+            var devices = _managment.GetDevices(DeviceFilter.Input);
 
             if (!emptyNumbers.IsError)
             {
@@ -342,7 +342,7 @@ namespace Registrator.UI.ViewModels
             Model.SelectedChannelNumber = number;
 
             var emptyNumbers = _managment.GetEmptyNumbers();
-            var devices = _managment.GetDevices(DeviceFilter.Module);
+            var devices = _managment.GetDevices(DeviceFilter.Input);
 
             if (!emptyNumbers.IsError)
             {
@@ -431,7 +431,7 @@ namespace Registrator.UI.ViewModels
             Model.MeasureType = _channel.MeasureType;
 
             var emptyNumbers = _managment.GetEmptyNumbers();
-            var devices = _managment.GetDevices(DeviceFilter.Module);
+            var devices = _managment.GetDevices(DeviceFilter.Input);
 
             if (!emptyNumbers.IsError)
             {

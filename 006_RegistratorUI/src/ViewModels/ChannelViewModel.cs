@@ -6,7 +6,6 @@ using Registrator.Core.Models;
 using Registrator.Core.Models.Managment;
 using Registrator.DAL;
 using Registrator.UI.Commands;
-using Registrator.UI.Localization;
 using Registrator.UI.Models;
 using System;
 using System.Collections.Generic;
@@ -276,10 +275,10 @@ namespace Registrator.UI.ViewModels
                 // while live data keeps arriving.
                 var res = await _managment.CalculateMinMax(ChartData.GetChannelForCalc().ToList(), _channel.Register.Precision);
 
-                AverageDay.Value = res.AverageDay;
-                AverageHour.Value = res.AverageHour;
-                MaxValue.Value = res.Max;
-                MinValue.Value = res.Min;
+                AverageDay.Value = res.Item3;
+                AverageHour.Value = res.Item4;
+                MaxValue.Value = res.Item1;
+                MinValue.Value = res.Item2;
             }
         }
 

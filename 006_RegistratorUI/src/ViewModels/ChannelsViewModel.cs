@@ -242,7 +242,7 @@ namespace Registrator.UI.ViewModels
 
         private bool CheckForCanCreateChannel()
         {
-            var managers = _managment.GetDevices(DeviceFilter.InputDevices);
+            var managers = _managment.GetDevices(DeviceFilter.Input);
             if (managers.IsError)
             {
                 _navigationService.Navigate<MessageDialogViewModel, MessageDialogModel>(

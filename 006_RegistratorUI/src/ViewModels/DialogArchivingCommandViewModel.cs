@@ -1,7 +1,6 @@
 using MvvmCross.ViewModels;
 using Registrator.UI.Commands;
 using Registrator.Core.Usb;
-using Registrator.UI.Localization;
 using Registrator.UI.Models;
 
 namespace Registrator.UI.ViewModels

@@ -1,6 +1,5 @@
 using MvvmCross.ViewModels;
 using Registrator.UI.Commands;
-using Registrator.UI.Localization;
 using Registrator.UI.Models;
 using System;
 
@@ -122,7 +121,7 @@ namespace Registrator.UI.ViewModels
             // Equal limits count as invalid too: MinY 5 with MaxY 5 shows the error.
             if (MinY >= MaxY)
             {
-                ShowError(AppResources.WRONG_VALUE_RANGE);
+                ShowError("Неверный диапазон значений");
                 return;
             }
 

@@ -84,7 +84,7 @@ namespace Registrator.UI.ViewModels
                 // otherwise the overload without a period is used.
                 var extractResult = _model.PeriodEnable
                     ? await _usbFacade.SaveRemove(result.Data.Uuid, _model.BeginDate, _model.EndDate)
-                    : await _usbFacade.SaveRemove(result.Data.Uuid);
+                    : await _usbFacade.SaveRemove(result.Data.Uuid, false);
                 if (extractResult.IsError)
                 {
                     ResultMessage =

@@ -5,7 +5,6 @@ using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Jalmenex.Base;
 using Registrator.Core;
-using Registrator.Core.Exceptions;
 using Registrator.Core.Manager;
 using Registrator.UI.Commands;
 using Registrator.UI.Models;
@@ -215,7 +214,7 @@ namespace Registrator.UI.ViewModels
                         DownloadProgress = $"Загрузка обновления: {progress}%";
                     }),
                     _tokenSource.Token,
-                    onIterate: (index, count) =>
+                    send: (index, count) =>
                     {
                         AttemptIndex = index;
                         CurrentProgressAndAttempt = $"Попытка № {AttemptIndex} из {attepmsCount}";

@@ -30,14 +30,14 @@ namespace Registrator.UI.ViewModels
         {
             // The screen type is set before navigating, so the channels screen already sees the
             // new type when it is created.
-            _groupManager.ActualScreenType = ScreenType.Status;
+            _groupManager.ActualScreenType = ScreenType.Cells;
             _ = _navigationService.Close(this);
             _ = _navigationService.Navigate<ChannelsViewModel>();
         }
 
         public void SelectChartCommand()
         {
-            _groupManager.ActualScreenType = ScreenType.Trend;
+            _groupManager.ActualScreenType = ScreenType.Charts;
             _ = _navigationService.Close(this);
             _ = _navigationService.Navigate<TrendChannelsViewModel>();
         }

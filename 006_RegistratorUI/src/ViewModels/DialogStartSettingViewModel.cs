@@ -60,7 +60,7 @@ namespace Registrator.UI.ViewModels
                         {
                             // The progress dialog cannot be interrupted, so the user cannot leave
                             // while ResetToDefault runs.
-                            var progress = new DialogProgressModel(isUpdateInterraptable: false, head: "Синхронизация", text: "");
+                            var progress = new DialogProgressModel(isCancelable: false, progressTitle: "Синхронизация", finishTitle: "");
                             await _navigationService.Navigate<DialogProgressViewModel, DialogProgressModel>(progress);
                             var success = await Mvx.IoCProvider.Resolve<IRegistratorManager>().ResetToDefault();
                             // Closing the dialogs and navigating must happen on the UI thread; the

@@ -321,7 +321,7 @@ namespace Registrator.UI.ViewModels
         /// </summary>
         private async void _usbFacade_AttachError(object sender, AttachUsbError e)
         {
-            if (e == AttachUsbError.BadFormat)
+            if (e == AttachUsbError.FormatNotsupported)
             {
                 if (!isUsbMessageOpened)
                 {

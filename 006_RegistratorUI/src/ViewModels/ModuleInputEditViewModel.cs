@@ -13,7 +13,6 @@ using Registrator.Core.Communication;
 using Registrator.Core.Models.Managment;
 using Registrator.Core.Models.TemplateModels;
 using Registrator.Core.Models;
-using Registrator.Core.Settings.Entities;
 using Registrator.Core.Settings;
 using Registrator.Core;
 using Registrator.Core.Templates;
@@ -196,7 +195,7 @@ namespace Registrator.UI.ViewModels
         /// </summary>
         private void InitNewModule()
         {
-            var newDevicesTemplate = _managmentTemplate.GetTemplates(DeviceFilter.SupportDevice).ToList();
+            var newDevicesTemplate = _managmentTemplate.GetTemplates(DeviceFilter.Input).ToList();
             TemplateItems.AddRange(newDevicesTemplate);
             TemplateItems.SelectedItem = TemplateItems.Items.FirstOrDefault();
             // The temporary copy is the one that receives the parameters. The template chosen from
@@ -221,7 +220,7 @@ namespace Registrator.UI.ViewModels
             _extendedSetting.SelectedDataRate = new SpinnerDataRate(data.SerialSpeed);
             _extendedSetting.Port.Value = data.TcpPort;
             TemplateItems.Clear();
-            foreach (var item in _managmentTemplate.GetTemplates(DeviceFilter.SupportDevice))
+            foreach (var item in _managmentTemplate.GetTemplates(DeviceFilter.Input))
             {
                 TemplateItems.Add(item);
             }
@@ -377,7 +376,7 @@ namespace Registrator.UI.ViewModels
             // These defaults apply only when nothing was set before: 8N1 framing and 1200 baud.
             if (_extendedSetting.SelectedSerialSetup == null)
             {
-                _extendedSetting.SelectedSerialSetup = new SpinnerSerialSetup(SerialSetup.N8_1);
+                _extendedSetting.SelectedSerialSetup = new SpinnerSerialSetup(SerialSetup._8N1);
             }
 
             if (_extendedSetting.SelectedDataRate == null)
@@ -427,7 +426,7 @@ namespace Registrator.UI.ViewModels
             {
                 switch ((DALError) data.ErrorCode)
                 {
-                    case DALError.DuplicateAddress:
+                    case DALError.DuplicateId:
                         await _navigationService.Navigate<MessageDialogViewModel, MessageDialogModel>(
                             new MessageDialogModel("Дубликат адреса параметра на " + data.Message + " ряду"));
                         break;
@@ -435,7 +434,7 @@ namespace Registrator.UI.ViewModels
                         await _navigationService.Navigate<MessageDialogViewModel, MessageDialogModel>(
                             new MessageDialogModel("Дубликат имени параметра на " + data.Message + " ряду"));
                         break;
-                    case DALError.InvalidParamName:
+                    case DALError.InvalidFormat:
                         await _navigationService.Navigate<MessageDialogViewModel, MessageDialogModel>(
                             new MessageDialogModel("Некорректный формат данных параметра на " + data.Message +
                                                    " ряду"));
@@ -444,7 +443,7 @@ namespace Registrator.UI.ViewModels
                         await _navigationService.Navigate<MessageDialogViewModel, MessageDialogModel>(
                             new MessageDialogModel("Некорректная функция параметра на " + data.Message + " ряду"));
                         break;
-                    case DALError.InvalidData:
+                    case DALError.DataError:
                         var pos = reader.GetPos(data.Error);
                         await _navigationService.Navigate<MessageDialogViewModel, MessageDialogModel>(
                             new MessageDialogModel(String.Format("Некорректные данные в ряду {0} и в колонке {1}",
@@ -626,7 +625,7 @@ namespace Registrator.UI.ViewModels
                             SerialSpeed = (uint)_extendedSetting.SelectedDataRate.DataRateEnum,
                             TcpPort = _extendedSetting.Port.Value,
                         }
-                        , DeviceFilter.SupportDevice);
+                        , DeviceFilter.Input);
                     if (!res.IsError)
                     {
                         // After a successful add, the temporary state is reset, so the template is
@@ -664,7 +663,7 @@ namespace Registrator.UI.ViewModels
                             TcpPort = _extendedSetting.Port.Value,
                     };
 
-                    var result = _managment.EditDevice(editDeviceForm, DeviceFilter.SupportDevice);
+                    var result = _managment.EditDevice(editDeviceForm, DeviceFilter.Input);
                     if (!result.IsError)
                     {
                         _navigationService.BackFromInputModule(_moduleModel.BackNavigation, true);

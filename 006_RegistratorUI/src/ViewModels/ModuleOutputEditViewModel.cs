@@ -156,7 +156,7 @@ namespace Registrator.UI.ViewModels
         /// </summary>
         private void InitNewModule()
         {
-            var templateList = _managmentTemplate.GetTemplates(DeviceFilter.OnlySimpleEn).ToList();
+            var templateList = _managmentTemplate.GetTemplates(DeviceFilter.Output).ToList();
 
             TemplateItems.AddRange(templateList);
             TemplateItems.SelectedItem = TemplateItems.Items.FirstOrDefault();
@@ -187,7 +187,7 @@ namespace Registrator.UI.ViewModels
             // This list uses the OnlySimpleRs filter, while InitNewModule uses OnlySimpleEn.
             // TemplateIndex only points at the same template if both filters return the same
             // order.
-            foreach (var item in _managmentTemplate.GetTemplates(DeviceFilter.OnlySimpleRs))
+            foreach (var item in _managmentTemplate.GetTemplates(DeviceFilter.Output))
             {
                 TemplateItems.Add(item);
             }
@@ -380,7 +380,7 @@ namespace Registrator.UI.ViewModels
             if (_extendedSetting.SelectedSerialSetup == null)
             {
                 _extendedSetting.SelectedSerialSetup =
-                    new SpinnerSerialSetup(SerialSetup.n8n2);
+                    new SpinnerSerialSetup(SerialSetup._8N2);
             }
 
             if (_extendedSetting.SelectedDataRate == null)
@@ -579,7 +579,7 @@ namespace Registrator.UI.ViewModels
                                         SerialSetup = _extendedSetting.SelectedSerialSetup.SerialSetup,
                                         SerialSpeed = (uint)_extendedSetting.SelectedDataRate.DataRateEnum
                                     },
-                                    DeviceFilter.OnlySimpleEn);
+                                    DeviceFilter.Output);
 
                                 if (!result.IsError)
                                 {
@@ -622,7 +622,7 @@ namespace Registrator.UI.ViewModels
                                     SerialSpeed = (uint)_extendedSetting.SelectedDataRate.DataRateEnum
                                 };
 
-                                var result = _managment.EditDevice(form, DeviceFilter.OnlySimpleEn);
+                                var result = _managment.EditDevice(form, DeviceFilter.Output);
 
                                 if (!result.IsError)
                                 {

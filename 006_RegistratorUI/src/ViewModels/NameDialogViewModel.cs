@@ -1,5 +1,4 @@
 using MvvmCross.Commands;
-using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Registrator.UI.Models;

@@ -10,7 +10,6 @@ using Registrator.Core.Communication;
 using Registrator.Core.Templates;
 using Registrator.Core.Users;
 using Registrator.UI.Commands;
-using Registrator.UI.Contracts;
 using Registrator.UI.Models;
 using Registrator.UI.Models.Dialog;
 using Registrator.UI.Models.Spinner;
@@ -316,7 +315,7 @@ namespace Registrator.UI.ViewModels
             // The cast to ushort relies on AddressRegisterRule having held the value in range; a
             // value above 65535 or below zero would wrap silently rather than fail.
             this._model.ModbusParameter.Address = (ushort)this.Address.Value;
-            this._model.ModbusParameter.ReadFunction = this.ModbusItems.SelectedItem.Value;
+            this._model.ModbusParameter.ReadFunction = (ModbusReadFunction)this.ModbusItems.SelectedItem.Value;
             this._model.ModbusParameter.DataType = this.FormatDataItems.SelectedItem.Value;
             this._model.ModbusParameter.Precision = this.Precision.Value;
             this._model.ModbusParameter.Multiplier = this.Multiplier.Value;

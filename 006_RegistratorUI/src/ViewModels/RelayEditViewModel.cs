@@ -215,7 +215,7 @@ namespace Registrator.UI.ViewModels
                 ChannelValue = _channel.Value;
             }
 
-            var devicesResult = _managment.GetDevices(DeviceFilter.Io);
+            var devicesResult = _managment.GetDevices(DeviceFilter.Output);
             if (!devicesResult.IsError)
             {
                 var items = new List<SpinnerDeviceConfig>();

@@ -7,7 +7,6 @@ using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Registrator.Core;
 using Registrator.Core.Models;
-using Registrator.Core.Models.Configuration;
 using Registrator.Core.Models.Managment;
 using Registrator.Core.Templates;
 using Registrator.Core.Users;
@@ -122,7 +121,7 @@ namespace Registrator.UI.ViewModels
 
         string GetValue(RangeSource rangeSource, double staticValue)
         {
-            if (rangeSource == RangeSource.Static)
+            if (rangeSource == RangeSource.StaticValue)
             {
                 // A static threshold is shown as the source label, a space and the stored number,
                 // for example label "Static" and 12.5 give "Static 12.5".
@@ -137,16 +136,16 @@ namespace Registrator.UI.ViewModels
                 if (!channel.IsError)
                     switch (rangeSource)
                     {
-                        case RangeSource.Alarm:
+                        case RangeSource.AlarmMax:
                             // Alarm maps to the maximum alarm limit and Min to the minimum alarm
                             // limit; Warning and Norm map to the warning maximum and minimum in
                             // the same way. No space is added between label and number here.
                             return $"{LocalizeWorker.GetLocale(rangeSource)}{channel.Data.Settings.AlarmMaxValue}";
-                        case RangeSource.Min:
+                        case RangeSource.AlarmMin:
                             return $"{LocalizeWorker.GetLocale(rangeSource)}{channel.Data.Settings.AlarmMinValue}";
-                        case RangeSource.Warning:
+                        case RangeSource.WarningMax:
                             return $"{LocalizeWorker.GetLocale(rangeSource)}{channel.Data.Settings.WarningMaxValue}";
-                        case RangeSource.Norm:
+                        case RangeSource.WarningMin:
                             return $"{LocalizeWorker.GetLocale(rangeSource)}{channel.Data.Settings.WarningMinValue}";
                         default:
                             return "Ошибка";
@@ -164,7 +163,7 @@ namespace Registrator.UI.ViewModels
                                      {
                                          // If the module list cannot be read, nothing happens:
                                          // neither the dialog nor the relay editor opens.
-                                         var devices = _managment.GetDevices(DeviceFilter.Modules);
+                                         var devices = _managment.GetDevices(DeviceFilter.Output);
                                          if (!devices.IsError)
                                          {
                                              var has = false;

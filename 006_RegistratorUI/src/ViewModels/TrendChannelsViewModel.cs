@@ -531,7 +531,7 @@ namespace Registrator.UI.ViewModels
 
         private bool CheckForCanCreateChannel()
         {
-            var devicesResult = _managment.GetDevices(DeviceFilter.NoVirtual);
+            var devicesResult = _managment.GetDevices(DeviceFilter.Input);
             if (devicesResult.IsError)
             {
                 _navigationService.Navigate<MessageDialogViewModel, MessageDialogModel>(new MessageDialogModel(devicesResult.Error.Code));

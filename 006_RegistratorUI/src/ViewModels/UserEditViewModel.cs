@@ -219,8 +219,8 @@ namespace Registrator.UI.ViewModels
             {
                 GetPermissionList(parameter.Permissions);
                 // Permissions of another user can be changed only when the logged-in user holds
-                // Permission.Users.
-                CanEditPermission = _userManager.ActualUser.Permissions.Any(x => x == Permission.Users);
+                // Permission.UserManagment.
+                CanEditPermission = _userManager.ActualUser.Permissions.Any(x => x == Permission.UserManagment);
             }
         }
 
@@ -254,16 +254,16 @@ namespace Registrator.UI.ViewModels
             {
                 switch (p)
                 {
-                    case Permission.AcqChannels:
+                    case Permission.ChannelManagment:
                         ChannelSetting = true;
                         break;
-                    case Permission.AddressModule:
+                    case Permission.DeviceManagment:
                         ModulesSetting = true;
                         break;
-                    case Permission.Device:
+                    case Permission.RegistratorManagment:
                         DeviceSetting = true;
                         break;
-                    case Permission.Users:
+                    case Permission.UserManagment:
                         UsersSetting = true;
                         break;
                 }
@@ -292,13 +292,13 @@ namespace Registrator.UI.ViewModels
         {
             var permissionList = new List<Permission>();
             if (UsersSetting)
-                permissionList.Add(Permission.Users);
+                permissionList.Add(Permission.UserManagment);
             if (ChannelSetting)
-                permissionList.Add(Permission.AcqChannels);
+                permissionList.Add(Permission.ChannelManagment);
             if (ModulesSetting)
-                permissionList.Add(Permission.AddressModule);
+                permissionList.Add(Permission.DeviceManagment);
             if (DeviceSetting)
-                permissionList.Add(Permission.Device);
+                permissionList.Add(Permission.RegistratorManagment);
             return permissionList;
         }
 
@@ -315,19 +315,19 @@ namespace Registrator.UI.ViewModels
             string msg = "";
             switch (error)
             {
-                case UserManagmentError.NoError:
+                case UserManagmentError.None:
                     msg = "Ошибок нет";
                     break;
                 case UserManagmentError.InternalError:
                     msg = "Внутренняя ошибка";
                     break;
-                case UserManagmentError.UserNotFound:
+                case UserManagmentError.NotFound:
                     msg = "Пользователь не найден";
                     break;
-                case UserManagmentError.UserAlreadyExist:
+                case UserManagmentError.ConflictName:
                     msg = "Пользователь с именем уже зарегистрирован";
                     break;
-                case UserManagmentError.NoPermission:
+                case UserManagmentError.NoPermissions:
                     msg = "Недостаточно прав";
                     break;
             }

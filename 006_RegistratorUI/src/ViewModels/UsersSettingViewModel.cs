@@ -52,7 +52,7 @@ namespace Registrator.UI.ViewModels
         {
             var users = _userManager.GetUsers();
             // This is computed before the loop because every row's edit flag depends on it.
-            HavePermissionForEdit = _userManager.ActualUser.Permissions.Any(x => x == Permission.Users);
+            HavePermissionForEdit = _userManager.ActualUser.Permissions.Any(x => x == Permission.UserManagment);
             for (var i = 0; i < users.Count; i++)
             {
                 _coreUsers.Add(users[i]);

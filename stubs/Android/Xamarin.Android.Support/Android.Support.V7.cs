@@ -82,6 +82,9 @@ namespace Android.Support.V7.Widget
         private readonly List<ItemDecoration> itemDecorations = new List<ItemDecoration>();
         private readonly List<OnScrollListener> scrollListeners = new List<OnScrollListener>();
 
+        // No layout pass runs here, so no child has an adapter position.
+        public int GetChildAdapterPosition(View child) => -1;
+
         protected RecyclerView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
@@ -228,6 +231,10 @@ namespace Android.Support.V7.Widget
         public LinearLayoutManager(Context context) : this(context, Vertical, false)
         {
         }
+
+        // No layout pass runs here, so no item is visible.
+        public int FindFirstVisibleItemPosition() => -1;
+        public int FindLastVisibleItemPosition() => -1;
 
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout)
         {

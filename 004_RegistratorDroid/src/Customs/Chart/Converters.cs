@@ -9,7 +9,7 @@ namespace Registrator.Droid.Customs.Chart
 {
     public static class Converters
     {
-        public static Func<TrackerHitResult, string> ChannelConverter(IEnumerable<Channel> channels)
+        public static Func<TrackerHitResult, string> ChannelConverter(this IEnumerable<Channel> channels)
         {
             return new Func<TrackerHitResult, string>(trackerHitResult =>
             {

@@ -1,4 +1,3 @@
-using Registrator.UI.ViewModels.Dialog;
 
 namespace Registrator.UI.Models.Dialog
 {

@@ -1,4 +1,3 @@
-using Registrator.UI.ViewModels.Dialog;
 using System;
 
 namespace Registrator.UI.Models.Dialog

@@ -16,7 +16,7 @@ namespace Registrator.UI.Models.Dialog
 
         public bool IsActive { get; set; }
 
-        public DialogAlarmModel(AlarmModel coreAlarmModel, bool isActive)
+        public DialogAlarmModel(AlarmModel coreAlarmModel, bool isActive = false)
         {
             Id = coreAlarmModel.Id;
             DateTime = coreAlarmModel.DateTime;

@@ -1,6 +1,5 @@
 using Registrator.Core.EventLog;
 using Registrator.UI.ViewModels;
-using Registrator.UI.ViewModels.Dialog;
 using System.Collections.Generic;
 
 namespace Registrator.UI.Models.Dialog

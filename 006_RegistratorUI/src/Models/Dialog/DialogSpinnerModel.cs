@@ -1,6 +1,5 @@
 using MvvmCross.ViewModels;
 using Registrator.UI.ViewModels;
-using Registrator.UI.ViewModels.Dialog;
 using System;
 using System.Collections.Generic;
 

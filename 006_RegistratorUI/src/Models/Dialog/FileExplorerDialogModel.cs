@@ -1,5 +1,4 @@
 using MvvmCross.ViewModels;
-using Registrator.UI.ViewModels.Dialog;
 
 namespace Registrator.UI.Models.Dialog
 {

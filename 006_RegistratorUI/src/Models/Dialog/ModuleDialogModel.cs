@@ -3,7 +3,6 @@ using Registrator.Core.Models;
 using Registrator.UI.Validation.Rules;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Registrator.UI.ViewModels.Dialog;
 
 namespace Registrator.UI.Models.Dialog
 {
@@ -299,7 +298,7 @@ namespace Registrator.UI.Models.Dialog
                 return false;
             // The single & makes both the Address and NetworkAddress checks run, so both fields
             // show errors. After that, && stops at the first failure.
-            return SelectedProtocol.Protocol == Protocol.ModbusTcp
+            return SelectedProtocol.Protocol == Protocol.ModbusTCP
                 ? Address.Validate() & NetworkAddress.Validate() && TimeOut.Validate() && Port.Validate()
                 : Address.Validate() && TimeOut.Validate();
         }
@@ -310,20 +309,20 @@ namespace Registrator.UI.Models.Dialog
         /// </summary>
         public bool ValidateFormFromDialog()
         {
-            return SelectedProtocol.Protocol == Protocol.ModbusTcp
+            return SelectedProtocol.Protocol == Protocol.ModbusTCP
                 ? Address.Validate() & NetworkAddress.Validate() && TimeOut.Validate() && Port.Validate()
                 : Address.Validate() && TimeOut.Validate();
         }
 
         private void ChangeDialog()
         {
-            if (SelectedProtocol.Protocol == Protocol.ModbusRtu)
+            if (SelectedProtocol.Protocol == Protocol.ModbusRTU)
             {
                 RtuDialog = true;
                 TcpDialog = false;
             }
 
-            if (SelectedProtocol.Protocol == Protocol.ModbusTcp)
+            if (SelectedProtocol.Protocol == Protocol.ModbusTCP)
             {
                 RtuDialog = false;
                 TcpDialog = true;

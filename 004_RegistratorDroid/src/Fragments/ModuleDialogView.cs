@@ -1,0 +1,44 @@
+using Android.App;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using MvvmCross.Droid.Support.V4;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using Registrator.UI.ViewModels;
+
+namespace Registrator.Droid.Fragments
+{
+    /// <summary>
+    /// The communication settings of a module: protocol, address, timeout, serial or TCP settings.
+    /// </summary>
+    [MvxDialogFragmentPresentation]
+    [Register(nameof(ModuleDialogView))]
+    class ModuleDialogView : MvxDialogFragment<ModuleDialogViewModel>
+    {
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            base.OnCreateView(inflater, container, savedInstanceState);
+
+            var view = this.BindingInflate(Resource.Layout.dialog_module, null);
+            view.Background = Resources.GetDrawable(Resource.Drawable.round_corner, Application.Context.Theme);
+            this.Dialog.Window.SetBackgroundDrawable(new ColorDrawable(Color.Transparent));
+            // Closed only through its buttons.
+            this.Cancelable = false;
+            this.Dialog.SetCanceledOnTouchOutside(false);
+
+            return view;
+        }
+
+        public override Dialog OnCreateDialog(Bundle savedInstanceState)
+        {
+            var dialog = base.OnCreateDialog(savedInstanceState);
+            // The flags show the dialog over the lock screen and dismiss the keyguard.
+            dialog.Window.AddFlags(WindowManagerFlags.ShowWhenLocked | WindowManagerFlags.DismissKeyguard);
+
+            return dialog;
+        }
+    }
+}
