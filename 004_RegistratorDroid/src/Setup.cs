@@ -387,6 +387,9 @@ namespace Registrator.Droid
 			// registered.
 			updateManager.SetTimerInterval(TimeSpan.FromHours(1));
 			updateManager.StartTimer();
+
+			// The Modbus polling runs from the start; the screens only stop and restart it.
+			_managmentFacade.StartUpdate(settingsFacade);
 		}
 
 		protected override void InitializeLastChance()

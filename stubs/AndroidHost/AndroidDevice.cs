@@ -102,26 +102,38 @@ namespace AndroidHost
 
             if (usbUuid != null)
             {
-                device.stickFolder = Path.Combine(MediaPath, usbUuid);
-                Directory.CreateDirectory(device.stickFolder);
-                device.stick = new UsbDevice("/dev/bus/usb/001/003", 0x0001, 0x0002, "Generic", "Flash Disk",
-                    new UsbInterface(0, UsbClass.MassStorage, 0x06, 0x50, BulkEndpoints()));
-                UsbManager.Attach(device.stick);
+                device.AttachStick(usbUuid);
             }
 
             return device;
         }
 
-        /// <summary>Unplugs the stick and removes its mount folder; stops writing the app's log.</summary>
-        public void Dispose()
+        /// <summary>"Mounts" a stick: its folder /mnt/media_rw/&lt;uuid&gt; and the device plugged in through the USB manager.</summary>
+        public void AttachStick(string usbUuid)
         {
-            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documentsDir);
+            stickFolder = Path.Combine(MediaPath, usbUuid);
+            Directory.CreateDirectory(stickFolder);
+            stick = new UsbDevice("/dev/bus/usb/001/003", 0x0001, 0x0002, "Generic", "Flash Disk",
+                new UsbInterface(0, UsbClass.MassStorage, 0x06, 0x50, BulkEndpoints()));
+            UsbManager.Attach(stick);
+        }
+
+        /// <summary>Unplugs the stick, if one is in, and removes its mount folder.</summary>
+        public void DetachStick()
+        {
             if (stick != null)
             {
                 UsbManager.Detach(stick);
                 Directory.Delete(stickFolder, true);
                 stick = null;
             }
+        }
+
+        /// <summary>Unplugs the stick and removes its mount folder; stops writing the app's log.</summary>
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", documentsDir);
+            DetachStick();
 
             if (logListener != null)
             {

@@ -20,5 +20,10 @@ namespace Registrator.UI.Models
         public string RegisterCode { get; set; }
 
         public string Name { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

@@ -177,6 +177,7 @@ namespace Registrator.UI.ViewModels
             _extendedSetting.Address.Value = _moduleModel.GetData().Adders;
             _extendedSetting.TimeOut.Value = _moduleModel.GetData().TimeOut;
             _extendedSetting.NetworkAddress.Value = _moduleModel.GetData().TcpAddress;
+            _extendedSetting.Port.Value = _moduleModel.GetData().TcpPort;
             _extendedSetting.SelectedSerialSetup =
                 new SpinnerSerialSetup(_moduleModel.GetData().SerialSetup);
             _extendedSetting.SelectedDataRate =
@@ -233,6 +234,7 @@ namespace Registrator.UI.ViewModels
             _extendedSetting.IsSaveModel = true;
             _extendedSetting.Address.Value = _moduleModel.GetData().Adders;
             _extendedSetting.NetworkAddress.Value = _moduleModel.GetData().TcpAddress;
+            _extendedSetting.Port.Value = _moduleModel.GetData().TcpPort;
             _extendedSetting.SelectedSerialSetup =
                 new SpinnerSerialSetup(_moduleModel.GetData().SerialSetup);
             _extendedSetting.SelectedDataRate =
@@ -280,6 +282,7 @@ namespace Registrator.UI.ViewModels
                 _extendedSetting.Address.Value = device.Address;
                 _extendedSetting.TimeOut.Value = device.ReadTimeout;
                 _extendedSetting.NetworkAddress.Value = device.TcpAddress;
+                _extendedSetting.Port.Value = device.TcpPort;
 
                 _extendedSetting.SelectedSerialSetup =
                     new SpinnerSerialSetup(device.SerialSetup);
@@ -577,7 +580,8 @@ namespace Registrator.UI.ViewModels
                                             TemplateItems.SelectedItem.Value.Code, templateCode),
                                         TcpAddress = _extendedSetting.NetworkAddress.Value,
                                         SerialSetup = _extendedSetting.SelectedSerialSetup.SerialSetup,
-                                        SerialSpeed = (uint)_extendedSetting.SelectedDataRate.DataRateEnum
+                                        SerialSpeed = (uint)_extendedSetting.SelectedDataRate.DataRateEnum,
+                                        TcpPort = _extendedSetting.Port.Value
                                     },
                                     DeviceFilter.Output);
 
@@ -619,7 +623,8 @@ namespace Registrator.UI.ViewModels
                                     TemplateCode = tempCode,
                                     TcpAddress = _extendedSetting.NetworkAddress.Value,
                                     SerialSetup = _extendedSetting.SelectedSerialSetup.SerialSetup,
-                                    SerialSpeed = (uint)_extendedSetting.SelectedDataRate.DataRateEnum
+                                    SerialSpeed = (uint)_extendedSetting.SelectedDataRate.DataRateEnum,
+                                    TcpPort = _extendedSetting.Port.Value
                                 };
 
                                 var result = _managment.EditDevice(form, DeviceFilter.Output);

@@ -38,10 +38,19 @@ namespace Registrator.Tests.Start
             DataPath = Directory.CreateTempSubdirectory("registrator-app").FullName;
             var info = Directory.CreateDirectory(Path.Combine(DataPath, "jalmenex", "info")).FullName;
             File.WriteAllText(Path.Combine(info, "system_settings.json"), $"{{\"factory_number\": \"{FactoryNumber}\"}}");
+            // The update server's stand-in (an empty folder until a test puts an update there); the app's server
+            // list, a setting read at start, names it, so no run reaches the fixed addresses in UpdateManager.
+            UpdateServer = new global::UpdateServer.Server(Directory.CreateTempSubdirectory("update-server").FullName);
+            UpdateServer.Start();
+            var update = Directory.CreateDirectory(Path.Combine(DataPath, "jalmenex", "update")).FullName;
+            File.WriteAllText(Path.Combine(update, "server_list.json"), $"[{{\"url\": \"{UpdateServer.Url}\"}}]");
             Device = AndroidDevice.Start(DataPath);
         }
 
         public string DataPath { get; }
+
+        /// <summary>The update server the app's server list names; it serves its Folder.</summary>
+        public global::UpdateServer.Server UpdateServer { get; }
 
         /// <summary>The host's side: the launcher activity, the presenter and what it has shown.</summary>
         public AndroidDevice Device { get; }
@@ -86,8 +95,10 @@ namespace Registrator.Tests.Start
             // The polling would go on in the test process after this collection.
             IoC.Resolve<IManagmentFacade>().StopUpdate().Wait(Timeout);
             Device.Dispose();
+            UpdateServer.Stop();
             try
             {
+                Directory.Delete(UpdateServer.Folder, true);
                 Directory.Delete(DataPath, true);
             }
             catch (IOException)

@@ -20,34 +20,50 @@ namespace Registrator.Tests.Start
         /// <summary>
         /// Job 2: a wrong password shows the error message and stays on the login screen; the admin's password, the
         /// last five characters of the factory number (Setup), signs in and shows the main screen with its channel tiles.
-        /// (The only test that signs in, so the login screen is the top one until it does.)
         /// </summary>
         [Fact]
         public void WrongPasswordStaysOnLogin_AdminPasswordFromFactoryNumberShowsMainWithTiles()
         {
-            var login = app.WaitForShown<LoginViewModel>(vm => vm.LoginFormVisibility);
+            var login = ShowLogin();
+            AppFixture.WaitUntil(() => login.LoginFormVisibility, "login form shown");
             Assert.Equal(AppFixture.FactoryNumber, app.IoC.Resolve<ISystemSettings>().FactoryNumber);
+            var mainsBefore = app.Device.ShownHistory.Count(v => v.ViewModel is MainViewModel);
             login.SelectedUser = Admin;
 
             login.Password.Value = "wrong";
             AppFixture.Tap(login.SingInCommand);
             var message = app.WaitForShown<MessageDialogViewModel>(vm => vm.Message == "Неверный пароль");
-            Assert.DoesNotContain(app.Device.ShownHistory, v => v.ViewModel is MainViewModel);
-            Assert.Same(login, app.Device.Presenter.ShownViews.Last(v => v.Kind == MvvmCross.Platforms.Android.Presenters.MvxViewKind.Activity).ViewModel);
+            Assert.Equal(mainsBefore, app.Device.ShownHistory.Count(v => v.ViewModel is MainViewModel));
+            Assert.Same(login, app.TopActivity());
             message.ButtonClick();
 
             login.Password.Value = "89012";
             AppFixture.Tap(login.SingInCommand);
             app.WaitForShown<ChannelsViewModel>(vm => !vm.IsLoadingData && vm.Channels.Count > 0);
-            Assert.Contains(app.ShownViewModels, vm => vm is MainViewModel);
+            Assert.IsType<MainViewModel>(app.TopActivity());
             Assert.Equal(Admin, app.IoC.Resolve<IUserManager>().ActualUser.Name);
+        }
+
+        /// <summary>The login screen: the one shown, or the one logging out from the main screen's login dialog gives.</summary>
+        private LoginViewModel ShowLogin()
+        {
+            app.CloseDialogs();
+            AppFixture.WaitUntil(() => app.TopActivity() is MainViewModel || app.TopActivity() is LoginViewModel, "main or login screen shown");
+            if (app.TopActivity() is MainViewModel main)
+            {
+                AppFixture.Tap(main.ChangeUserCommand);
+                AppFixture.Tap(app.WaitForShown<DialogLoginViewModel>().LogOutCommand);
+                AppFixture.WaitUntil(() => app.TopActivity() is LoginViewModel, "login screen shown");
+            }
+
+            return (LoginViewModel)app.TopActivity();
         }
 
         /// <summary>Job 3's entry: the login screen's setting button opens the service menu.</summary>
         [Fact]
         public void SettingButton_OpensServiceMenu()
         {
-            var login = app.WaitForShown<LoginViewModel>();
+            var login = ShowLogin();
 
             AppFixture.Tap(login.SettingCommand);
 

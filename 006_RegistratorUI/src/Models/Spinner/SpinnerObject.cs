@@ -45,5 +45,13 @@ namespace Registrator.UI.Models.Spinner
             // passes.
             return !_isNull && Value != null;
         }
+
+        /// <summary>
+        /// The text a spinner shows: the placeholder's message, or the value's own text.
+        /// </summary>
+        public override string ToString()
+        {
+            return _isNull ? _message : Value?.ToString();
+        }
     }
 }

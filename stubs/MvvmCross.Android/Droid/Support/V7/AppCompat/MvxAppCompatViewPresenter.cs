@@ -166,7 +166,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
         private void ShowFragment(PendingFragment request)
         {
             var hostType = request.Attribute.ActivityHostViewModelType;
-            var host = _shown.LastOrDefault(e => e.Kind == MvxViewKind.Activity && hostType.IsInstanceOfType(e.ViewModel));
+            var host = _shown.LastOrDefault(e => e.Kind == MvxViewKind.Activity && !e.IsStopped && hostType.IsInstanceOfType(e.ViewModel));
             if (host == null || host.IsCreating)
             {
                 // Shown once the host activity is; a newer request for the same container takes the older's place.
