@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Registrator.Core;
@@ -99,7 +100,10 @@ namespace Registrator.UI.ViewModels
                 _isGroupRecord = value;
                 RaisePropertyChanged(() => IsGroupRecord);
                 if (!_isLoading)
+                {
                     _settingsFacade.SetExportChannelGroupsEnabled(value);
+                    if (value) _usbFacade.StartGroupChannel(); else _usbFacade.StopGroupChannel();
+                }
             }
         }
 
@@ -207,7 +211,10 @@ namespace Registrator.UI.ViewModels
         public IMvxCommand ImportConfigCommand => _importConfigCommand ?? (_importConfigCommand = new MvxRelayCommand(() =>
         {
             if (!CheckPermission() || !CheckUsb()) return;
-            _navigationService.Navigate<DialogFileExplorerViewModel, FileExplorerDialogModel>(new FileExplorerDialogModel(this, _usbFacade.UsbPath));
+            var files = _settingsFacade.GetConfigFiles(_usbFacade.UsbPath).Data ?? new string[0];
+            _navigationService.Navigate<DialogSpinnerViewModel, DialogSpinnerModel>(new DialogSpinnerModel("Файл конфигурации",
+                files.Select((x, i) => new DialogSpinnerItemModel(i, Path.GetFileNameWithoutExtension(x), false)).ToList(),
+                index => Close(new FileItemModel(files[index], Path.GetFileName(files[index]), 0, null))));
         }, TimeSpan.FromSeconds(1)));
 
         private MvxRelayCommand _backCommand;
@@ -246,6 +253,7 @@ namespace Registrator.UI.ViewModels
                     Apply(() =>
                     {
                         _timeService.SetMode(false, false);
+                        Mvx.IoCProvider.Resolve<IDataControlService>().ShiftByTime(time - DateTime.Now);
                         _timeService.SetTime(time);
                     }, time);
                     DateString = time.ToString("HH:mm dd.MM.yyyy");
