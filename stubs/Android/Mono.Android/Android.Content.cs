@@ -99,6 +99,8 @@ namespace Android.Content
                     return new Android.Hardware.Usb.UsbManager();
                 case WifiService:
                     return new Android.Net.Wifi.WifiManager();
+                case "ethernet":
+                    return new Android.Net.EthernetManager();
                 default:
                     return null;
             }

@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.Net and Android.Net.Wifi (Android is the host and is not on this
 // machine): the connectivity and Wi-Fi managers report what the host sets on them (no network and Wi-Fi off
-// by default); the Wi-Fi configuration calls the code makes are recorded in WifiManager.Requests.
+// by default); the Wi-Fi configuration calls the code makes are recorded in WifiManager.Requests. The Ethernet
+// manager (the hidden "ethernet" service, reached by Java reflection) reports the IP assignment the host sets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -147,6 +148,28 @@ namespace Android.Net
 
     public class ProxyInfo : Java.Lang.Object
     {
+    }
+
+    /// <summary>android.net.EthernetManager (hidden API): getConfiguration gives the configuration the host sets.</summary>
+    public sealed class EthernetManager : Java.Lang.Object
+    {
+        internal EthernetManager()
+        {
+        }
+
+        public IpConfiguration Configuration { get; set; } = new IpConfiguration();
+
+        [Android.Runtime.Register("getConfiguration")]
+        public IpConfiguration GetConfiguration() => Configuration;
+    }
+
+    /// <summary>android.net.IpConfiguration (hidden API): getIpAssignment gives "DHCP" (the default) or "STATIC".</summary>
+    public sealed class IpConfiguration : Java.Lang.Object
+    {
+        public string IpAssignment { get; set; } = "DHCP";
+
+        [Android.Runtime.Register("getIpAssignment")]
+        public Java.Lang.Object GetIpAssignment() => new Java.Lang.BoxedValue(IpAssignment);
     }
 
     /// <summary>Addresses as ints with the first octet in the low byte, as on a device.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Java.Lang, Java.Lang.Reflect and Java.Interop (Android is the host and is
 // not on this machine): the Java base object, exceptions, Runtime/Process (commands are recorded, not run),
-// JavaSystem.Exit (recorded, handed to the host) and a reflection API that finds no Java classes here.
+// JavaSystem.Exit (recorded, handed to the host) and a reflection API that finds no Java classes here (only
+// the methods a stand-in marks with the Java name it answers to).
 using System;
 using System.Collections.Generic;
 using Android.Runtime;
@@ -221,6 +222,7 @@ namespace Java.Lang
     /// <summary>
     /// A Java class. There is no Java runtime on this host, so no Android class can be looked up by name
     /// and no member of a class can be found: those calls throw as Java does for a missing class or member.
+    /// GetMethod finds only a stand-in's public method marked [Register("javaName")] (hidden APIs reached by reflection).
     /// </summary>
     public sealed class Class : Object
     {
@@ -245,6 +247,15 @@ namespace Java.Lang
 
         public Reflect.Method GetMethod(string name, params Class[] parameterTypes)
         {
+            foreach (var method in type?.GetMethods() ?? Array.Empty<System.Reflection.MethodInfo>())
+            {
+                if (method.GetParameters().Length == parameterTypes.Length &&
+                    (Attribute.GetCustomAttribute(method, typeof(RegisterAttribute)) as RegisterAttribute)?.Name == name)
+                {
+                    return new Reflect.Method(method);
+                }
+            }
+
             throw new NoSuchMethodException($"{Name}.{name}");
         }
 
@@ -357,11 +368,14 @@ namespace Java.Lang.Reflect
 
     public sealed class Method : Java.Lang.Object
     {
-        private Method()
+        private readonly System.Reflection.MethodInfo method;
+
+        internal Method(System.Reflection.MethodInfo method)
         {
+            this.method = method;
         }
 
-        public Java.Lang.Object Invoke(Java.Lang.Object obj, params Java.Lang.Object[] args) => throw new NotSupportedException();
+        public Java.Lang.Object Invoke(Java.Lang.Object obj, params Java.Lang.Object[] args) => (Java.Lang.Object)method.Invoke(obj, args);
     }
 
     public sealed class Field : Java.Lang.Object

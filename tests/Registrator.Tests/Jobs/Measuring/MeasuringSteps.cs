@@ -39,12 +39,12 @@ namespace Registrator.Tests.Jobs.Measuring
     /// </summary>
     internal sealed class Stick : IDisposable
     {
-        private readonly UsbDevice device;
+        private readonly AppFixture app;
 
-        private Stick(string path, UsbDevice device)
+        private Stick(AppFixture app, string path)
         {
+            this.app = app;
             Path = path;
-            this.device = device;
         }
 
         public string Path { get; }
@@ -53,17 +53,12 @@ namespace Registrator.Tests.Jobs.Measuring
         public static Stick Insert(AppFixture app)
         {
             var uuid = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant().Insert(4, "-");
-            var path = System.IO.Path.Combine(AndroidDevice.MediaPath, uuid);
-            Directory.CreateDirectory(path);
-            var device = new UsbDevice("/dev/bus/usb/001/021", 0x0001, 0x0002, "Generic", "Flash Disk",
-                new UsbInterface(0, UsbClass.MassStorage, 0x06, 0x50,
-                    new UsbEndpoint(0x81, UsbAddressing.XferBulk, 512), new UsbEndpoint(0x02, UsbAddressing.XferBulk, 512)));
-            var stick = new Stick(path, device);
-            UsbManager.Attach(device);
+            app.Device.AttachStick(uuid);
+            var stick = new Stick(app, System.IO.Path.Combine(AndroidDevice.MediaPath, uuid));
             try
             {
                 var usb = app.IoC.Resolve<IUsbFacade>();
-                AppFixture.WaitUntil(() => usb.IsUsbAvailable && usb.UsbPath == path, "the stick in use (the only one under " + AndroidDevice.MediaPath + ")");
+                AppFixture.WaitUntil(() => usb.IsUsbAvailable && usb.UsbPath == stick.Path, "the stick in use (the only one under " + AndroidDevice.MediaPath + ")");
                 return stick;
             }
             catch
@@ -73,11 +68,7 @@ namespace Registrator.Tests.Jobs.Measuring
             }
         }
 
-        public void Dispose()
-        {
-            UsbManager.Detach(device);
-            Directory.Delete(Path, true);
-        }
+        public void Dispose() => app.Device.DetachStick();
     }
 
     /// <summary>

@@ -1,0 +1,104 @@
+using System.Linq;
+using System.Net.Sockets;
+using Android.App;
+using Android.Content;
+using Android.Net;
+using Android.Net.Wifi;
+using Java.Net;
+using Registrator.Tests.Start;
+using Registrator.UI.ViewModels;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace Registrator.Tests.Jobs.Shell
+{
+    /// <summary>Job 17: the network settings (NetworkSetting; NetworkService and NetSettingsManager on the device's network).</summary>
+    [Collection("App")]
+    public class NetworkSettingTests
+    {
+        private const string Mac = "02:00:5e:10:00:17";
+        private readonly AppFixture app;
+
+        public NetworkSettingTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>
+        /// The screen shows the device's current Ethernet settings. Saving a static address, or DHCP, goes to the
+        /// network service behind a wait dialog, and the screen then shows the settings it reads back from the device:
+        /// after a static address when the service answers, after DHCP when the network changes (a new lease).
+        /// </summary>
+        [Fact]
+        public void ShowsEthernetSettings_SaveReadsThemBack()
+        {
+            var main = app.MainScreen();
+            // The app takes the first interface named eth* as the Ethernet one and the mask from the interface holding
+            // the address, so the device's Ethernet address is the host's own.
+            var eth = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n => n.Name.Contains("eth"));
+            var ip = eth?.GetIPProperties().UnicastAddresses.Select(u => u.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+            Assert.True(ip != null, "the host has an eth* interface with an IPv4 address");
+            var connectivity = (ConnectivityManager)Application.Context.GetSystemService(Context.ConnectivityService);
+            var wifi = (WifiManager)Application.Context.GetSystemService(Context.WifiService);
+            var (network, mac) = (connectivity.ActiveNetwork, wifi.ConnectionInfo.MacAddress);
+            connectivity.ActiveNetwork = Lease(ip, "192.0.2.1", "192.0.2.53");
+            wifi.ConnectionInfo.MacAddress = Mac;
+            try
+            {
+                var screen = app.Next<NetworkSettingViewModel>(() => AppFixture.Tap(main.OpenNetworkSettingCommand));
+                Assert.Equal((true, ip.ToString(), "192.0.2.1", "192.0.2.53", Mac),
+                    (screen.IsDhcp, screen.IpAddress.Value, screen.GateWay.Value, screen.DNS.Value, screen.MacAddress));
+                Assert.StartsWith("255.", screen.Mask.Value);
+
+                screen.IsDhcp = false;
+                screen.IpAddress.Value = "10.0.0.7";
+                screen.Mask.Value = "255.255.255.0";
+                screen.GateWay.Value = "10.0.0.1";
+                screen.DNS.Value = "10.0.0.1";
+                var wait = app.Next<DialogProgressViewModel>(() => AppFixture.Tap(screen.SaveCommand));
+                Assert.Equal("Ждите", wait.TitleDialog);
+                AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(wait), "static settings read back");
+                Assert.Equal(Device(connectivity), Shown(screen));
+
+                Assert.True(screen.IsDhcp);
+                wait = app.Next<DialogProgressViewModel>(() => AppFixture.Tap(screen.SaveCommand));
+                connectivity.ActiveNetwork = Lease(ip, "192.0.2.254", "192.0.2.254");
+                Connectivity.RaiseConnectivityChanged();
+                AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(wait), "DHCP lease read back");
+                Assert.Equal((ip.ToString(), "192.0.2.254", "192.0.2.254"), Shown(screen));
+
+                AppFixture.Tap(screen.BackCommand);
+                AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(screen), "back on the main screen");
+            }
+            finally
+            {
+                connectivity.ActiveNetwork = network;
+                wifi.ConnectionInfo.MacAddress = mac;
+                app.CloseDialogs();
+            }
+        }
+
+        /// <summary>An Ethernet network as the device reports it: the address, the default route's gateway and a DNS server.</summary>
+        private static Network Lease(System.Net.IPAddress ip, string gateway, string dns) => new Network
+        {
+            Info = new NetworkInfo(ConnectivityType.Ethernet),
+            Capabilities = new NetworkCapabilities { LinkUpstreamBandwidthKbps = 100000, LinkDownstreamBandwidthKbps = 100000 },
+            LinkProperties = new LinkProperties
+            {
+                LinkAddresses = { new LinkAddress(InetAddress.GetByAddress(ip.GetAddressBytes()), 24) },
+                Routes = { new RouteInfo(Address(gateway)) },
+                DnsServers = { Address(dns) },
+            },
+        };
+
+        private static InetAddress Address(string ip) => InetAddress.GetByAddress(System.Net.IPAddress.Parse(ip).GetAddressBytes());
+
+        private static (string, string, string) Device(ConnectivityManager connectivity)
+        {
+            var link = connectivity.ActiveNetwork.LinkProperties;
+            return (link.LinkAddresses.Last().Address.HostAddress, link.Routes.Last().Gateway.HostAddress, link.DnsServers.First().HostAddress);
+        }
+
+        private static (string, string, string) Shown(NetworkSettingViewModel screen) => (screen.IpAddress.Value, screen.GateWay.Value, screen.DNS.Value);
+    }
+}
