@@ -111,13 +111,16 @@ namespace AndroidHost
         /// <summary>"Mounts" a stick: its folder /mnt/media_rw/&lt;uuid&gt; and the device plugged in through the USB manager.</summary>
         public void AttachStick(string usbUuid)
         {
+            stickFolder = Path.Combine(MediaPath, usbUuid);
             // Android keeps only mounted volumes there: a folder an app wrote after its stick was pulled goes.
             foreach (var unmounted in Directory.Exists(MediaPath) ? Directory.GetDirectories(MediaPath) : new string[0])
             {
-                Directory.Delete(unmounted, true);
+                if (unmounted != stickFolder)
+                {
+                    Directory.Delete(unmounted, true);
+                }
             }
 
-            stickFolder = Path.Combine(MediaPath, usbUuid);
             Directory.CreateDirectory(stickFolder);
             stick = new UsbDevice("/dev/bus/usb/001/003", 0x0001, 0x0002, "Generic", "Flash Disk",
                 new UsbInterface(0, UsbClass.MassStorage, 0x06, 0x50, BulkEndpoints()));
