@@ -57,7 +57,6 @@ namespace Registrator.Tests.Jobs.Trends
             lock (Sync)
             {
                 var managment = app.IoC.Resolve<IManagmentFacade>();
-                var templates = app.IoC.Resolve<ITemplateManagmentFacade>();
                 var settings = app.IoC.Resolve<ISettingsFacade>();
                 if (settings.RequestPeriod != 1)
                 {
@@ -75,32 +74,15 @@ namespace Registrator.Tests.Jobs.Trends
                 slave.Bank.Holding[StatsRegister] = 40;
 
                 var tag = Guid.NewGuid().ToString("N").Substring(0, 6);
-                var code = templates.CreateTempUserTemplate("user");
-                foreach (var (parameter, address, precision) in new[] { ("trend", TrendRegister, 0), ("alarm", AlarmRegister, 0), ("stats", StatsRegister, 2) })
-                {
-                    var added = templates.AddParameter(code.FullCode, Holding(parameter, address, precision));
-                    Assert.False(added.IsError, added.Message);
-                }
-
-                var device = managment.AddDevice(new AddDeviceForm
-                {
-                    Name = "Тренды " + tag,
-                    Protocol = Protocol.ModbusTCP,
-                    Address = 1,
-                    TcpAddress = "127.0.0.1",
-                    TcpPort = (uint)slave.Port,
-                    ReadTimeout = 1000,
-                    WriteTimeout = 1000,
-                    TemplateCode = code,
-                }, DeviceFilter.Input);
-                Assert.False(device.IsError, device.Message);
-                templates.ResetTempUserTemplate();
+                var deviceId = MeasuringSetup.AddModule(app, slave, "Тренды " + tag,
+                    MeasuringSetup.Holding("trend", TrendRegister), MeasuringSetup.Holding("alarm", AlarmRegister),
+                    MeasuringSetup.Holding("stats", StatsRegister, precision: 2));
 
                 var numbers = managment.GetEmptyNumbers().Data.Where(n => n >= 1 && n <= 32).Take(3).ToList();
                 Assert.Equal(3, numbers.Count);
-                TrendChannel = AddChannel(managment, "Т" + tag, device.Data, numbers[0], "trend", false);
-                AlarmChannel = AddChannel(managment, "А" + tag, device.Data, numbers[1], "alarm", true);
-                StatsChannel = AddChannel(managment, "С" + tag, device.Data, numbers[2], "stats", false);
+                TrendChannel = AddChannel(managment, "Т" + tag, deviceId, numbers[0], "trend", false);
+                AlarmChannel = AddChannel(managment, "А" + tag, deviceId, numbers[1], "alarm", true);
+                StatsChannel = AddChannel(managment, "С" + tag, deviceId, numbers[2], "stats", false);
                 Module = slave;
                 WaitReading(app, TrendChannel, 10);
                 WaitReading(app, AlarmChannel, 50);
@@ -243,10 +225,5 @@ namespace Registrator.Tests.Jobs.Trends
             Assert.False(result.IsError, result.Message);
             return managment.GetChannel(result.Data).Data;
         }
-
-        private static ModbusParameter Holding(string code, ushort address, int precision)
-            => new ModbusParameter(code, address, new Dictionary<string, string> { { "ru-RU", code } }, Registrator.Core.Common.DataType.Uint16,
-                ModbusReadFunction.ReadHoldingRegisters, ModbusWriteFunction.None,
-                MiscUtil.Conversion.Endianness.BigEndian, MiscUtil.Conversion.Endianness.BigEndian, false, 0, precision, 1);
     }
 }
