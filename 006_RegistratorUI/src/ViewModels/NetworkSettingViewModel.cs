@@ -144,6 +144,9 @@ namespace Registrator.UI.ViewModels
             DNS = new ValidationObject<string>(true);
             Mask = new ValidationObject<string>(true);
             GateWay = new ValidationObject<string>(true);
+            IpAddress.Validations.Add(new IpAddressRule());
+            DNS.Validations.Add(new IpAddressRule());
+            GateWay.Validations.Add(new IpAddressRule());
             // The handler is attached once here but removed in ViewDisappeared, so the screen
             // stops getting updates after it has disappeared once and shown again.
             _mockNetworkService.SettingsChanged += MockNetworkServiceOnSettingsChanged;

@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's Android.Net and Android.Net.Wifi (Android is the host and is not on this
 // machine): the connectivity and Wi-Fi managers report what the host sets on them (no network and Wi-Fi off
 // by default); the Wi-Fi configuration calls the code makes are recorded in WifiManager.Requests. The Ethernet
-// manager (the hidden "ethernet" service, reached by Java reflection) reports the IP assignment the host sets.
+// manager (the hidden "ethernet" service, reached by Java reflection) keeps the IP configuration set on it and,
+// for a static one, gives the active Ethernet network that address, gateway and DNS (a DHCP lease is the host's).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -126,6 +127,7 @@ namespace Android.Net
         public InetAddress Gateway { get; }
     }
 
+    [Android.Runtime.Register("android.net.LinkAddress")]
     public class LinkAddress : Java.Lang.Object
     {
         public LinkAddress(InetAddress address, int prefixLength)
@@ -150,7 +152,10 @@ namespace Android.Net
     {
     }
 
-    /// <summary>android.net.EthernetManager (hidden API): getConfiguration gives the configuration the host sets.</summary>
+    /// <summary>
+    /// android.net.EthernetManager (hidden API): getConfiguration gives the configuration the host or setConfiguration
+    /// set. A static configuration becomes the active Ethernet network's address, gateway and DNS at once.
+    /// </summary>
     public sealed class EthernetManager : Java.Lang.Object
     {
         internal EthernetManager()
@@ -161,15 +166,66 @@ namespace Android.Net
 
         [Android.Runtime.Register("getConfiguration")]
         public IpConfiguration GetConfiguration() => Configuration;
+
+        [Android.Runtime.Register("setConfiguration")]
+        public void SetConfiguration(IpConfiguration configuration)
+        {
+            Configuration = configuration;
+            var network = ((ConnectivityManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.ConnectivityService)).ActiveNetwork;
+            var address = configuration.StaticIpConfiguration;
+            if (configuration.IpAssignment == "STATIC" && address != null && network?.Info?.Type == ConnectivityType.Ethernet)
+            {
+                network.LinkProperties = new LinkProperties
+                {
+                    LinkAddresses = { address.IpAddress },
+                    Routes = { new RouteInfo(address.Gateway) },
+                    DnsServers = address.DnsServers.Items.Cast<InetAddress>().ToList(),
+                };
+            }
+        }
     }
 
-    /// <summary>android.net.IpConfiguration (hidden API): getIpAssignment gives "DHCP" (the default) or "STATIC".</summary>
+    /// <summary>android.net.IpConfiguration (hidden API): the IP assignment, "DHCP" (the default) or "STATIC", and the static configuration.</summary>
+    [Android.Runtime.Register("android.net.IpConfiguration")]
     public sealed class IpConfiguration : Java.Lang.Object
     {
         public string IpAssignment { get; set; } = "DHCP";
 
+        public StaticIpConfiguration StaticIpConfiguration { get; set; }
+
         [Android.Runtime.Register("getIpAssignment")]
         public Java.Lang.Object GetIpAssignment() => new Java.Lang.BoxedValue(IpAssignment);
+
+        [Android.Runtime.Register("setIpAssignment")]
+        public void SetIpAssignment(IpAssignmentEnum ipAssignment) => IpAssignment = ipAssignment.ToString();
+
+        [Android.Runtime.Register("setStaticIpConfiguration")]
+        public void SetStaticIpConfiguration(StaticIpConfiguration staticIpConfiguration) => StaticIpConfiguration = staticIpConfiguration;
+
+        [Android.Runtime.Register("android.net.IpConfiguration$IpAssignment")]
+        public sealed class IpAssignmentEnum : Java.Lang.Enum
+        {
+            public static readonly IpAssignmentEnum Static = new IpAssignmentEnum("STATIC");
+            public static readonly IpAssignmentEnum Dhcp = new IpAssignmentEnum("DHCP");
+
+            private IpAssignmentEnum(string name) : base(name)
+            {
+            }
+        }
+    }
+
+    /// <summary>android.net.StaticIpConfiguration (hidden API): its public fields.</summary>
+    [Android.Runtime.Register("android.net.StaticIpConfiguration")]
+    public sealed class StaticIpConfiguration : Java.Lang.Object
+    {
+        [Android.Runtime.Register("ipAddress")]
+        public LinkAddress IpAddress;
+
+        [Android.Runtime.Register("gateway")]
+        public InetAddress Gateway;
+
+        [Android.Runtime.Register("dnsServers")]
+        public Java.Util.ArrayList DnsServers = new Java.Util.ArrayList();
     }
 
     /// <summary>Addresses as ints with the first octet in the low byte, as on a device.</summary>

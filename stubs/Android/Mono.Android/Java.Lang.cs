@@ -1,9 +1,10 @@
 // Stand-in for Mono.Android's Java.Lang, Java.Lang.Reflect and Java.Interop (Android is the host and is
 // not on this machine): the Java base object, exceptions, Runtime/Process (commands are recorded, not run),
-// JavaSystem.Exit (recorded, handed to the host) and a reflection API that finds no Java classes here (only
-// the methods a stand-in marks with the Java name it answers to).
+// JavaSystem.Exit (recorded, handed to the host) and a reflection API that finds only the stand-in classes,
+// constructors, methods and fields marked with the Java name they answer to (hidden APIs reached by reflection).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Runtime;
 
 namespace Android.Runtime
@@ -220,9 +221,10 @@ namespace Java.Lang
     }
 
     /// <summary>
-    /// A Java class. There is no Java runtime on this host, so no Android class can be looked up by name
-    /// and no member of a class can be found: those calls throw as Java does for a missing class or member.
-    /// GetMethod finds only a stand-in's public method marked [Register("javaName")] (hidden APIs reached by reflection).
+    /// A Java class. There is no Java runtime on this host: ForName finds only a stand-in class marked
+    /// [Register("java.name")]; GetConstructor a public constructor of exactly the given parameter classes;
+    /// GetMethod a public method and GetField/GetDeclaredField a field or property marked [Register("javaName")].
+    /// Anything else throws as Java does for a missing class or member.
     /// </summary>
     public sealed class Class : Object
     {
@@ -237,20 +239,21 @@ namespace Java.Lang
 
         public static Class ForName(string className)
         {
-            throw new ClassNotFoundException(className);
+            var type = typeof(Class).Assembly.GetTypes().FirstOrDefault(t => JavaName(t) == className);
+            return type == null ? throw new ClassNotFoundException(className) : new Class(type);
         }
 
         public Reflect.Constructor GetConstructor(params Class[] parameterTypes)
         {
-            throw new NoSuchMethodException($"{Name}.<init>");
+            var constructor = type?.GetConstructor(parameterTypes.Select(c => c.type).ToArray());
+            return constructor == null ? throw new NoSuchMethodException($"{Name}.<init>") : new Reflect.Constructor(constructor);
         }
 
         public Reflect.Method GetMethod(string name, params Class[] parameterTypes)
         {
             foreach (var method in type?.GetMethods() ?? Array.Empty<System.Reflection.MethodInfo>())
             {
-                if (method.GetParameters().Length == parameterTypes.Length &&
-                    (Attribute.GetCustomAttribute(method, typeof(RegisterAttribute)) as RegisterAttribute)?.Name == name)
+                if (method.GetParameters().Length == parameterTypes.Length && JavaName(method) == name)
                 {
                     return new Reflect.Method(method);
                 }
@@ -259,14 +262,12 @@ namespace Java.Lang
             throw new NoSuchMethodException($"{Name}.{name}");
         }
 
-        public Reflect.Field GetField(string name)
-        {
-            throw new NoSuchFieldException($"{Name}.{name}");
-        }
+        public Reflect.Field GetField(string name) => GetDeclaredField(name);
 
         public Reflect.Field GetDeclaredField(string name)
         {
-            throw new NoSuchFieldException($"{Name}.{name}");
+            var member = type?.GetMembers().FirstOrDefault(m => m is System.Reflection.FieldInfo || m is System.Reflection.PropertyInfo ? JavaName(m) == name : false);
+            return member == null ? throw new NoSuchFieldException($"{Name}.{name}") : new Reflect.Field(member);
         }
 
         public Object Cast(Object obj)
@@ -279,15 +280,40 @@ namespace Java.Lang
             return obj;
         }
 
+        internal IEnumerable<object> StaticValues() =>
+            type?.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).Select(f => f.GetValue(null)) ?? Enumerable.Empty<object>();
+
+        private static string JavaName(System.Reflection.MemberInfo member) =>
+            (Attribute.GetCustomAttribute(member, typeof(RegisterAttribute)) as RegisterAttribute)?.Name;
+
         public override string ToString() => "class " + Name;
     }
 
+    /// <summary>A Java enum: ValueOf gives the public static constant of that name on a stand-in enum class.</summary>
     public abstract class Enum : Object
     {
+        private readonly string name;
+
+        protected Enum(string name)
+        {
+            this.name = name;
+        }
+
         public static Enum ValueOf(Class enumType, string name)
         {
-            throw new IllegalArgumentException($"No enum constant {enumType?.Name}.{name}");
+            return enumType.StaticValues().OfType<Enum>().FirstOrDefault(e => e.name == name)
+                ?? throw new IllegalArgumentException($"No enum constant {enumType?.Name}.{name}");
         }
+
+        public override string ToString() => name;
+    }
+
+    [Register("java.lang.Integer")]
+    public sealed class Integer : Object
+    {
+        /// <summary>The class of the primitive int.</summary>
+        [Register("TYPE")]
+        public static readonly Class Type = new Class(typeof(int));
     }
 
     /// <summary>
@@ -359,11 +385,15 @@ namespace Java.Lang.Reflect
 {
     public sealed class Constructor : Java.Lang.Object
     {
-        private Constructor()
+        private readonly System.Reflection.ConstructorInfo constructor;
+
+        internal Constructor(System.Reflection.ConstructorInfo constructor)
         {
+            this.constructor = constructor;
         }
 
-        public Java.Lang.Object NewInstance(params Java.Lang.Object[] initargs) => throw new NotSupportedException();
+        public Java.Lang.Object NewInstance(params Java.Lang.Object[] initargs) =>
+            (Java.Lang.Object)constructor.Invoke(initargs.Select(a => a is Java.Lang.BoxedValue boxed ? boxed.Value : a).ToArray());
     }
 
     public sealed class Method : Java.Lang.Object
@@ -378,14 +408,29 @@ namespace Java.Lang.Reflect
         public Java.Lang.Object Invoke(Java.Lang.Object obj, params Java.Lang.Object[] args) => (Java.Lang.Object)method.Invoke(obj, args);
     }
 
+    /// <summary>A stand-in's field or property; obj is null for a static one.</summary>
     public sealed class Field : Java.Lang.Object
     {
-        private Field()
+        private readonly System.Reflection.MemberInfo member;
+
+        internal Field(System.Reflection.MemberInfo member)
         {
+            this.member = member;
         }
 
-        public Java.Lang.Object Get(Java.Lang.Object obj) => throw new NotSupportedException();
+        public Java.Lang.Object Get(Java.Lang.Object obj) =>
+            (Java.Lang.Object)(member is System.Reflection.FieldInfo field ? field.GetValue(obj) : ((System.Reflection.PropertyInfo)member).GetValue(obj));
 
-        public void Set(Java.Lang.Object obj, Java.Lang.Object value) => throw new NotSupportedException();
+        public void Set(Java.Lang.Object obj, Java.Lang.Object value)
+        {
+            if (member is System.Reflection.FieldInfo field)
+            {
+                field.SetValue(obj, value);
+            }
+            else
+            {
+                ((System.Reflection.PropertyInfo)member).SetValue(obj, value);
+            }
+        }
     }
 }

@@ -54,6 +54,8 @@ namespace Java.Util
         }
 
         public void Clear() => items.Clear();
+
+        internal IReadOnlyList<Java.Lang.Object> Items => items;
     }
 }
 

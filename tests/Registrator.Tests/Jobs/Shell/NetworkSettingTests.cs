@@ -25,12 +25,12 @@ namespace Registrator.Tests.Jobs.Shell
         }
 
         /// <summary>
-        /// The screen shows the device's current Ethernet settings. Saving a static address, or DHCP, goes to the
-        /// network service behind a wait dialog, and the screen then shows the settings it reads back from the device:
-        /// after a static address when the service answers, after DHCP when the network changes (a new lease).
+        /// The screen shows the device's current Ethernet settings. A static address, mask, gateway and DNS are saved
+        /// to the device's Ethernet configuration behind a wait dialog and read back; DHCP is saved and the new lease
+        /// read back when the network changes; an invalid address is refused with nothing changed.
         /// </summary>
         [Fact]
-        public void ShowsEthernetSettings_SaveReadsThemBack()
+        public void ShowsEthernetSettings_SavesStaticAndDhcp_RefusesInvalidAddress()
         {
             var main = app.MainScreen();
             // The app takes the first interface named eth* as the Ethernet one and the mask from the interface holding
@@ -40,7 +40,8 @@ namespace Registrator.Tests.Jobs.Shell
             Assert.True(ip != null, "the host has an eth* interface with an IPv4 address");
             var connectivity = (ConnectivityManager)Application.Context.GetSystemService(Context.ConnectivityService);
             var wifi = (WifiManager)Application.Context.GetSystemService(Context.WifiService);
-            var (network, mac) = (connectivity.ActiveNetwork, wifi.ConnectionInfo.MacAddress);
+            var ethernet = (EthernetManager)Application.Context.GetSystemService("ethernet");
+            var (network, mac, configuration) = (connectivity.ActiveNetwork, wifi.ConnectionInfo.MacAddress, ethernet.Configuration);
             connectivity.ActiveNetwork = Lease(ip, "192.0.2.1", "192.0.2.53");
             wifi.ConnectionInfo.MacAddress = Mac;
             try
@@ -54,18 +55,29 @@ namespace Registrator.Tests.Jobs.Shell
                 screen.IpAddress.Value = "10.0.0.7";
                 screen.Mask.Value = "255.255.255.0";
                 screen.GateWay.Value = "10.0.0.1";
-                screen.DNS.Value = "10.0.0.1";
+                screen.DNS.Value = "10.0.0.2";
                 var wait = app.Next<DialogProgressViewModel>(() => AppFixture.Tap(screen.SaveCommand));
                 Assert.Equal("Ждите", wait.TitleDialog);
                 AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(wait), "static settings read back");
-                Assert.Equal(Device(connectivity), Shown(screen));
+                Assert.Equal(("10.0.0.7", "10.0.0.1", "10.0.0.2"), Device(connectivity));
+                Assert.Equal((false, "10.0.0.7", "255.255.255.0", "10.0.0.1", "10.0.0.2"),
+                    (screen.IsDhcp, screen.IpAddress.Value, screen.Mask.Value, screen.GateWay.Value, screen.DNS.Value));
+                Assert.Equal("STATIC", ethernet.Configuration.IpAssignment);
 
-                Assert.True(screen.IsDhcp);
+                screen.IsDhcp = true;
                 wait = app.Next<DialogProgressViewModel>(() => AppFixture.Tap(screen.SaveCommand));
+                AppFixture.WaitUntil(() => ethernet.Configuration.IpAssignment == "DHCP", "DHCP saved");
                 connectivity.ActiveNetwork = Lease(ip, "192.0.2.254", "192.0.2.254");
                 Connectivity.RaiseConnectivityChanged();
                 AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(wait), "DHCP lease read back");
-                Assert.Equal((ip.ToString(), "192.0.2.254", "192.0.2.254"), Shown(screen));
+                Assert.Equal((true, ip.ToString(), "192.0.2.254", "192.0.2.254"), (screen.IsDhcp, screen.IpAddress.Value, screen.GateWay.Value, screen.DNS.Value));
+
+                screen.IsDhcp = false;
+                screen.IpAddress.Value = "10.0.0";
+                Assert.Equal((false, "Недопустимый формат"), (screen.IpAddress.IsValid, screen.IpAddress.ErrorMessage));
+                AppFixture.Tap(screen.SaveCommand);
+                app.WaitForShown<MessageDialogViewModel>(vm => vm.Message == "Введены недопустимые параметры").ButtonClick();
+                Assert.Equal(("DHCP", ip.ToString()), (ethernet.Configuration.IpAssignment, Device(connectivity).Item1));
 
                 AppFixture.Tap(screen.BackCommand);
                 AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(screen), "back on the main screen");
@@ -74,6 +86,7 @@ namespace Registrator.Tests.Jobs.Shell
             {
                 connectivity.ActiveNetwork = network;
                 wifi.ConnectionInfo.MacAddress = mac;
+                ethernet.Configuration = configuration;
                 app.CloseDialogs();
             }
         }
@@ -99,6 +112,5 @@ namespace Registrator.Tests.Jobs.Shell
             return (link.LinkAddresses.Last().Address.HostAddress, link.Routes.Last().Gateway.HostAddress, link.DnsServers.First().HostAddress);
         }
 
-        private static (string, string, string) Shown(NetworkSettingViewModel screen) => (screen.IpAddress.Value, screen.GateWay.Value, screen.DNS.Value);
     }
 }
