@@ -80,6 +80,17 @@ namespace Jalmenex.Base.Android.Net
         /// </summary>
         int SetEthIpAddress(string address);
 
+        /// <summary>
+        /// Switches the Ethernet IP configuration to DHCP through the hidden EthernetManager API.
+        /// </summary>
+        Result<bool, NetError> SetEthDhcp();
+
+        /// <summary>
+        /// Gives the Ethernet IP configuration the static address, mask, gateway and DNS through the
+        /// hidden EthernetManager API.
+        /// </summary>
+        Result<bool, NetError> SetEthStaticIp(string ip, string gateway, string mask, string dns);
+
         void OpenEthernetSettings(Activity activity);
 
         #endregion

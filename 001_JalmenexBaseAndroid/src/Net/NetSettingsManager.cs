@@ -302,6 +302,54 @@ namespace Jalmenex.Base.Android.Net
             return process.WaitFor();
         }
 
+        public Result<bool, NetError> SetEthDhcp()
+        {
+            return SetEthIpConfiguration("DHCP", null);
+        }
+
+        public Result<bool, NetError> SetEthStaticIp(string ip, string gateway, string mask, string dns)
+        {
+            return SetEthIpConfiguration("STATIC", () =>
+            {
+                var staticIpConfiguration = Reflection.NewInstance("android.net.StaticIpConfiguration");
+                var linkAddress = Reflection.NewInstance("android.net.LinkAddress",
+                                 new Java.Lang.Class[] {
+                                    Java.Lang.Class.ForName("java.net.InetAddress"),
+                                    Java.Lang.Class.ForName("java.lang.Integer").GetField("TYPE").Get(null) as Java.Lang.Class}
+                                 , new Java.Lang.Object[] { InetAddress.GetByName(ip), CountPrefixLength((Inet4Address)InetAddress.GetByName(mask)) });
+                Reflection.SetField(staticIpConfiguration, "ipAddress", linkAddress);
+                Reflection.SetField(staticIpConfiguration, "gateway", InetAddress.GetByName(gateway));
+                var dnsServers = Reflection.GetField(staticIpConfiguration, "dnsServers", new ArrayList().Class) as ArrayList;
+                dnsServers.Add(InetAddress.GetByName(dns));
+                return staticIpConfiguration;
+            });
+        }
+
+        private Result<bool, NetError> SetEthIpConfiguration(string assignment, System.Func<global::Java.Lang.Object> staticIpConfiguration)
+        {
+            try
+            {
+                var config = Reflection.CallMethod(ethernetManager, "getConfiguration");
+                var ipAssignment = Reflection.GetEnumValue("android.net.IpConfiguration$IpAssignment", assignment);
+                Reflection.CallMethod(config, "setIpAssignment", new string[] { "android.net.IpConfiguration$IpAssignment" }, new global::Java.Lang.Object[] { ipAssignment });
+                if (staticIpConfiguration != null)
+                {
+                    Reflection.CallMethod(config, "setStaticIpConfiguration", new string[] { "android.net.StaticIpConfiguration" }, new global::Java.Lang.Object[] { staticIpConfiguration() });
+                }
+
+                Reflection.CallMethod(ethernetManager, "setConfiguration", new string[] { "android.net.IpConfiguration" }, new global::Java.Lang.Object[] { config });
+                return new Result<bool, NetError>(true);
+            }
+            catch (Java.Lang.Exception e)
+            {
+                return new Result<bool, NetError>(NetError.ETHERNET_ERROR, e.Message);
+            }
+            catch (System.Exception e)
+            {
+                return new Result<bool, NetError>(NetError.ETHERNET_ERROR, e.Message);
+            }
+        }
+
         public void OpenEthernetSettings(Activity activity)
         {
         }

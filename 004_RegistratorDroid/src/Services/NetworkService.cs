@@ -6,9 +6,7 @@ using Android.Content;
 using MvvmCross;
 using MvvmCross.Platforms.Android;
 using Jalmenex.Base;
-using Jalmenex.Base.Android;
 using Jalmenex.Base.Android.Net;
-using Java.Net;
 using Registrator.UI.Services;
 using Xamarin.Essentials;
 
@@ -46,7 +44,7 @@ namespace Registrator.Droid.Services
         /// </summary>
         public async Task<bool> Dhcp(bool enable)
         {
-            var applied = enable && Configure("DHCP", null);
+            var applied = enable && !_netSettingsManager.SetEthDhcp().IsError;
             await Task.Delay(3000);
             return applied;
         }
@@ -57,45 +55,10 @@ namespace Registrator.Droid.Services
         /// </summary>
         public async Task<bool> Set(string ip, string gateway, string mask, string dns)
         {
-            var applied = Configure("STATIC", () => StaticConfiguration(ip, gateway, mask, dns));
+            var applied = !_netSettingsManager.SetEthStaticIp(ip, gateway, mask, dns).IsError;
             await Task.Delay(3000);
             SettingsChanged?.Invoke(this, Convert(_netSettingsManager.GetNetInfo()));
             return applied;
-        }
-
-        // The Ethernet configuration of the hidden EthernetManager API, where NetSettingsManager reads the IP assignment.
-        bool Configure(string ipAssignment, Func<Java.Lang.Object> staticConfiguration)
-        {
-            try
-            {
-                var ethernetManager = Application.Context.GetSystemService("ethernet");
-                var configuration = Reflection.CallMethod(ethernetManager, "getConfiguration");
-                Reflection.CallMethod(configuration, "setIpAssignment", new[] { "android.net.IpConfiguration$IpAssignment" },
-                    new[] { Reflection.GetEnumValue("android.net.IpConfiguration$IpAssignment", ipAssignment) });
-                if (staticConfiguration != null)
-                {
-                    Reflection.CallMethod(configuration, "setStaticIpConfiguration", new[] { "android.net.StaticIpConfiguration" }, new[] { staticConfiguration() });
-                }
-
-                Reflection.CallMethod(ethernetManager, "setConfiguration", new[] { "android.net.IpConfiguration" }, new[] { configuration });
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        static Java.Lang.Object StaticConfiguration(string ip, string gateway, string mask, string dns)
-        {
-            var prefixLength = InetAddress.GetByName(mask).GetAddress().Sum(b => System.Convert.ToString(b, 2).Count(bit => bit == '1'));
-            var configuration = Reflection.NewInstance("android.net.StaticIpConfiguration");
-            Reflection.SetField(configuration, "ipAddress", Reflection.NewInstance("android.net.LinkAddress",
-                new[] { Java.Lang.Class.ForName("java.net.InetAddress"), Java.Lang.Class.ForName("java.lang.Integer").GetField("TYPE").Get(null) as Java.Lang.Class },
-                new Java.Lang.Object[] { InetAddress.GetByName(ip), prefixLength }));
-            Reflection.SetField(configuration, "gateway", InetAddress.GetByName(gateway));
-            ((Java.Util.ArrayList)Reflection.GetField(configuration, "dnsServers")).Add(InetAddress.GetByName(dns));
-            return configuration;
         }
 
         /// <summary>

@@ -266,7 +266,7 @@ namespace Java.Lang
 
         public Reflect.Field GetDeclaredField(string name)
         {
-            var member = type?.GetMembers().FirstOrDefault(m => m is System.Reflection.FieldInfo || m is System.Reflection.PropertyInfo ? JavaName(m) == name : false);
+            var member = type?.GetMembers().FirstOrDefault(m => (m is System.Reflection.FieldInfo || m is System.Reflection.PropertyInfo) && JavaName(m) == name);
             return member == null ? throw new NoSuchFieldException($"{Name}.{name}") : new Reflect.Field(member);
         }
 
