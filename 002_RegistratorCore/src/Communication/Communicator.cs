@@ -69,9 +69,9 @@ namespace Registrator.Core.Communication
         }
 
         /// <summary>
-        /// Raises and clears alarms, and logs warnings, only when a channel's state flips. Each
-        /// trigger's Set returns true on a change, so a value that stays over a limit is logged
-        /// once.
+        /// Raises and clears alarms, and logs a warning when it is reached, only when a channel's
+        /// state flips. Each trigger's Set returns true on a change, so a value that stays over a
+        /// limit is logged once.
         /// </summary>
         public void CheckAlarmsAndWarning(IEnumerable<Channel> channels)
         {
@@ -149,13 +149,13 @@ namespace Registrator.Core.Communication
                     // Warnings are only logged, never registered with the alarm manager, so they
                     // do not appear in alarm lists.
                     channel.IsWarningMax = channel.Settings.WarningMaxEnable && DoubleExtension.IsMoreOrEqual(value, channel.Settings.WarningMaxValue, 1e-7);
-                    if (triggers.First(x => x.Key == TriggerKeyWrapper.WarningMax(channel.Number).Key).Set(Convert.ToInt32(channel.IsWarningMax)))
+                    if (triggers.First(x => x.Key == TriggerKeyWrapper.WarningMax(channel.Number).Key).Set(Convert.ToInt32(channel.IsWarningMax)) && channel.IsWarningMax)
                     {
                         _mainEventLog.LogWarning(now, (byte)channel.Number, channel.Name, AlarmWarningType.Max, channel.Value, channel.Settings.WarningMaxValue.ToString());
                     }
 
                     channel.IsWarningMin = channel.Settings.WarningMinEnable && DoubleExtension.IsLessOrEqual(value, channel.Settings.WarningMinValue, 1e-7);
-                    if (triggers.First(x => x.Key == TriggerKeyWrapper.WarningMin(channel.Number).Key).Set(Convert.ToInt32(channel.IsWarningMin)))
+                    if (triggers.First(x => x.Key == TriggerKeyWrapper.WarningMin(channel.Number).Key).Set(Convert.ToInt32(channel.IsWarningMin)) && channel.IsWarningMin)
                     {
                         _mainEventLog.LogWarning(now, (byte)channel.Number, channel.Name, AlarmWarningType.Min, channel.Value, channel.Settings.WarningMinValue.ToString());
                     }

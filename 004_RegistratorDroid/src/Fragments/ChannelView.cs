@@ -31,7 +31,7 @@ using MvvmCross.Base;
 namespace Registrator.Droid.Fragments
 {
 
-	[MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.nav_home, false)]
+	[MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, false)]
 	class ChannelView : MvxFragment<ChannelViewModel>, View.IOnClickListener
 	{
 		private const string stringTrackerValue = "value";

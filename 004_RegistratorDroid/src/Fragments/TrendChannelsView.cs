@@ -25,7 +25,7 @@ using System.Linq;
 
 namespace Registrator.Droid.Fragments
 {
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.main_content, addToBackStack: false)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, addToBackStack: false)]
     public class TrendChannelsView : MvxFragment<TrendChannelsViewModel>, View.IOnClickListener
     {
         public IMvxInteraction<MultiNewCharDataInteraction> Interaction

@@ -153,8 +153,8 @@ namespace Android.Net
     }
 
     /// <summary>
-    /// android.net.EthernetManager (hidden API): getConfiguration gives the configuration the host or setConfiguration
-    /// set. A static configuration becomes the active Ethernet network's address, gateway and DNS at once.
+    /// android.net.EthernetManager (hidden API): getConfiguration gives a copy of the configuration the host or
+    /// setConfiguration set. A static configuration becomes the active Ethernet network's address, gateway and DNS at once.
     /// </summary>
     public sealed class EthernetManager : Java.Lang.Object
     {
@@ -165,7 +165,7 @@ namespace Android.Net
         public IpConfiguration Configuration { get; set; } = new IpConfiguration();
 
         [Android.Runtime.Register("getConfiguration")]
-        public IpConfiguration GetConfiguration() => Configuration;
+        public IpConfiguration GetConfiguration() => new IpConfiguration { IpAssignment = Configuration.IpAssignment, StaticIpConfiguration = Configuration.StaticIpConfiguration };
 
         [Android.Runtime.Register("setConfiguration")]
         public void SetConfiguration(IpConfiguration configuration)

@@ -134,7 +134,8 @@ namespace Registrator.Tests.Jobs.Measuring
         /// <summary>
         /// The parameters of a new module come from a file in a folder of the attached stick, picked in the file
         /// explorer, and are saved with it; a file with an address used twice is refused with the row named and
-        /// nothing imported.
+        /// nothing imported. Channels on them read the device's values in the file's byte and register order:
+        /// high byte and register first (FALSE), and low byte and register first (TRUE).
         /// </summary>
         [Fact]
         public void Parameters_ImportedFromAFileOnTheStick()
@@ -146,7 +147,11 @@ namespace Registrator.Tests.Jobs.Measuring
                 new[] { "Расход", "3", "0", "uint16", "0", "1", "FALSE", "FALSE", "FALSE", "0" });
             WriteSheet(Path.Combine(folder, "module.xlsx"),
                 new[] { "Давление", "3", "0", "uint16", "1", "0.1", "FALSE", "FALSE", "FALSE", "0" },
-                new[] { "Температура", "4", "10", "int16", "2", "0.5", "FALSE", "FALSE", "FALSE", "0" });
+                new[] { "Температура", "4", "10", "int32", "2", "0.5", "TRUE", "TRUE", "FALSE", "0" });
+            module.Bank.Holding[0] = 2468;
+            module.Bank.Input[10] = 0x7929; // -1234567 = 0xFFED2979: bytes 79 29 ED FF, low first
+            module.Bank.Input[11] = 0xEDFF;
+            MeasuringSetup.PollEverySecond(app);
             var main = app.MainAsAdmin();
             AppFixture.Tap(main.OpenInputModulesSettingCommand);
             app.WaitForShown<ModulesInputSettingViewModel>().AddNewModuleCommand.Execute();
@@ -161,7 +166,7 @@ namespace Registrator.Tests.Jobs.Measuring
 
             OpenFile(edit, "module.xlsx");
             AppFixture.WaitUntil(() => edit.Parameters.Count == 2, "parameters imported");
-            Assert.Equal(new[] { "Давление 0 3 uint16 1 0.1", "Температура 10 4 int16 2 0.5" },
+            Assert.Equal(new[] { "Давление 0 3 uint16 1 0.1", "Температура 10 4 int32 2 0.5" },
                 edit.Parameters.Select(p => $"{p.Name} {p.Address} {p.ReadFunction} {p.DataType} {p.Precision} {p.Multiplier}"));
 
             // Saved with the module: its screen shows them again.
@@ -178,8 +183,13 @@ namespace Registrator.Tests.Jobs.Measuring
             list.ModelsSetting.Single(m => m.Name == name).EditModule();
             edit = app.WaitForShown<ModuleInputEditViewModel>(vm => vm.IsEditPage && vm.Name.Value == name);
             // (The file's multiplier is read as a float, so 0.1 comes back as 0.10000000149...)
-            Assert.Equal(new[] { "Давление 0 3 Uint16 1 0.1", "Температура 10 4 Int16 2 0.5" },
+            Assert.Equal(new[] { "Давление 0 3 Uint16 1 0.1", "Температура 10 4 Int32 2 0.5" },
                 edit.Parameters.Select(p => $"{p.Name} {p.Address} {p.ReadFunction} {p.DataType} {p.Precision} {Math.Round(double.Parse(p.Multiplier, CultureInfo.InvariantCulture), 6).ToString(CultureInfo.InvariantCulture)}"));
+            var managment = app.IoC.Resolve<IManagmentFacade>();
+            var deviceId = managment.GetDevices(DeviceFilter.Input).Data.Single(d => d.Name == name).Id;
+            var parameters = managment.GetEmptyParametersByDevice(deviceId).ToList();
+            WaitReading(MeasuringSetup.AddChannel(app, deviceId, parameters.Single(p => p.Address == 0).Code, MeasuringSetup.UniqueName("Давл")).Id, "246.8");
+            WaitReading(MeasuringSetup.AddChannel(app, deviceId, parameters.Single(p => p.Address == 10).Code, MeasuringSetup.UniqueName("Темп")).Id, "-617283.50");
 
             edit.BackCommand.Execute();
             app.WaitForShown<ModulesInputSettingViewModel>().BackCommand.Execute();

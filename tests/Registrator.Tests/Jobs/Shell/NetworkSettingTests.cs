@@ -27,7 +27,8 @@ namespace Registrator.Tests.Jobs.Shell
         /// <summary>
         /// The screen shows the device's current Ethernet settings. A static address, mask, gateway and DNS are saved
         /// to the device's Ethernet configuration behind a wait dialog and read back; DHCP is saved and the new lease
-        /// read back when the network changes; an invalid address is refused with nothing changed.
+        /// read back when the network changes; an invalid address is refused, or fails on the device, with nothing
+        /// changed.
         /// </summary>
         [Fact]
         public void ShowsEthernetSettings_SavesStaticAndDhcp_RefusesInvalidAddress()
@@ -78,6 +79,12 @@ namespace Registrator.Tests.Jobs.Shell
                 AppFixture.Tap(screen.SaveCommand);
                 app.WaitForShown<MessageDialogViewModel>(vm => vm.Message == "Введены недопустимые параметры").ButtonClick();
                 Assert.Equal(("DHCP", ip.ToString()), (ethernet.Configuration.IpAssignment, Device(connectivity).Item1));
+
+                // An address the rule lets through but the device can't take: the save fails and DHCP is read back.
+                screen.IpAddress.Value = "172.16.300.1";
+                wait = app.Next<DialogProgressViewModel>(() => AppFixture.Tap(screen.SaveCommand));
+                AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(wait), "settings read back");
+                Assert.Equal(("DHCP", true, ip.ToString()), (ethernet.Configuration.IpAssignment, screen.IsDhcp, Device(connectivity).Item1));
 
                 AppFixture.Tap(screen.BackCommand);
                 AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(screen), "back on the main screen");

@@ -33,7 +33,10 @@ namespace Registrator.Tests.Jobs.Shell
             this.app = app;
         }
 
-        /// <summary>The toggle shows the other content (tiles or charts) and names the type it switches to; a second tap goes back.</summary>
+        /// <summary>
+        /// The toggle shows the other content (tiles or charts) in place of the first and names the type it switches
+        /// to; a second tap goes back. Back from a page shows the current content alone again.
+        /// </summary>
         [Fact]
         public void ScreenToggle_SwitchesContentAndButtonLabel()
         {
@@ -49,6 +52,13 @@ namespace Registrator.Tests.Jobs.Shell
                 AppFixture.WaitUntil(() => app.ShownViewModels.Any(vm => !before.Contains(vm) &&
                     (charts ? vm is TrendChannelsViewModel : vm is ChannelsViewModel)), charts ? "charts shown" : "tiles shown");
                 Assert.Equal(charts ? "Плитка" : "Графики", main.ScreenType);
+                var content = charts ? typeof(TrendChannelsViewModel) : typeof(ChannelsViewModel);
+                Assert.IsType(content, Assert.Single(app.MainContent(main)));
+
+                var journal = app.Next<EventLogsViewModel>(() => AppFixture.Tap(main.OpenEventLogCommand));
+                AppFixture.Tap(journal.BackCommand);
+                AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(journal), "back from the journal");
+                Assert.IsType(content, Assert.Single(app.MainContent(main)));
             }
         }
 
@@ -192,6 +202,10 @@ namespace Registrator.Tests.Jobs.Shell
         /// <summary>The activity showing the view model.</summary>
         public static MainActivity Screen(this AppFixture app, MainViewModel main) =>
             (MainActivity)app.Device.Presenter.ShownViews.Last(v => v.Kind == MvxViewKind.Activity && v.ViewModel == main).View;
+
+        /// <summary>The view models of the fragments shown in the main screen.</summary>
+        public static MvvmCross.ViewModels.IMvxViewModel[] MainContent(this AppFixture app, MainViewModel main) =>
+            app.Device.Presenter.ShownViews.Where(v => v.Kind == MvxViewKind.Fragment && v.Host?.ViewModel == main).Select(v => v.ViewModel).ToArray();
 
         /// <summary>Does what the action starts and waits for a view model of type T that was not shown before it.</summary>
         public static T Next<T>(this AppFixture app, Action action) where T : class, MvvmCross.ViewModels.IMvxViewModel

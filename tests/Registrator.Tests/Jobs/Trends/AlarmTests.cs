@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using Registrator.Core;
+using Registrator.Core.EventLog;
 using Registrator.Tests.Start;
 using Registrator.UI.ViewModels;
 using Xunit;
@@ -18,8 +20,9 @@ namespace Registrator.Tests.Jobs.Trends
 
         /// <summary>
         /// Job 8: a reading past the channel's alarm limit raises an alarm, which the main screen shows in the
-        /// alarm dialog; back inside the limit the alarm goes (it stays listed, no longer active, and unread);
-        /// acknowledging marks it read and closes the dialog.
+        /// alarm dialog; back inside the limit the alarm goes (it stays listed, no longer active, and unread),
+        /// and the warning limit crossed on the way was logged once; acknowledging marks it read and closes
+        /// the dialog.
         /// </summary>
         [Fact]
         public void ReadingPastLimit_OpensAlarmDialog_GoesInsideLimit_AcknowledgeMarksRead()
@@ -35,6 +38,7 @@ namespace Registrator.Tests.Jobs.Trends
             var main = TrendsRig.SignInAgain(app);
             var dialog = alarms.GetNotReadedAlarms().Any() ? WaitForAlarmDialog() : null;
 
+            var excursion = DateTime.Now;
             TrendsRig.Module.Bank.Holding[TrendsRig.AlarmRegister] = (ushort)(TrendsRig.AlarmMax + 50);
             AppFixture.WaitUntil(() => alarms.GetActiveAlarms().Any(a => a.ChannelNumber == number), "alarm raised");
             var alarm = alarms.GetActiveAlarms().Single(a => a.ChannelNumber == number);
@@ -47,6 +51,11 @@ namespace Registrator.Tests.Jobs.Trends
             AppFixture.WaitUntil(() => !alarms.GetActiveAlarms().Any(a => a.ChannelNumber == number), "alarm gone");
             AppFixture.WaitUntil(() => dialog.AlarmsList.Any(a => a.Compare(alarm) && !a.IsActive), "alarm listed as gone");
             Assert.Contains(alarms.GetNotReadedAlarms(), a => a.Id == alarm.Id);
+
+            // The excursion also passed the warning limit, going up and coming back: one warning entry.
+            TrendsRig.WaitReading(app, TrendsRig.AlarmChannel, 50);
+            var logged = app.IoC.Resolve<IStoreEventLog>().GetLog(null, excursion, DateTime.Now, default).Result.Data;
+            Assert.Single(logged, e => e.ChannelNumber == number && e.EventType == EventType.Warning);
 
             dialog.ReadAll();
             AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(dialog), "alarm dialog closed");

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using Registrator.Core;
+using Registrator.Tests.Jobs.Shell;
 using Registrator.Tests.Start;
 using Registrator.UI;
 using Registrator.UI.Models;
@@ -24,7 +25,7 @@ namespace Registrator.Tests.Jobs.Trends
         /// <summary>
         /// Job 6: a tile opens its channel: the stored readings give its minimum, maximum and averages, a new
         /// reading reaches its live trend and the figures; a period (a finish before the start is refused) shows
-        /// the readings stored in it; its settings open from there.
+        /// the readings stored in it; its settings open from there; back from it shows the tiles alone.
         /// </summary>
         [Fact]
         public void TileOpensChannel_FiguresFromStoredReadings_LiveAndPeriodTrend_Settings()
@@ -85,6 +86,7 @@ namespace Registrator.Tests.Jobs.Trends
             var back = TrendsRig.Next<ChannelViewModel>(app, () => TrendsRig.Press(settings.BackCommand));
             Assert.Equal(id, back.Model.Id);
             TrendsRig.Next<ChannelsViewModel>(app, () => TrendsRig.Press(back.BackCommand));
+            Assert.IsType<ChannelsViewModel>(Assert.Single(app.MainContent(main)));
         }
     }
 }

@@ -25,8 +25,8 @@ namespace Registrator.Tests.Jobs.Trends
     /// The preconditions of the trend, channel, group, alarm and journal jobs, set up once per test run through
     /// the started app's own services (the facades the module and channel screens call): a module stand-in, an
     /// input module over Modbus TCP on it, and three channels with unique names (a trend channel, one with an
-    /// alarm limit, one for the channel screen's figures). The stand-in runs until the test process ends, so the
-    /// channels stay readable for every test. Also the user's few steps these tests share.
+    /// alarm and a warning limit, one for the channel screen's figures). The stand-in runs until the test
+    /// process ends, so the channels stay readable for every test. Also the user's few steps these tests share.
     /// </summary>
     internal static class TrendsRig
     {
@@ -34,6 +34,7 @@ namespace Registrator.Tests.Jobs.Trends
         public const ushort AlarmRegister = 1;
         public const ushort StatsRegister = 2;
         public const double AlarmMax = 100;
+        public const double WarningMax = 80;
 
         private static readonly object Sync = new object();
         private static readonly ConditionalWeakTable<IMvxCommand, StrongBox<DateTime>> Pressed = new ConditionalWeakTable<IMvxCommand, StrongBox<DateTime>>();
@@ -221,7 +222,7 @@ namespace Registrator.Tests.Jobs.Trends
         {
             var init = managment.InitAddChannel();
             var result = managment.AddChannel(init, new AddChannelForm(name, deviceId, number, parameter, true, "#00FF00", "",
-                0, alarm ? AlarmMax : 0, 0, 0, false, alarm, false, false));
+                0, alarm ? AlarmMax : 0, 0, alarm ? WarningMax : 0, false, alarm, false, alarm));
             Assert.False(result.IsError, result.Message);
             return managment.GetChannel(result.Data).Data;
         }
