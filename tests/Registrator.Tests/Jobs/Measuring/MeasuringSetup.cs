@@ -76,6 +76,12 @@ namespace Registrator.Tests.Jobs.Measuring
                 Assert.False(added.IsError, added.Message);
             }
 
+            return AddTcpDevice(app, module, name, code, DeviceFilter.Input);
+        }
+
+        /// <summary>The module over Modbus TCP at the stand-in on the temporary template, as the module screens save one; returns its id.</summary>
+        private static int AddTcpDevice(AppFixture app, Slave module, string name, Registrator.Core.Templates.TemplateCode code, DeviceFilter filter)
+        {
             var device = app.IoC.Resolve<IManagmentFacade>().AddDevice(new AddDeviceForm
             {
                 Name = name,
@@ -86,9 +92,9 @@ namespace Registrator.Tests.Jobs.Measuring
                 ReadTimeout = 1000,
                 WriteTimeout = 1000,
                 TemplateCode = code,
-            }, DeviceFilter.Input);
+            }, filter);
             Assert.False(device.IsError, device.Message);
-            templates.ResetTempUserTemplate();
+            app.IoC.Resolve<ITemplateManagmentFacade>().ResetTempUserTemplate();
             return device.Data;
         }
 
@@ -109,20 +115,7 @@ namespace Registrator.Tests.Jobs.Measuring
                 Assert.False(added.IsError, added.Message);
             }
 
-            var device = app.IoC.Resolve<IManagmentFacade>().AddDevice(new AddDeviceForm
-            {
-                Name = name,
-                Protocol = Protocol.ModbusTCP,
-                Address = 1,
-                TcpAddress = "127.0.0.1",
-                TcpPort = (uint)module.Port,
-                ReadTimeout = 1000,
-                WriteTimeout = 1000,
-                TemplateCode = code,
-            }, DeviceFilter.Output);
-            Assert.False(device.IsError, device.Message);
-            templates.ResetTempUserTemplate();
-            return device.Data;
+            return AddTcpDevice(app, module, name, code, DeviceFilter.Output);
         }
 
         /// <summary>
