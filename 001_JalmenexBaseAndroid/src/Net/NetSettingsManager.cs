@@ -237,9 +237,10 @@ namespace Jalmenex.Base.Android.Net
                 }
 
                 var routeList = linkProperties.Routes;
-                // The gateway of the last route is used, which assumes the default route comes
-                // last.
-                var gateway = routeList != null && routeList.Any() ? routeList.Last().Gateway.HostAddress : string.Empty;
+                // The gateway of the default route is used, preferring an IPv4 gateway.
+                var defaultRoute = routeList?.FirstOrDefault(r => r.IsDefaultRoute && r.Gateway is Inet4Address)
+                                   ?? routeList?.FirstOrDefault(r => r.IsDefaultRoute && r.Gateway != null);
+                var gateway = defaultRoute != null ? defaultRoute.Gateway.HostAddress : string.Empty;
 
                 var dnsList = linkProperties.DnsServers;
                 var dns = dnsList != null && dnsList.Any() ? dnsList.First().HostAddress : string.Empty;
@@ -256,9 +257,8 @@ namespace Jalmenex.Base.Android.Net
                     return new Result<INetInfo, NetError>(NetError.IP_ETHERNET_ERROR, string.Empty);
                 }
 
-                // With several addresses, such as IPv4 and IPv6, the last one listed is the one
-                // reported.
-                LinkAddress address = linkAddressList.Last();
+                // With several addresses, such as IPv4 and IPv6, the first IPv4 one is reported.
+                LinkAddress address = linkAddressList.FirstOrDefault(a => a.Address is Inet4Address) ?? linkAddressList.Last();
                 string ipAddress = address.Address.HostAddress;
 
                 var mean = (upSpeed + downSpeed) / 2f;
@@ -278,7 +278,7 @@ namespace Jalmenex.Base.Android.Net
                 var isStatic = method.ToString();
                 return new Result<INetInfo, NetError>(new NetInfo(ConnectivityType.Ethernet
                                                           , EthernetNetworkInterface.Name
-                                                          , wifiInfo.MacAddress
+                                                          , FormatHardwareAddress(EthernetNetworkInterface.GetHardwareAddress())
                                                           , ipAddress
                                                           , gateway
                                                           , new string[] { dns, dns2 }
@@ -358,6 +358,11 @@ namespace Jalmenex.Base.Android.Net
 
         #region Conversion methods
 
+        private static string FormatHardwareAddress(byte[] hardwareAddress)
+        {
+            return hardwareAddress == null ? string.Empty : string.Join(":", hardwareAddress.Select(b => b.ToString("x2")));
+        }
+
         private string GetNetMask(int ipAddress)
         {
             var buffer = global::Java.Nio.ByteBuffer.Allocate(4);
@@ -385,9 +390,12 @@ namespace Jalmenex.Base.Android.Net
             var interfaceAddresses = network.InterfaceAddresses;
             if (interfaceAddresses != null && interfaceAddresses.Any())
             {
-                // The prefix comes from the last address on the interface, which may not be the
-                // address that was looked up.
-                short prefix = interfaceAddresses.Last().NetworkPrefixLength;
+                // The prefix comes from the address that was looked up, or else from the first
+                // IPv4 address on the interface.
+                var matching = interfaceAddresses.FirstOrDefault(a => address.Equals(a.Address))
+                               ?? interfaceAddresses.FirstOrDefault(a => a.Address is Inet4Address)
+                               ?? interfaceAddresses.Last();
+                short prefix = matching.NetworkPrefixLength;
 
                 // The full octets are filled with 255 and the remaining bits are encoded in one
                 // octet. For example, prefix 20 gives 255.255.240.0.

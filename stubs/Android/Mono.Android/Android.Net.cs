@@ -125,6 +125,9 @@ namespace Android.Net
         }
 
         public InetAddress Gateway { get; }
+
+        /// <summary>A route made from a gateway alone is the default route, as on the device.</summary>
+        public bool IsDefaultRoute => true;
     }
 
     [Android.Runtime.Register("android.net.LinkAddress")]

@@ -39,6 +39,8 @@ namespace Registrator.Tests.Jobs.Shell
             var eth = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n => n.Name.Contains("eth"));
             var ip = eth?.GetIPProperties().UnicastAddresses.Select(u => u.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
             Assert.True(ip != null, "the host has an eth* interface with an IPv4 address");
+            // The MAC shown is the Ethernet interface's own, not the Wi-Fi adapter's.
+            var ethMac = string.Join(":", eth.GetPhysicalAddress().GetAddressBytes().Select(b => b.ToString("x2")));
             var connectivity = (ConnectivityManager)Application.Context.GetSystemService(Context.ConnectivityService);
             var wifi = (WifiManager)Application.Context.GetSystemService(Context.WifiService);
             var ethernet = (EthernetManager)Application.Context.GetSystemService("ethernet");
@@ -48,7 +50,7 @@ namespace Registrator.Tests.Jobs.Shell
             try
             {
                 var screen = app.Next<NetworkSettingViewModel>(() => AppFixture.Tap(main.OpenNetworkSettingCommand));
-                Assert.Equal((true, ip.ToString(), "192.0.2.1", "192.0.2.53", Mac),
+                Assert.Equal((true, ip.ToString(), "192.0.2.1", "192.0.2.53", ethMac),
                     (screen.IsDhcp, screen.IpAddress.Value, screen.GateWay.Value, screen.DNS.Value, screen.MacAddress));
                 Assert.StartsWith("255.", screen.Mask.Value);
 
