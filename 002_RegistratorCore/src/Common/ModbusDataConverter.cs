@@ -126,7 +126,8 @@ namespace Registrator.Core.Common
         /// </summary>
         public static ushort FromInt16(short value, Endianness bytesOrder, Endianness regsOrder)
         {
-            EndianBitConverter converter = GetConverter(bytesOrder);
+            EndianBitConverter converter = GetConverter(
+                bytesOrder == Endianness.LittleEndian ? Endianness.BigEndian : Endianness.LittleEndian);
             byte[] buffer = converter.GetBytes(value);
 
             return BitConverter.ToUInt16(buffer, 0);
