@@ -108,9 +108,9 @@ namespace Registrator.Core.Communication
                     if (channel.Register.DataType == Common.DataType.Float32 && parsed < -1.0E+10)
                         continue;
 
-                    // The value is read again with the invariant culture. A comma decimal makes
-                    // this throw, and the catch then skips only this channel.
-                    var value = double.Parse(channel.Value, System.Globalization.CultureInfo.InvariantCulture);
+                    // The value is read again with the invariant culture, a comma taken as the
+                    // decimal point. An unreadable value throws, and the catch then skips only this channel.
+                    var value = double.Parse(channel.Value.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
 
                     var alarmMaxKey = TriggerKeyWrapper.AlarmMax(channel.Number);
                     var alarmMaxTrigger = triggers.First(x => x.Key == alarmMaxKey.Key);
