@@ -53,10 +53,10 @@ namespace Registrator.Core.EventLog
                     if (start.Date < DateTime.Now.Date.AddDays(-2))
                     {
                         // Taking whole days from start.Date, start 1st and endDate 7th give 7
-                        // days. If start is later in the day than endDate, the last day can be
-                        // left out.
+                        // days. The time of day of start and endDate does not change the
+                        // count.
                         var endDate = end >= DateTime.Now.Date.AddDays(-2) ? DateTime.Now.Date.AddDays(-3) : end;
-                        var days = (endDate - start).Days + 1;
+                        var days = (endDate.Date - start.Date).Days + 1;
                         for (var i = 0; i < days; i++)
                         {
                             try
@@ -86,9 +86,9 @@ namespace Registrator.Core.EventLog
                             }
                         }
                     }
-                    // The database is queried over the full range, not only the recent days, so
-                    // days that are both archived and still in the database can appear twice.
-                    var dbResult = _dbManager.GetAll(start.Ticks, end.Ticks);
+                    // The database is queried only over the days not covered by the archive.
+                    var dbStart = start.Date < DateTime.Now.Date.AddDays(-2) ? DateTime.Now.Date.AddDays(-2) : start;
+                    var dbResult = _dbManager.GetAll(dbStart.Ticks, end.Ticks);
                     if (dbResult.IsError)
                     {
                         // A database error throws away any archive data already collected.

@@ -340,8 +340,13 @@ namespace Registrator.Tests.Core
             => Task.FromResult(new Result<Dictionary<byte, HistoryData>, DALError>(DALError.FileNoExistError, "no usb"));
         public Task<Result<Dictionary<byte, HistoryData>, DALError>> ImportDataFromFile(IProgress<int> progress, DateTime date, CancellationToken token)
             => Task.FromResult(new Result<Dictionary<byte, HistoryData>, DALError>(DALError.FileNoExistError, "no usb"));
+        /// <summary>The events that a day's archive holds; with none set there is no stick.</summary>
+        public Func<DateTime, IList<EventModel>> ArchivedEvents { get; set; }
+
         public Task<Result<IList<EventModel>, DALError>> ImportEventsDataFromFile(IProgress<int> progress, DateTime date, CancellationToken token)
-            => Task.FromResult(new Result<IList<EventModel>, DALError>(DALError.FileNoExistError, "no usb"));
+            => Task.FromResult(ArchivedEvents == null
+                ? new Result<IList<EventModel>, DALError>(DALError.FileNoExistError, "no usb")
+                : new Result<IList<EventModel>, DALError>(ArchivedEvents(date.Date)));
         public Result<IEnumerable<IDayInfo>, DALError> DataFromUsb() => new Result<IEnumerable<IDayInfo>, DALError>(DALError.FileNoExistError, "no usb");
         public void StartSync() { }
         public void StartTimer() { }
