@@ -168,6 +168,9 @@ namespace Registrator.Core
             {
                 var group = groups.First(x => x.Id == id);
 
+                if (!group.IsEditable || groups.Count == 1)
+                    return new Result<bool>(1, "Group cannot be deleted");
+
                 groups.Remove(group);
                 SaveGroups(groups);
 
@@ -200,7 +203,7 @@ namespace Registrator.Core
 
         private void SaveGroups(List<GroupChannel> groupChannels)
         {
-            // Exceptions from serializing or saving are caught and discarded.
+            // Exceptions from serializing or saving are passed on to the caller.
             try
             {
                 var s = JsonConvert.SerializeObject(groupChannels);
@@ -208,6 +211,7 @@ namespace Registrator.Core
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -222,7 +226,7 @@ namespace Registrator.Core
                 if (enableFilter)
                     groupChannels.ForEach(x => RemoveUndefoundChannels(x.ChannelNumbers));
 
-                return groupChannels;
+                return groupChannels ?? new List<GroupChannel>();
             }
             catch (Exception) { }
             // Any load or parse failure gives an empty list.
