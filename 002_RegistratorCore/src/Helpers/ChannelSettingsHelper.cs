@@ -39,7 +39,7 @@ namespace Registrator.Core.Helpers
 
             if (oldChannel.Register.Code != form.ParameterCode)
             {
-                returnValue.Add(new PropertyWrapper<ChannelProperty>(ChannelProperty.InputParameter, newDeviceName));
+                returnValue.Add(new PropertyWrapper<ChannelProperty>(ChannelProperty.InputParameter, form.ParameterCode.ToString()));
             }
 
             if (oldChannel.DeviceConfig.Id != form.DeviceId)
