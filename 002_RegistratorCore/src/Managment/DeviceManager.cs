@@ -202,6 +202,11 @@ namespace Registrator.Core.Managment
                 CreateDateTime = device.CreateDateTime
             });
 
+            if (resultCreate.IsError)
+            {
+                return new Result<int, DeviceError>(DeviceError.InternalError, "internal error");
+            }
+
             ConfigUpdated?.Invoke(this, new EventArgs());
 
             // The log entry uses the name before the edit.
