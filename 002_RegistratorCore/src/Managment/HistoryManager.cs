@@ -45,6 +45,11 @@ namespace Registrator.Core.Managment
 				return new ArchiveDataResult<HistoryData>(res.ErrorCode, res.Message);
 			}
 
+			if (!res.Data.Any())
+			{
+				return new ArchiveDataResult<HistoryData>(new HistoryData() { Data = new List<ChannelData>(), Config = new List<ConfigData>() });
+			}
+
 			return new ArchiveDataResult<HistoryData>(res.Data.First().Value);
 		}
 
@@ -77,7 +82,7 @@ namespace Registrator.Core.Managment
 					sw.Start();
 					// Counts whole days inclusive, e.g. start on the 1st and last day on the 3rd
 					// gives 3.
-					var dayCount = (lastDay - startTime).Days + 1;
+					var dayCount = (lastDay.Date - startTime.Date).Days + 1;
 
 					var res = _usbFacade.DataFromUsb();
 					Dictionary<DateTime, Progress<int>> progresses = new Dictionary<DateTime, Progress<int>>();
@@ -174,12 +179,11 @@ namespace Registrator.Core.Managment
 
 					var res = _dataManager.GetAll(channelNumber, startTime.Ticks, endTime.Ticks);
 
-					// A database error ends the loop early and still reports success with whatever
-					// has been collected so far.
+					// A database error ends the loop early and is reported as an error.
 					if (res.IsError)
 					{
 
-						return new ArchiveDataResult<Dictionary<byte, HistoryData>>(dict);
+						return new ArchiveDataResult<Dictionary<byte, HistoryData>>(DALError.DbReadError, "error get data");
 					}
 
 					// Channels outside the configured channel numbers are skipped even when they
@@ -189,7 +193,7 @@ namespace Registrator.Core.Managment
 						var channel = res2.Data.FirstOrDefault(x => x.Number == channelNumber);
 						if (channel == null)
 						{
-							return new ArchiveDataResult<Dictionary<byte, HistoryData>>(dict);
+							continue;
 						}
 
 						var config = await GetAlarmWarningData(channel, startTime, endTime);
