@@ -344,7 +344,7 @@ namespace Registrator.Core
 
         public void DeInitAddChannel(ChannelInitModel initModel)
         {
-            _channelManager.InitAddChannel();
+            _channelManager.InitChannelIds.Remove(initModel.Id);
         }
         #endregion
 
