@@ -9,7 +9,11 @@ namespace Registrator.Core.Models.Managment
         public int Id { get; set; }
 
         [JsonProperty("template_code")]
-        public TemplateCode TemplateCode { get; set; }
+        public new TemplateCode TemplateCode
+        {
+            get { return base.TemplateCode; }
+            set { base.TemplateCode = value; }
+        }
 
         /// <summary>
         /// Without a parameterless constructor, deserialization passes the "id" value through this
