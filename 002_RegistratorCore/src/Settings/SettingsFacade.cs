@@ -150,7 +150,7 @@ namespace Registrator.Core.Settings
             {
                 // A missing or broken file falls back to the defaults; the fallback is not written
                 // back until the next save.
-                return JsonConvert.DeserializeObject<RegistratorSettings>(_fileService.Load(fileName));
+                return JsonConvert.DeserializeObject<RegistratorSettings>(_fileService.Load(fileName)) ?? RegistratorSettings.LoadDefault();
             }
             catch (Exception ex)
             {
