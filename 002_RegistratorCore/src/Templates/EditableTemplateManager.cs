@@ -83,7 +83,11 @@ namespace Registrator.Core.Templates
             try
             {
                 // Files are listed and deleted under "/" here, while other methods use "", and the
-                // cache is not cleared, so cached templates outlive this call.
+                // cache is cleared first, so cached templates do not outlive this call.
+                lock (_locker)
+                {
+                    TemplatesCache.Clear();
+                }
                 var all = _fileService.GetFiles("/");
 
                 foreach (var file in all)
