@@ -181,6 +181,9 @@ namespace Registrator.Core.Templates
         /// </summary>
         private Result<bool, ManagmentParamCode> _editParameter(string code, Parameter param)
         {
+            if (!IsEditable(code))
+                return new Result<bool, ManagmentParamCode>(ManagmentParamCode.TemplateIsNotEditable, "not editable");
+
             var res = LoadTemplate(code);
             var _template = res.Data;
             if (res.IsError)
@@ -259,9 +262,9 @@ namespace Registrator.Core.Templates
                 };
             }
 
-            // Deletion matches by address only. If several bit fields share the address, the first
-            // one in address order is removed, which may not be the one passed in.
-            var p = _template.Parameters.FirstOrDefault(x => x.Address == param.Address);
+            // Deletion matches by address, bitmask flag and bit position, so only the bit field
+            // passed in is removed when several share the address.
+            var p = _template.Parameters.FirstOrDefault(x => x.Address == param.Address && x.BitmaskEnable == param.BitmaskEnable && x.BitmaskPosition == param.BitmaskPosition);
             if (p != null)
                 _template.Parameters.Remove(p);
 
