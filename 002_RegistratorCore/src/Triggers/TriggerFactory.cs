@@ -45,7 +45,10 @@ namespace Registrator.Core.Triggers
             var result = new List<ChangeTrigger<int>>();
             var allResult = _triggerDb.GetAll();
             if (allResult.IsError)
-                return new ChangeTrigger<int>[] { };
+            {
+                Crashes.TrackError(new Exception($"Err get all triggers {allResult.ErrorCode}{allResult.Message}"));
+                return keyWrappers.Select(kw => Get(kw)).ToArray();
+            }
             var all = allResult.Data;
             foreach (var kw in keyWrappers)
             {
