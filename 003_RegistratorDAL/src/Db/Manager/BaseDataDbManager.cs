@@ -1211,7 +1211,7 @@ namespace Registrator.DAL.Db.Manager
                 // time in ticks, which also changes the caller's object.
                 if (data.DateTime == 0)
                 {
-                    ((object) data as ChannelData).DateTime = DateTime.Now.Ticks;
+                    data.GetType().GetProperty("DateTime")?.SetValue(data, DateTime.Now.Ticks);
                 }
 
                 // Items older than the write window are dropped without error, so the returned
