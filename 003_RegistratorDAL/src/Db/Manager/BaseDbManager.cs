@@ -152,16 +152,15 @@ namespace Registrator.DAL.Db.Manager
                     }
                     else
                     {
-                        // Rows are sorted by Id and paired with models by position, so modelList
-                        // has to be in ascending Id order with every Id present. With models whose
-                        // Ids are 5 and 3, row 3 receives the values of model 5.
+                        // Rows are sorted by Id and each row is paired with the model that has
+                        // the same Id, so the order of modelList does not matter.
                         dataList.Sort((it1, it2) => it1.Id.CompareTo(it2.Id));
                         var modelArray = modelList.ToArray();
                         // Runs over the rows that were found, so models with no matching row are
-                        // skipped from the end of the array.
+                        // skipped.
                         for (int i = 0; i < dataList.Count; i++)
                         {
-                            dataList[i].Set(modelArray[i]);
+                            dataList[i].Set(modelArray.First(it => it.Id.Equals(dataList[i].Id)));
                         }
                         return InnerEdit(dataList);
                     }
@@ -303,10 +302,14 @@ namespace Registrator.DAL.Db.Manager
                     }
                     return resultRemove;
                 }
-                // An empty or null list just empties the table. This return happens before the
-                // commit, so an open transaction is not committed here.
+                // An empty or null list just empties the table, and an own transaction is
+                // committed before returning.
                 if (data?.Any() != true)
                 {
+                    if (transaction)
+                    {
+                        Db.Commit();
+                    }
                     return new Result<int>(resultRemove.Data);
                 }
                 
