@@ -60,8 +60,8 @@ namespace Registrator.DAL.Db.Manager
                 var old = Get(id);
                 if (old.IsError) return DALResult.ConvertErrorResult(old);
 
-                // This constructor form takes no EnableAlarmWarning or MarkForDeletion arguments,
-                // so those two fields come from the constructor rather than from the old row.
+                // EnableAlarmWarning, MarkForDeletion and DeleteDateTime are also taken from the
+                // old row.
                 return DALResult.Convert(InnerEdit(new ChannelConfData(
                     old.Data.Id,
                     old.Data.Number,
@@ -75,7 +75,9 @@ namespace Registrator.DAL.Db.Manager
                     warningMinLevel,
                     warningMaxLevel,
                     old.Data.Color,
-                    old.Data.IsRecord)));
+                    old.Data.IsRecord,
+                    old.Data.EnableAlarmWarning,
+                    old.Data.MarkForDeletion) { DeleteDateTime = old.Data.DeleteDateTime }));
             }
             catch (Exception ex)
             {
@@ -109,7 +111,9 @@ namespace Registrator.DAL.Db.Manager
                     warningMinLevel,
                     warningMaxLevel,
                     old.Data.Color,
-                    old.Data.IsRecord)));
+                    old.Data.IsRecord,
+                    old.Data.EnableAlarmWarning,
+                    old.Data.MarkForDeletion) { DeleteDateTime = old.Data.DeleteDateTime }));
             }
             catch (Exception ex)
             {
