@@ -49,8 +49,8 @@ namespace Registrator.DAL.Db.Models
         }
 
         /// <summary>
-        /// The copy goes through the full constructor without MarkForDeletion. The copy is
-        /// therefore never marked, and DeleteDateTime is 0, whatever the source held.
+        /// The copy goes through the full constructor, then takes MarkForDeletion and
+        /// DeleteDateTime from the source.
         /// </summary>
         public DeviceConfData(IDeviceConfData deviceData) : 
             this (
@@ -70,6 +70,8 @@ namespace Registrator.DAL.Db.Models
            deviceData.CreateDateTime
            )
         {
+            MarkForDeletion = deviceData.MarkForDeletion;
+            DeleteDateTime = deviceData.DeleteDateTime;
         }
 
         public DeviceConfData(int id, string name, string tcpAddress, int tcpPort, int protocol, int interfacePort, string templateCode, int address, int serialSpeed, int serialSetup, int readTimeout, int writeTimeout, bool allowPacketRead, long createDateTime, bool markForDeletion = false) : base(id)
@@ -136,7 +138,7 @@ namespace Registrator.DAL.Db.Models
 
         /// <summary>
         /// Id is not copied, so the target keeps its own row identity. The deletion fields are
-        /// copied here, unlike in the copy constructor.
+        /// copied here as well.
         /// </summary>
         public void Set(IDeviceConfData deviceData)
         {
