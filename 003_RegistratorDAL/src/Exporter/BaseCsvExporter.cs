@@ -247,7 +247,9 @@ namespace Registrator.DAL.Exporter
                     FileName = "data." + Type;
                 }
                 
-                var sw = new StreamWriter(stream, Encoding.UTF8);
+                Stream target = stream.CanSeek ? stream : new MemoryStream();
+                long startPosition = target.Position;
+                var sw = new StreamWriter(target, Encoding.UTF8);
 
                 testDataTime = DateTime.Now;
                 
@@ -261,8 +263,14 @@ namespace Registrator.DAL.Exporter
                 DataTransformDuration = (DateTime.Now - testDataTime).TotalSeconds;
                 testDataTime = DateTime.Now;
                 sw.Flush();
+
+                if (target != stream)
+                {
+                    target.Position = 0;
+                    target.CopyTo(stream);
+                }
                 
-                return new DALResult((int)sw.BaseStream.Position);
+                return new DALResult((int)(target.Position - startPosition));
             }
             catch (Exception e)
             {
