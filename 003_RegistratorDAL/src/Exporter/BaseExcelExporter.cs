@@ -227,6 +227,7 @@ namespace Registrator.DAL.Exporter
                 if (string.IsNullOrEmpty(FileName))
                     FileName = $"data.{Type}";
 
+                Close();
                 doc = SpreadsheetDocument.Create(stream, SpreadsheetDocumentType.Workbook);
                 OpenFileDuration = (DateTime.Now - testDataTime).TotalSeconds;
                 testDataTime = DateTime.Now;
