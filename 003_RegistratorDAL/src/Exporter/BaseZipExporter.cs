@@ -256,6 +256,7 @@ namespace Registrator.DAL.Exporter
                 if (result.IsError)
                     return DALResult.ConvertErrorResult(result);
 
+                result.Data.Finish();
                 outMemory.CopyStream(outStream);
 
                 var start = DateTime.Now;
@@ -473,8 +474,9 @@ namespace Registrator.DAL.Exporter
                             if (!isAdded)
                                 return new DALResult(DALError.ZipWriteError, "В архив ни один файл не добавлен");
 
-                            // This length is read while the zip stream is still open, so it may be
-                            // smaller than the finished archive.
+                            // The zip stream is closed first, so this length covers the finished
+                            // archive.
+                            zip.Close();
                             return new DALResult((int)new FileInfo(FileName).Length);
                         }
                         catch (ObjectDisposedException ode)
@@ -563,9 +565,8 @@ namespace Registrator.DAL.Exporter
                 ExportDuration = (DateTime.Now - start).TotalSeconds;
 
                 start = DateTime.Now;
-                // The buffer is the size of the whole stream with no minimum, so an empty stream
-                // gives a zero-length buffer.
-                var buf = new byte[stream.Length];
+                // The buffer is at least 2048 bytes and otherwise the size of the whole stream.
+                var buf = GetBuffer(stream);
 
                 stream.Seek(0, SeekOrigin.Begin);
                 var entry = new ZipEntry(string.Format("{0}.{1}", name, type))
