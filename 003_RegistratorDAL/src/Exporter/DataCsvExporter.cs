@@ -325,7 +325,7 @@ namespace Registrator.DAL.Exporter
                 else
                 {
                     var relaysCount = item.relayData.Length;
-                    var currentRelayDataArray = new IRelayData[relaysCount];
+                    var currentRelayDataArray = new IRelayData[Math.Max(relaysCount, 4)];
                     var nextRelayDataArray = new IRelayData[relaysCount];
                     var currentRelayConfData = item.dataConf.Current;
                     var nextRelayConfData = item.dataConf.MoveNext() ? item.dataConf.Current : null;
@@ -369,10 +369,9 @@ namespace Registrator.DAL.Exporter
                         }
 
                         var flag = currentRelayConfData.EnableAlarmWarning;
-                        // Exactly four relay slots are read, so relayData must hold at least four
-                        // enumerators here; fewer throws IndexOutOfRangeException. A relay with no
-                        // readings leaves a null slot, which fails when its ErrorCode is read
-                        // below.
+                        // Exactly four relay slots are read; the array always holds at least four.
+                        // A missing relay or a relay with no readings leaves a null slot, which is
+                        // written as blank columns below.
                         var relay1 = currentRelayDataArray[0];
                         var relay2 = currentRelayDataArray[1];
                         var relay3 = currentRelayDataArray[2];
@@ -386,14 +385,14 @@ namespace Registrator.DAL.Exporter
                             minAlarm = flag.GetBit(1) ? StringPrecision(currentRelayConfData.AlarmMinLevel) : " ",
                             maxAlarm = flag.GetBit(0) ? StringPrecision(currentRelayConfData.AlarmMaxLevel) : " ",
                             errorCode = dataItem.ErrorCode > 0 ? dataItem.ErrorCode.ToString() : " ",
-                            relay1Value = relay1.ErrorCode == 0 ? StringPrecision(relay1.Value) : " ",
-                            relay1ErrorCode = relay1.ErrorCode != 0 ? relay1.ErrorCode.ToString() : " ",
-                            relay2Value = relay2.ErrorCode == 0 ? StringPrecision(relay2.Value) : " ",
-                            relay2ErrorCode = relay2.ErrorCode != 0 ? relay2.ErrorCode.ToString() : " ",
-                            relay3Value = relay3.ErrorCode == 0 ? StringPrecision(relay3.Value) : " ",
-                            relay3ErrorCode = relay3.ErrorCode != 0 ? relay3.ErrorCode.ToString() : " ",
-                            relay4Value = relay4.ErrorCode == 0 ? StringPrecision(relay4.Value) : " ",
-                            relay4ErrorCode = relay4.ErrorCode != 0 ? relay4.ErrorCode.ToString() : " "
+                            relay1Value = relay1 != null && relay1.ErrorCode == 0 ? StringPrecision(relay1.Value) : " ",
+                            relay1ErrorCode = relay1 != null && relay1.ErrorCode != 0 ? relay1.ErrorCode.ToString() : " ",
+                            relay2Value = relay2 != null && relay2.ErrorCode == 0 ? StringPrecision(relay2.Value) : " ",
+                            relay2ErrorCode = relay2 != null && relay2.ErrorCode != 0 ? relay2.ErrorCode.ToString() : " ",
+                            relay3Value = relay3 != null && relay3.ErrorCode == 0 ? StringPrecision(relay3.Value) : " ",
+                            relay3ErrorCode = relay3 != null && relay3.ErrorCode != 0 ? relay3.ErrorCode.ToString() : " ",
+                            relay4Value = relay4 != null && relay4.ErrorCode == 0 ? StringPrecision(relay4.Value) : " ",
+                            relay4ErrorCode = relay4 != null && relay4.ErrorCode != 0 ? relay4.ErrorCode.ToString() : " "
                         });
                     }
                 }
@@ -630,9 +629,9 @@ namespace Registrator.DAL.Exporter
             string text = new DateTime(dateTime).ToTimeString();
             foreach (var item in lines)
             {
-                // Uses >= here where the other writers use >, so a record exactly one second after
-                // the row start still joins the current row in the relay layout.
-                if (dateTime >= item.dateTime - 10000000L)
+                // Uses > like the other writers, so a record exactly one second after the row
+                // start begins a new row in the relay layout.
+                if (dateTime > item.dateTime - 10000000L)
                 {
                     while (channelNumber < item.channelId)
                     {
