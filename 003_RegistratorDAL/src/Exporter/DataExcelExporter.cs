@@ -531,6 +531,11 @@ namespace Registrator.DAL.Exporter
                         }
                     }
 
+                    var relay1 = relayPrevious.ElementAtOrDefault(0);
+                    var relay2 = relayPrevious.ElementAtOrDefault(1);
+                    var relay3 = relayPrevious.ElementAtOrDefault(2);
+                    var relay4 = relayPrevious.ElementAtOrDefault(3);
+
                     var row = new Line
                     {
                         dateTime = (new DateTime(data.DateTime)).ToTimeString(),
@@ -539,17 +544,17 @@ namespace Registrator.DAL.Exporter
                         maxAlarm = prevDataConf_2.AlarmMaxLevel.ToPrecisionString(Precision),
                         errorCode = data.ErrorCode > 0 ? data.ErrorCode.ToString() : null,
 
-                        relay1Value = relayPrevious[0].ErrorCode > 0 ? null : relayPrevious[0].Value.ToPrecisionString(Precision),
-                        relay1ErrorCode = relayPrevious[0].ErrorCode > 0 ? relayPrevious[0].ErrorCode.ToString() : null,
+                        relay1Value = (relay1 == null || relay1.ErrorCode > 0) ? null : relay1.Value.ToPrecisionString(Precision),
+                        relay1ErrorCode = (relay1 != null && relay1.ErrorCode > 0) ? relay1.ErrorCode.ToString() : null,
 
-                        relay2Value = relayPrevious[1].ErrorCode > 0 ? null : relayPrevious[1].Value.ToPrecisionString(Precision),
-                        relay2ErrorCode = relayPrevious[1].ErrorCode > 0 ? relayPrevious[1].ErrorCode.ToString() : null,
+                        relay2Value = (relay2 == null || relay2.ErrorCode > 0) ? null : relay2.Value.ToPrecisionString(Precision),
+                        relay2ErrorCode = (relay2 != null && relay2.ErrorCode > 0) ? relay2.ErrorCode.ToString() : null,
 
-                        relay3Value = relayPrevious[2].ErrorCode > 0 ? null : relayPrevious[2].Value.ToPrecisionString(Precision),
-                        relay3ErrorCode = relayPrevious[2].ErrorCode > 0 ? relayPrevious[2].ErrorCode.ToString() : null,
+                        relay3Value = (relay3 == null || relay3.ErrorCode > 0) ? null : relay3.Value.ToPrecisionString(Precision),
+                        relay3ErrorCode = (relay3 != null && relay3.ErrorCode > 0) ? relay3.ErrorCode.ToString() : null,
 
-                        relay4Value = relayPrevious[3].ErrorCode > 0 ? null : relayPrevious[3].Value.ToPrecisionString(Precision),
-                        relay4ErrorCode = relayPrevious[3].ErrorCode > 0 ? relayPrevious[3].ErrorCode.ToString() : null,
+                        relay4Value = (relay4 == null || relay4.ErrorCode > 0) ? null : relay4.Value.ToPrecisionString(Precision),
+                        relay4ErrorCode = (relay4 != null && relay4.ErrorCode > 0) ? relay4.ErrorCode.ToString() : null,
 
 
                     };
@@ -721,9 +726,6 @@ namespace Registrator.DAL.Exporter
         private Row ConstructRow(IChannelData data, WorkbookStylesPart stylesPart)
         {
             var datetime = new DateTime(data.DateTime);
-            // Every exported time in the sheets without relays is shifted forward by 123 ms before
-            // it is written.
-            datetime = datetime.AddMilliseconds(123);
 
             if (stylesPart == null)
             {
@@ -757,7 +759,6 @@ namespace Registrator.DAL.Exporter
         private Row ConstructRow(IChannelData data, IChannelDataConfData dataConf, WorkbookStylesPart stylesPart)
         {
             var datetime = new DateTime(data.DateTime);
-            datetime = datetime.AddMilliseconds(123);
 
             // Bit 1 enables the minimum alarm and bit 0 enables the maximum alarm. A level whose
             // bit is clear is written as a single space, not as a number.
@@ -797,10 +798,10 @@ namespace Registrator.DAL.Exporter
         {
             byte emergencyValueActivated = dataConf.EnableAlarmWarning;
 
-            var minMaxAlram1 = relayData[0];
-            var minMaxAlram2 = relayData[1];
-            var minMaxAlram3 = relayData[2];
-            var minMaxAlram4 = relayData[3];
+            var minMaxAlram1 = relayData.ElementAtOrDefault(0);
+            var minMaxAlram2 = relayData.ElementAtOrDefault(1);
+            var minMaxAlram3 = relayData.ElementAtOrDefault(2);
+            var minMaxAlram4 = relayData.ElementAtOrDefault(3);
 
             // A relay counts as an error when there is no reading yet or when its ErrorCode is
             // positive. In both cases the value cell is empty text, not a number.
