@@ -144,9 +144,6 @@ namespace Registrator.DAL.Exporter
         private Row ConstructRow(IEventData data, WorkbookStylesPart stylesPart)
         {
             DateTime time = new DateTime(data.DateTime);
-            // Every timestamp is shifted forward by a fixed 123 ms before output, in both the
-            // styled and the unstyled row.
-            time = time.AddMilliseconds(123);
 
             // A null styles part yields plain cells with no style index, for workbooks written
             // without styling.
