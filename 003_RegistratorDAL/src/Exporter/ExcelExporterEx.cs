@@ -283,9 +283,6 @@ namespace Registrator.DAL.Exporter
         private Row ConstructRow(IEventData data, WorkbookStylesPart stylesPart)
         {
             DateTime time = new DateTime(data.DateTime);
-            // The fixed 123 ms offset is applied here as in EventExcelExporter, so the two exports
-            // give the same times.
-            time = time.AddMilliseconds(123);
 
             if (stylesPart == null)
             {
