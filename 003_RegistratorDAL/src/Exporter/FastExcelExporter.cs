@@ -235,9 +235,8 @@ namespace Registrator.DAL.Exporter
                 // configuration the limits and relays are left out.
                 if (channel.dataConf != null && channel.dataConf.MoveNext())
                 {
-                    // Relay columns are filled only when the channel has relays; the code below
-                    // reads slots 0 to 3, so a channel with fewer than four relays, or a relay
-                    // with no records, fails and the whole export returns ExcelWriteError.
+                    // Relay columns are filled only when the channel has relays; slots 0 to 3
+                    // are read, and a missing slot or a relay with no records is left empty.
                     if (channel.relayConf != null && channel.relayData != null &&
                         channel.relayConf.Any() && channel.relayData.Any())
                     {
@@ -296,17 +295,17 @@ namespace Registrator.DAL.Exporter
                                 maxAlarm = dataConfigState.AlarmMaxLevel.ToString(),
                                 errorCode = data.ErrorCode <= 0 ? null : data.ErrorCode.ToString(),
                                 //Реле 1
-                                relay1Value = relayDataState[0].ErrorCode <= 0 ? relayDataState[0].Value.ToString() : null,
-                                relay1ErrorCode = relayDataState[0].ErrorCode <= 0 ? null : relayDataState[0].ErrorCode.ToString(),
+                                relay1Value = RelayValue(relayDataState, 0),
+                                relay1ErrorCode = RelayErrorCode(relayDataState, 0),
                                 //Реле 2
-                                relay2Value = relayDataState[1].ErrorCode <= 0 ? relayDataState[1].Value.ToString() : null,
-                                relay2ErrorCode = relayDataState[1].ErrorCode <= 0 ? null : relayDataState[1].ErrorCode.ToString(),
+                                relay2Value = RelayValue(relayDataState, 1),
+                                relay2ErrorCode = RelayErrorCode(relayDataState, 1),
                                 //Реле 3
-                                relay3Value = relayDataState[2].ErrorCode <= 0 ? relayDataState[2].Value.ToString() : null,
-                                relay3ErrorCode = relayDataState[2].ErrorCode <= 0 ? null : relayDataState[2].ErrorCode.ToString(),
+                                relay3Value = RelayValue(relayDataState, 2),
+                                relay3ErrorCode = RelayErrorCode(relayDataState, 2),
                                 //Реле 4
-                                relay4Value = relayDataState[3].ErrorCode <= 0 ? relayDataState[3].Value.ToString() : null,
-                                relay4ErrorCode = relayDataState[3].ErrorCode <= 0 ? null : relayDataState[3].ErrorCode.ToString(),
+                                relay4Value = RelayValue(relayDataState, 3),
+                                relay4ErrorCode = RelayErrorCode(relayDataState, 3),
                             };
                             channel.lines.Add(line);
                         }
@@ -398,6 +397,18 @@ namespace Registrator.DAL.Exporter
 
             }
             LineDataToExcelDuration = (DateTime.Now - prepStart).TotalSeconds;
+        }
+
+        private static string RelayValue(IRelayData[] states, int i)
+        {
+            var s = i < states.Length ? states[i] : null;
+            return s != null && s.ErrorCode <= 0 ? s.Value.ToString() : null;
+        }
+
+        private static string RelayErrorCode(IRelayData[] states, int i)
+        {
+            var s = i < states.Length ? states[i] : null;
+            return s == null || s.ErrorCode <= 0 ? null : s.ErrorCode.ToString();
         }
 
         /// <summary>
