@@ -28,7 +28,9 @@ namespace Registrator.DAL.Exporter
             {
                 // The target directory is created first so the archive can be written to a new
                 // folder.
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                var directory = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(directory))
+                    Directory.CreateDirectory(directory);
                 var settingStr = JsonConvert.SerializeObject(data.ConfData, Indented ? Formatting.Indented : Formatting.None);
                 List<IFileData> files = new List<IFileData>()
                 {
