@@ -186,9 +186,9 @@ namespace Registrator.DAL.Importer
 
                     data.Add(cd);
 
-                    // count goes up only for channels that have data. When a channel is blank,
-                    // later channels use cache slots that are shifted back by one.
-                    var chl = cachedDataConf[count];
+                    // The cache slot is taken from the channel's column position, so a blank
+                    // channel does not shift the slots of later channels.
+                    var chl = cachedDataConf[(i - 1) / 4];
                     if (chl == null ||
                         chl.AlarmMinLevel.IsEqual(parsedData.minAlarm) == false ||
                         chl.AlarmMaxLevel.IsEqual(parsedData.maxAlarm) == false ||
@@ -203,7 +203,7 @@ namespace Registrator.DAL.Importer
                             EnableAlarmWarning = (byte)parsedData.enableAlarmWarning
                         };
                         dataConf.Add(chl);
-                        cachedDataConf[count] = chl;
+                        cachedDataConf[(i - 1) / 4] = chl;
                     }
                     ++count;
                 }
