@@ -34,7 +34,7 @@ namespace Registrator.DAL.Importer
                 // stored as time of day and are added to it.
                 DefineDate(path);
                 // A path without an extension is opened as an .xlsx file.
-                using (FileStream stream = File.Open(Path.HasExtension(path) ? path : $"{path}.xlsx", FileMode.Open))
+                using (FileStream stream = File.Open(Path.HasExtension(path) ? path : $"{path}.xlsx", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     return Read(stream);
                 }
@@ -64,7 +64,7 @@ namespace Registrator.DAL.Importer
                 DefineDate(path);
                 if (!Path.HasExtension(path))
                     path = $"{path}.xlsx";
-                using (FileStream stream = File.Open(path, FileMode.Open))
+                using (FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     return Read(stream, importType);
                 }
@@ -109,11 +109,12 @@ namespace Registrator.DAL.Importer
             var sheets = workbookPart.Workbook.GetFirstChild<DocumentFormat.OpenXml.Spreadsheet.Sheets>();
 
             int sheetNum = 1;
-            // The loop runs over worksheet parts, and a part's position is assumed to match the
-            // sheet at the same index in the workbook's sheet list.
-            int sheetCount = workbookPart.WorksheetParts.Count();
-            foreach (WorksheetPart worksheetPart in workbookPart.WorksheetParts)
+            // The loop runs over the workbook's sheet list in order, and each sheet's worksheet
+            // part is looked up by its relationship id.
+            int sheetCount = sheets.Elements<DocumentFormat.OpenXml.Spreadsheet.Sheet>().Count();
+            foreach (DocumentFormat.OpenXml.Spreadsheet.Sheet sheet in sheets.Elements<DocumentFormat.OpenXml.Spreadsheet.Sheet>())
             {
+                WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
                 if (firstSheet)
                 {
                     registratorInfo = ParseFirstSheet(worksheetPart);
@@ -139,7 +140,7 @@ namespace Registrator.DAL.Importer
                         // The channel number is the text after the last dot in the sheet name, so
                         // "Канал.3" gives channel 3. A name without a dot is parsed whole, and
                         // text that is not a number from 0 to 255 throws.
-                        var sheetName = (sheets.ElementAt(sheetNum) as DocumentFormat.OpenXml.Spreadsheet.Sheet).Name.Value;
+                        var sheetName = sheet.Name.Value;
                         var indexOfT = sheetName.LastIndexOf('.');
                         sheetName = sheetName.Substring(indexOfT + 1, sheetName.Length - indexOfT - 1);
                         var channel = byte.Parse(sheetName);
@@ -203,7 +204,7 @@ namespace Registrator.DAL.Importer
                 byte eventC = 0; int param = 0;
                 string str = "";
                 // ReSharper disable once PossibleNullReferenceException
-                text = cells.ElementAt(1).CellValue?.Text;
+                text = cells.ElementAtOrDefault(1)?.CellValue?.Text;
                 // Cells left blank keep their defaults: an empty string for text and 0 for
                 // numbers.
                 if (!string.IsNullOrWhiteSpace(text))
@@ -211,7 +212,7 @@ namespace Registrator.DAL.Importer
                     who = text;
                 }
                 // ReSharper disable once PossibleNullReferenceException
-                text = cells.ElementAt(2).CellValue?.Text;
+                text = cells.ElementAtOrDefault(2)?.CellValue?.Text;
                 if (!(text == null))
                 {
                     var str_addr1 = text;
@@ -221,7 +222,7 @@ namespace Registrator.DAL.Importer
                     }
                 }
                 // ReSharper disable once PossibleNullReferenceException
-                text = cells.ElementAt(3).CellValue?.Text;
+                text = cells.ElementAtOrDefault(3)?.CellValue?.Text;
                 if (!(text == null))
                 {
                     var str_addr2 = text;
@@ -231,7 +232,7 @@ namespace Registrator.DAL.Importer
                     }
                 }
                 // ReSharper disable once PossibleNullReferenceException
-                text = cells.ElementAt(4).CellValue?.Text;
+                text = cells.ElementAtOrDefault(4)?.CellValue?.Text;
                 if (!(text == null))
                 {
                     var str_eventC = text;
@@ -241,7 +242,7 @@ namespace Registrator.DAL.Importer
                     }
                 }
                 // ReSharper disable once PossibleNullReferenceException
-                text = cells.ElementAt(5).CellValue?.Text;
+                text = cells.ElementAtOrDefault(5)?.CellValue?.Text;
                 if (!(text == null))
                 {
                     var str1 = text;
@@ -270,16 +271,16 @@ namespace Registrator.DAL.Importer
 
             while (reader.Read())
             {
-                if (reader.ElementType == typeof(DocumentFormat.OpenXml.Spreadsheet.CellValue))
+                if (reader.ElementType == typeof(DocumentFormat.OpenXml.Spreadsheet.Cell) && reader.IsStartElement)
                 {
-                    var text = reader.GetText();
+                    var text = ((DocumentFormat.OpenXml.Spreadsheet.Cell)reader.LoadCurrentElement()).CellValue?.Text ?? string.Empty;
 
-                    // Header cells are skipped in groups. The first two groups end after 10 values
-                    // and the third after 12, so with hidden info 32 values are skipped, and
-                    // without it only 10.
+                    // Header cells are skipped in groups, each cell counting as two positions. The
+                    // first two groups end after 10 positions and the third after 12, so with hidden
+                    // info 32 positions are skipped, and without it only 10.
                     if (cellClusterNum < (hiddenInfo == null ? 1 : 3))
                     {
-                        num++;
+                        num += 2;
                         if (cellClusterNum < 2 && num > 9 || cellClusterNum == 2 && num > 11)
                         {
                             num = 0;
@@ -288,8 +289,8 @@ namespace Registrator.DAL.Importer
                         continue;
                     }
 
-                    // Each event row is read as 12 values, with the fields in the even positions 0
-                    // through 10; the odd positions are ignored.
+                    // Each event row is read as 6 cells, each counting as two positions, so the
+                    // fields fall on the even positions 0 through 10.
                     switch (num)
                     {
                         case 0:
@@ -335,8 +336,8 @@ namespace Registrator.DAL.Importer
                             }
                             break;
                     }
-                    num++;
-                    // The event is stored once its twelfth value is read, and then the fields are
+                    num += 2;
+                    // The event is stored once its sixth cell is read, and then the fields are
                     // reset so that nothing carries over to the next row.
                     if (num > 11)
                     {
