@@ -20,12 +20,14 @@ namespace Registrator.DAL.Importer
         {
             long pos = stream.Position;
             ZipFile testZipFile = new ZipFile(stream);
+            testZipFile.IsStreamOwner = false;
             if (!String.IsNullOrEmpty(password))
             {
                 testZipFile.Password = password;
             }
             long prereadBytes = readBytes;
             long total = totalBytes + GetTotalBytes(testZipFile, importType, isBinImportData);
+            testZipFile.Close();
             
             if (progress != null)
             {
