@@ -537,7 +537,7 @@ namespace Registrator.DAL.Sync
                 if (result.IsError) return result;
                 recordCount += result.Data;
 
-                var date = begin.AddDays(1);
+                var date = begin.AddDays(1).Date;
                 var endValue = 0L;
 
                 // With no existing files every day is exported; endValue becomes non-zero on the
@@ -1084,7 +1084,7 @@ namespace Registrator.DAL.Sync
                 if (toRead == FileType.all || toRead == FileType.excel_zip)
                 {
                     //Если в выгрузках всего остуствуют файлы экспорта
-                    var file = SyncPath.GetFullName(dirPath, today.AddDays(-1 * day + 1));
+                    var file = SyncPath.GetFullName(dirPath, today.AddDays(-1 * day));
                     var isZipExist = PlatformFileExist(file + ".zip");
                     var isExcelFileExist = PlatformFileExist(file + ".xlsx");
                     var rewriteType = toRead;
@@ -1104,7 +1104,7 @@ namespace Registrator.DAL.Sync
                 else if (toRead == FileType.excel_csv)
                 {
                     //Если в выгрузках всего остуствуют файлы экспорта
-                    var file = SyncPath.GetFullName(dirPath, today.AddDays(-1 * day + 1));
+                    var file = SyncPath.GetFullName(dirPath, today.AddDays(-1 * day));
                     var isCsvFileExist = PlatformFileExist(file + ".csv");
                     var isExcelFileExist = PlatformFileExist(file + ".xlsx");
                     var rewriteType = toRead;
