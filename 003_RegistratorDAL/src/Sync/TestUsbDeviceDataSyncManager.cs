@@ -18,6 +18,7 @@ namespace Registrator.DAL.Sync
 				listener, registratorInfo, channelDbManager, dataDbManager, dataConfDbManager, eventDataDbManager,
 				new FileDataSyncManager(SyncPath.GetFileType(conf), isOldCopyFiles), null, conf)
 		{
+			Path = conf == null ? null : conf.Path;
 		}
 
 		/// <summary>
@@ -31,7 +32,7 @@ namespace Registrator.DAL.Sync
 					conf == null ? FileType.excel_zip : conf.FileType, conf == null ? null : conf.Path),
 				null, null, conf)
 		{
-
+			Path = conf == null ? null : conf.Path;
 		}
 	}
 }
