@@ -107,7 +107,7 @@ namespace Registrator.Droid.Bindings
             // displayed as "2.75".
             if ((Thread.CurrentThread.CurrentUICulture.Name == "ru-RU") && (view.Value.InputType == (InputTypes.ClassNumber | InputTypes.NumberFlagSigned | InputTypes.NumberFlagDecimal)))
             {
-                view.Value.Text = ((string)value).Replace(',', '.');
+                view.Value.Text = ((string)value)?.Replace(',', '.');
             }
             else
             {
