@@ -37,9 +37,8 @@ namespace Registrator.Droid.Bindings
         /// <inheritdoc/>
         public override void SetValue(object value)
         {
-            // The value must be a boxed long. A boxed int would throw on the cast, even though
-            // TargetType reports int.
-            var b = (long)value;
+            // The value may be a boxed int or long; it is converted to long.
+            var b = Convert.ToInt64(value);
             // A value of -1 means no device: the status text is shown in teal and the unknown icon
             // is displayed.
             if (b == -1)
