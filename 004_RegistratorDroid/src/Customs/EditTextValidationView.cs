@@ -74,8 +74,8 @@ namespace Registrator.Droid.Customs
             var a = context.ObtainStyledAttributes(attrs, Resource.Styleable.ValidateEditText);
             _errorMsg.Text = a.GetString(Resource.Styleable.ValidateEditText_error_msg);
             _value.Text = a.GetString(Resource.Styleable.ValidateEditText_et_text);
-            // When the attribute is missing this reads 0, which means no input class.
-            _value.InputType = (InputTypes)a.GetInt(Resource.Styleable.ValidateEditText_et_inputType, 0);
+            // When the attribute is missing the input type from the inflated layout is kept.
+            _value.InputType = (InputTypes)a.GetInt(Resource.Styleable.ValidateEditText_et_inputType, (int)_value.InputType);
             
             
             // Single-line is applied only when the type is not exactly a text password, because
