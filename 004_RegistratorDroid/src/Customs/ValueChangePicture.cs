@@ -114,7 +114,8 @@ namespace Registrator.Droid.Customs
         protected override void OnDraw(Canvas canvas)
         {
             base.OnDraw(canvas);
-            // The same Path is reused across draws and is never reset, so each draw appends to it.
+            // The same Path is reused across draws and is reset before each draw.
+            _path.Reset();
             var path = _direction == Direction.up ? ConfigurePathUp(canvas.Width, _path) : ConfigurePathDown(canvas.Width, _path);
             canvas.DrawPath(path, ConfigurePaint(_paint));
         }

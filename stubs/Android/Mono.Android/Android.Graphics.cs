@@ -111,6 +111,10 @@ namespace Android.Graphics
         public void LineTo(float x, float y)
         {
         }
+
+        public void Reset()
+        {
+        }
     }
 
     /// <summary>Draws nothing: there is no screen here.</summary>
