@@ -765,16 +765,16 @@ namespace Registrator.Droid.Fragments
 			if (dx > dy + 0.3)
 			{
 				_chart.Model.DefaultXAxis.IsZoomEnabled = true;
-				_chart.Model.DefaultYAxis.IsZoomEnabled = false;
+				if (yAxis != null) yAxis.IsZoomEnabled = false;
 				_chart.Model.DefaultXAxis.IsPanEnabled = true;
-				_chart.Model.DefaultYAxis.IsPanEnabled = false;
+				if (yAxis != null) yAxis.IsPanEnabled = false;
 			}
 			else
 			{
 				_chart.Model.DefaultXAxis.IsZoomEnabled = false;
-				_chart.Model.DefaultYAxis.IsZoomEnabled = true;
+				if (yAxis != null) yAxis.IsZoomEnabled = true;
 				_chart.Model.DefaultXAxis.IsPanEnabled = false;
-				_chart.Model.DefaultYAxis.IsPanEnabled = true;
+				if (yAxis != null) yAxis.IsPanEnabled = true;
 			}
 
 			UpdateAxisFormat(true);
@@ -786,6 +786,9 @@ namespace Registrator.Droid.Fragments
 			{
 				var xAxis = _chart.Model.DefaultXAxis;
 				var yAxis = _chart.Model.DefaultYAxis;
+
+				if (xAxis == null || yAxis == null)
+					return;
 
 				// Resets the view and then sends the full absolute bounds to the filter, so the
 				// reset view gets unfiltered data again.
