@@ -459,16 +459,16 @@ namespace Registrator.Droid.Fragments
             if (x > y + 0.3)
             {
                 _chart.Model.DefaultXAxis.IsZoomEnabled = true;
-                _chart.Model.DefaultYAxis.IsZoomEnabled = false;
+                if (axisY != null) axisY.IsZoomEnabled = false;
                 _chart.Model.DefaultXAxis.IsPanEnabled = true;
-                _chart.Model.DefaultYAxis.IsPanEnabled = false;
+                if (axisY != null) axisY.IsPanEnabled = false;
             }
             else
             {
                 _chart.Model.DefaultXAxis.IsZoomEnabled = false;
-                _chart.Model.DefaultYAxis.IsZoomEnabled = true;
+                if (axisY != null) axisY.IsZoomEnabled = true;
                 _chart.Model.DefaultXAxis.IsPanEnabled = false;
-                _chart.Model.DefaultYAxis.IsPanEnabled = true;
+                if (axisY != null) axisY.IsPanEnabled = true;
             }
 
             UpdateAxisFormat(true);
@@ -545,9 +545,13 @@ namespace Registrator.Droid.Fragments
                 var axisX = _chart.Model.DefaultXAxis;
                 var axisY = _chart.Model.DefaultYAxis;
                 ResetAllAxis();
-                ViewModel.CallFilter(DateTimeAxis.ToDateTime(axisX.AbsoluteMinimum), DateTimeAxis.ToDateTime(axisX.AbsoluteMaximum), axisY.AbsoluteMinimum, axisY.AbsoluteMaximum);
+                if (axisY != null)
+                    ViewModel.CallFilter(DateTimeAxis.ToDateTime(axisX.AbsoluteMinimum), DateTimeAxis.ToDateTime(axisX.AbsoluteMaximum), axisY.AbsoluteMinimum, axisY.AbsoluteMaximum);
+                else
+                    ViewModel.CallFilter(DateTimeAxis.ToDateTime(axisX.AbsoluteMinimum), DateTimeAxis.ToDateTime(axisX.AbsoluteMaximum));
                 _chart.InvalidatePlot(true);
-                ViewModel.CallFilter(axisY.AbsoluteMinimum, axisY.AbsoluteMaximum);
+                if (axisY != null)
+                    ViewModel.CallFilter(axisY.AbsoluteMinimum, axisY.AbsoluteMaximum);
                 _chart.InvalidatePlot(true);
             }
         }
