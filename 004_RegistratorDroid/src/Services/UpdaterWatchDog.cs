@@ -53,9 +53,9 @@ namespace Registrator.Droid.Services
 
         public void Stop()
         {
-            // After Dispose the field still holds the timer, so a later Start calls Change on a
-            // disposed timer.
+            // After Dispose the field is cleared, so a later Start creates a new timer.
             timer?.Dispose();
+            timer = null;
         }
     }
 }
