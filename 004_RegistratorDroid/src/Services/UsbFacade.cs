@@ -157,9 +157,8 @@ namespace Registrator.Droid.Services
                 dict.Add(g.Key, new HistoryData { Data = d });
             }
 
-            // This runs after the data loop because it indexes dict. Every channel id in the
-            // configuration rows must already have data rows, or the indexer throws
-            // KeyNotFoundException.
+            // This runs after the data loop because it reads dict. A channel with configuration
+            // rows but no data rows gets an entry with an empty data list.
             foreach (var g in res.Data.DataConf.GroupBy(x => x.ChannelId))
             {
                 List<ConfigData> d = new List<ConfigData>();
@@ -167,7 +166,9 @@ namespace Registrator.Droid.Services
                 {
                     d.Add(new ConfigData(v));
                 }
-                dict[g.Key].Config = d;
+                if (!dict.TryGetValue(g.Key, out var h))
+                    dict.Add(g.Key, h = new HistoryData { Data = new List<ChannelData>() });
+                h.Config = d;
             }
 
             return new Result<Dictionary<byte, HistoryData>, DAL.DALError>(dict);
