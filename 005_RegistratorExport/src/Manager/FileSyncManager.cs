@@ -65,6 +65,7 @@ namespace Registrator.Export.Manager {
             }
 
             DateTime beginDateTime = DateTime.Now;
+            IsRunning = true;
 
             // Overwrites the instance file type, so a later Sync(from, to) reuses the type of the
             // last call.
@@ -136,6 +137,7 @@ namespace Registrator.Export.Manager {
                 // The target month folder comes from today, not from the file's date, so
                 // yesterday's file copied on the 1st lands in the new month's folder.
                 string _month = DateTime.Today.ToString("yyyy-MM");
+                Directory.CreateDirectory(toPath + "/wp_registrator_data/" + _month);
                 File _to = new File(toPath + "/wp_registrator_data/" + _month + "/" + _fileName);
                 // Дата последнего изменения файла
                 if (_from.LastModified() > _to.LastModified()) {
