@@ -38,7 +38,10 @@ namespace Registrator.UI.Commands
 			if (Math.Abs((DateTime.Now - lastTime).TotalMilliseconds) > _timeOut.TotalMilliseconds)
 			{
 				lastTime = DateTime.Now;
-				_action.Invoke();
+				if (_action != null)
+					_action.Invoke();
+				else
+					_actionArg?.Invoke(null);
 			}
 		}
 
