@@ -395,15 +395,14 @@ namespace Registrator.UI.Models
             Dictionary<byte, ChannelData> buff = new Dictionary<byte, ChannelData>();
             lock (dataLocker)
             {
-                foreach (var data in Data)
+                foreach (var data in _actualData)
                 {
                     var data1 = freshChannels.FirstOrDefault(x => x.Number == data.Key);
                     if (data1 == null) continue;
 
-                    // Only _actualData is appended, but the loop walks Data; in Archive state Data
-                    // is the archive set, so a live reading is stored only for channels that also
-                    // exist in the archive.
-                    _actualData[data.Key].Add(new ChannelData(data1));
+                    // Only _actualData is appended, and the loop walks _actualData in every state,
+                    // so live readings are stored even while Archive is shown.
+                    data.Value.Add(new ChannelData(data1));
                     // Keeps the first reading if a channel number repeats among the keys; the
                     // dictionary would throw on a duplicate key.
                     if (!buff.ContainsKey(data.Key))
@@ -714,10 +713,12 @@ namespace Registrator.UI.Models
             double minValue = double.MaxValue;
             double maxValue = double.MinValue;
 
+            List<KeyValuePair<byte, ChannelData[]>> snapshot;
 
             lock (dataLocker)
             {
                 FilterData.Clear();
+                snapshot = Data.Select(x => new KeyValuePair<byte, ChannelData[]>(x.Key, x.Value.ToArray())).ToList();
                 foreach (var data in Data)
                 {
                     if (data.Value.Count == 0) continue;
@@ -742,13 +743,13 @@ namespace Registrator.UI.Models
                 }
             }
 
-            // Data is walked outside the lock because await cannot appear inside a lock block;
-            // only the writes to FilterData are locked.
-            foreach (var item in Data)
+            // A copy taken under the lock is walked outside it because await cannot appear inside
+            // a lock block; only the writes to FilterData are locked.
+            foreach (var item in snapshot)
             {
                 // Each channel is filtered in full over its overall time range, not cut to
                 // FilterBeginDate and FilterEndDate as in Filter().
-                var a = await _filter.FilterAsync(item.Value.ToArray(), begin, end, minValue,maxValue);
+                var a = await _filter.FilterAsync(item.Value, begin, end, minValue,maxValue);
                 lock (dataLocker)
                 {
                     if (!FilterData.ContainsKey(item.Key))
