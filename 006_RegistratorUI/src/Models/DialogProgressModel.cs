@@ -16,9 +16,9 @@ namespace Registrator.UI.Models
         {
             ProgressTitle = progressTitle;
             FinishTitle = finishTitle;
-            // The dialogClose argument is ignored and the field always starts null; set it
+            // The dialogClose argument is stored in the field; it may also be set
             // afterwards if it is needed.
-            DialogClose = null;
+            DialogClose = dialogClose;
             IsCancelable = isCancelable;
         }
 
