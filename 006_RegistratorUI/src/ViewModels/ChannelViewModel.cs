@@ -210,11 +210,12 @@ namespace Registrator.UI.ViewModels
                 }), (byte)_channel.Number, ChartData.GetStartActual(), DateTime.Now, _tokenSource.Token));
 
 
-                // On error this returns before subscribing to OnChannelsUpdated and with
-                // IsLoadingData still true.
+                // On error this returns before subscribing to OnChannelsUpdated, with
+                // IsLoadingData cleared.
                 if (dataResult.IsError)
                 {
                     var error = dataResult.ErrorCode;
+                    IsLoadingData = false;
                     return;
                 }
 
@@ -232,13 +233,14 @@ namespace Registrator.UI.ViewModels
         }
 
         /// <summary>
-        /// One token source for the whole view model: once ViewDisappeared cancels it, it stays
-        /// cancelled, and any later GetData call made with it receives a cancelled token.
+        /// ViewDisappeared cancels the current token source and replaces it with a fresh one, so
+        /// later GetData calls receive a usable token.
         /// </summary>
         private CancellationTokenSource _tokenSource = new CancellationTokenSource();
         public override void ViewDisappeared()
         {
             _tokenSource.Cancel();
+            _tokenSource = new CancellationTokenSource();
 
             base.ViewDisappeared();
         }
@@ -307,12 +309,15 @@ namespace Registrator.UI.ViewModels
             if (dateTimeFilterModel != null)
             {
                 ChartLoadProgress = 0;
+                var previousStart = ChartData.Start;
+                var previousBeginDate = ChartData.ArchiveBeginDate;
+                var previousEndDate = ChartData.ArchiveEndDate;
                 ChartData.Start = dateTimeFilterModel.StartDateTime.Ticks;
                 ChartData.ArchiveBeginDate = dateTimeFilterModel.StartDateTime;
                 ChartData.ArchiveEndDate = dateTimeFilterModel.FinishDateTime;
                 // A new archive range is saved in graph settings with the chosen start ticks, but
-                // only after the fetch succeeds. On error the method returns with IsLoadingData
-                // still true.
+                // only after the fetch succeeds. On error the previous dates are restored and the
+                // method returns with IsLoadingData cleared.
                 var dataResult = await _managment.GetData(new Progress<int>(progress =>
                 {
                     ChartLoadProgress = progress;
@@ -321,6 +326,10 @@ namespace Registrator.UI.ViewModels
                 if (dataResult.IsError)
                 {
                     var error = dataResult.ErrorCode;
+                    ChartData.Start = previousStart;
+                    ChartData.ArchiveBeginDate = previousBeginDate;
+                    ChartData.ArchiveEndDate = previousEndDate;
+                    IsLoadingData = false;
                     return;
                 }
 
