@@ -183,9 +183,9 @@ namespace Registrator.UI.ViewModels
             FinishDate = parameter.FinishDateTime;
             _dialogClose = parameter.DialogClose;
             DateTimeType = parameter.FilterType;
-            // The delta rule is replaced last, with no revalidation after it, so any error text
-            // stays as computed with the zero-delta rule until the next date change.
+            // The delta rule is replaced last and the range is revalidated with it.
             _timeDeltaRule = new DateTimeDeltaRule(parameter.MaxDayDelta);
+            Validate();
         }
 
         /// <summary>
