@@ -177,10 +177,20 @@ namespace Registrator.UI.ViewModels
                 UsbBuildAvailable = false;
             }
 
-            // The subscriptions keep the text current while the dialog is open; they are only
-            // removed in the finalizer.
+            // The subscriptions keep the text current while the dialog is open; they are removed
+            // when the view is destroyed.
             _updateManager.NewVersion += OnNewVersion;
             _updateManager.LostVersion += OnLostVersion;
+        }
+
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            base.ViewDestroy(viewFinishing);
+            if (viewFinishing)
+            {
+                _updateManager.NewVersion -= OnNewVersion;
+                _updateManager.LostVersion -= OnLostVersion;
+            }
         }
 
         ~DialogNewUpdateViewModel()
@@ -231,6 +241,8 @@ namespace Registrator.UI.ViewModels
                 BuildAvailable = true;
 
                 _updateInfo = _updateManager.VersionOnServer.info;
+                _isDownload = _updateManager.IsDownloaded(_updateInfo);
+                PositiveText = _isDownload ? "Установить" : "Скачать со сервера";
 
                 var updateBuild = _updateInfo.BuildVersion;
                 var updateBuildDateTime = baseDateTime.AddSeconds(_updateInfo.BuildDateTime).ToLocalTime();
@@ -289,8 +301,8 @@ namespace Registrator.UI.ViewModels
 
         public void PositiveClick()
         {
-            // The button text only changes to install in Initialize, so before that a click always
-            // opens the download dialog.
+            // The button text only changes to install once the current build is downloaded, so
+            // before that a click always opens the download dialog.
             if (!_isDownload)
             {
                 // This dialog is closed before the download dialog opens, so only one of them is
