@@ -167,6 +167,9 @@ namespace Registrator.UI.ViewModels
             ChannelFilter = new EventLogFilterModel<byte>(FilterType.Channel);
             SystemFilter = new EventLogFilterModel<string>(FilterType.System);
             var result = await _storeEventLog.GetLog(null,ArchiveBegin, ArchiveEnd, _tokenSource.Token);
+            // A cancelled or failed load carries no data; the next load starts afresh.
+            if (result.IsError)
+                return;
 
             // The result is walked from its last element to its first, so _logList ends up in
             // reverse order of the store result. Each entry's id is its 1-based position in that
@@ -240,7 +243,7 @@ namespace Registrator.UI.ViewModels
                         EventType.List.Add(_logList.First().EventType, false);
                     }
                     var user = UserFilter.List.Any(x => x.Key == _logList.First().UserName && x.Value);
-                    var channel = ChannelFilter.List.Any(x => x.Key == _logList.First().ChannelNumber && x.Value || _logList.First().ChannelNumber == 0);
+                    var channel = _logList.First().ChannelNumber == 0 || ChannelFilter.List.Any(x => x.Key == _logList.First().ChannelNumber && x.Value);
                     var system = _logList.First().EventCategory !=  EventCategory.System || SystemFilter.List.First().Value;
                     var type = EventType.List.Any(x => x.Key == _logList.First().EventType && x.Value);
                     
@@ -272,6 +275,8 @@ namespace Registrator.UI.ViewModels
         {
             base.InvokeOnMainThread(() => {
 
+                if (IsLoading)
+                    return;
                 // LogItems is newest first, which is the order BinaryFind relies on.
                 var index = BinaryFind(LogItems, e);
                      
@@ -489,6 +494,7 @@ namespace Registrator.UI.ViewModels
                 
                 if (LogItems.Count < _list_end)
                 {
+                    _list_end = LogItems.Count;
                     returnList = LogItems;
                     return;
                 }
@@ -597,7 +603,7 @@ namespace Registrator.UI.ViewModels
 
                 // Several entries can share a timestamp. The search widens over the run of equal
                 // dates and picks the first entry whose Compare matches the alarm. If none
-                // matches, the entry at middle is returned.
+                // matches, -1 is returned.
                 if (inputArray[middle].Date == key.DateTime)
                 {
                     var searchUpwards = middle;
@@ -617,7 +623,7 @@ namespace Registrator.UI.ViewModels
                         searchDownwards--;
                     }
 
-                    for (var i = searchDownwards; i < searchUpwards; i++)
+                    for (var i = searchDownwards; i <= searchUpwards; i++)
                     {
                         if (inputArray[i].Compare(key))
                         {
@@ -625,7 +631,7 @@ namespace Registrator.UI.ViewModels
                         }
                     }
 
-                    return middle;
+                    return -1;
                 }
 
                 // Because the order is descending, a key newer than the middle entry can only lie
@@ -649,6 +655,7 @@ namespace Registrator.UI.ViewModels
         public override void ViewDisappeared()
         {
             _tokenSource.Cancel();
+            _tokenSource = new CancellationTokenSource();
             _eventLogFacade.OnNewEvent -= EventLogFacadeOnOnNewEvent;
             _alarmManager.OnGoneAlarm -=AlarmManagerOnOnGoneAlarm;
             _alarmManager.OnNewAlarm -= AlarmManagerOnOnNewAlarm;
