@@ -115,6 +115,7 @@ namespace Registrator.UI.ViewModels
             {
                 Name.Value = parameter.ModbusParameter.Name["ru-RU"];
                 Address.Value = parameter.ModbusParameter.Address;
+                IsEditPage = true;
                 return;
             }
 
