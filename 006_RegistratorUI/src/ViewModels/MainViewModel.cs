@@ -179,8 +179,8 @@ namespace Registrator.UI.ViewModels
 
         /// <summary>
         /// Only one alarm dialog is open at a time. Alarms that arrive while it is open are
-        /// dropped, not queued. EventDialogOpen is cleared only when the dialog answers
-        /// "event_read" with true.
+        /// dropped, not queued. EventDialogOpen is cleared when the dialog answers
+        /// "event_read" with true, or when the screen was left before the dialog opened.
         /// </summary>
         private async void AlarmManagerOnOnNewAlarm(object sender, AlarmModel e)
         {
@@ -197,11 +197,15 @@ namespace Registrator.UI.ViewModels
             if (sec < 60)
             {
                 await Task.Delay((int)(60 - sec) * 1000);
-                // If the screen was left during the wait, no dialog opens. EventDialogOpen then
-                // stays true, and later alarms are ignored.
+                // If the screen was left during the wait, no dialog opens. EventDialogOpen is then
+                // cleared, so later alarms are still handled.
                 if (_isShowed)
                 {
                     await _navigationService.Navigate<DialogNewEventViewModel, IDialogClose>(this);
+                }
+                else
+                {
+                    EventDialogOpen = false;
                 }
             }
             else
