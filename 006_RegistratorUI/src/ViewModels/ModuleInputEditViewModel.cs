@@ -243,8 +243,7 @@ namespace Registrator.UI.ViewModels
 
         /// <summary>
         /// Unlike RestoreNewModule, the list holds only the saved template, so TemplateIndex is
-        /// expected to be 0. TimeOut is not restored here; it keeps whatever value _extendedSetting
-        /// already has.
+        /// expected to be 0.
         /// </summary>
         private void RestoreEditModule()
         {
@@ -255,6 +254,7 @@ namespace Registrator.UI.ViewModels
             Name.Value = data.Name;
             _extendedSetting.IsSaveModel = true;
             _extendedSetting.Address.Value = data.Adders;
+            _extendedSetting.TimeOut.Value = data.TimeOut;
             _extendedSetting.NetworkAddress.Value = data.TcpAddress;
             _extendedSetting.SelectedSerialSetup = new SpinnerSerialSetup(data.SerialSetup);
             _extendedSetting.SelectedDataRate = new SpinnerDataRate(data.SerialSpeed);
@@ -471,9 +471,8 @@ namespace Registrator.UI.ViewModels
                 var param = new ModuleParametersSettingModel(index,
                     $"code{importParam.RegisterAddress}.{DateTime.Now.Ticks}", importParam, true, this);
                 Parameters.Add(param);
-                // Only when the selected template is a user template does GetCode return tempCode.
-                // Otherwise the imported parameters are added to the selected template code.
-                _managmentTemplate.AddParameter(GetCode(TemplateItems.SelectedItem.Value.Code), param.Modbus);
+                // The imported parameters are always added to the new temporary template.
+                _managmentTemplate.AddParameter(tempCode.FullCode, param.Modbus);
             }
         }
 
