@@ -147,8 +147,8 @@ namespace Registrator.UI.ViewModels
             IpAddress.Validations.Add(new IpAddressRule());
             DNS.Validations.Add(new IpAddressRule());
             GateWay.Validations.Add(new IpAddressRule());
-            // The handler is attached once here but removed in ViewDisappeared, so the screen
-            // stops getting updates after it has disappeared once and shown again.
+            // The handler is attached here, removed in ViewDisappeared and attached again in
+            // ViewAppeared.
             _mockNetworkService.SettingsChanged += MockNetworkServiceOnSettingsChanged;
             // One progress model is reused for every save. The SettingsChanged handler closes it,
             // so if the event never fires the dialog stays open.
@@ -176,6 +176,8 @@ namespace Registrator.UI.ViewModels
         public override void ViewAppeared()
         {
             base.ViewAppeared();
+            _mockNetworkService.SettingsChanged -= MockNetworkServiceOnSettingsChanged;
+            _mockNetworkService.SettingsChanged += MockNetworkServiceOnSettingsChanged;
             // Values are reloaded each time the view appears rather than only once at startup.
             GetParams();
         }
