@@ -202,6 +202,8 @@ namespace Registrator.UI.ViewModels
                 // entry without a null check.
                 parameter.ModbusParameter = new ModbusParameter();
                 parameter.ModbusParameter.Name = new System.Collections.Generic.Dictionary<string, string>();
+                this.ModbusItems.SelectedItem = this.ModbusItems.Items.First();
+                this.FormatDataItems.SelectedItem = this.FormatDataItems.Items.First();
                 // The multiplier defaults to 1 so a newly added parameter passes values through
                 // unscaled until the user changes it.
                 this.Multiplier.Value = 1;
