@@ -110,10 +110,8 @@ namespace Registrator.UI.ViewModels
             }
             set
             {
-                // The equality check compares against _rangeValue even when the static field is
-                // the target. Setting a static value equal to the last limit value is therefore
-                // ignored.
-                if (_rangeValue == value)
+                // The equality check compares against the field that belongs to the current source.
+                if (RangeValue == value)
                     return;
 
                 if (RangeSourceItems.SelectedItem.Value == RangeSource.StaticValue)
@@ -248,7 +246,8 @@ namespace Registrator.UI.ViewModels
                                 _relay.ParameterCode), _relay.ParameterCode));
                     // UpdateRelayOutput rebuilds the output list and re-selects the relay's own
                     // code, which replaces the placeholder item assigned just above.
-                    UpdateRelayOutput();
+                    if (DeviceItems.SelectedItem != null)
+                        UpdateRelayOutput();
                     OperatorItems.SelectedItem = OperatorItems.Items.FirstOrDefault(x => x.Value == _relay.Expression.Operator);
                     RangeSourceItems.SelectedItem = RangeSourceItems.Items.FirstOrDefault(x => x.Value == _relay.Expression.RangeSource);
                     SetRangeValue(RangeSourceItems.SelectedItem.Value);
@@ -301,6 +300,7 @@ namespace Registrator.UI.ViewModels
             if (value == RangeSource.StaticValue)
             {
                 RangeValueEnable = true;
+                RaisePropertyChanged(() => RangeValue);
                 return;
             }
 
