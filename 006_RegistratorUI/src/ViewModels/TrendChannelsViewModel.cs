@@ -113,12 +113,13 @@ namespace Registrator.UI.ViewModels
                 DateTime.Now,
                 _tokenSource.Token);
 
-                // On error the method returns without unsubscribing or clearing IsLoadingData, so
-                // the loading indicator stays on and live updates are never attached for this
-                // appearance.
+                // On error the loading indicator is cleared and _isSubscribe is reset, so the next
+                // appearance retries the load and attaches live updates.
                 if (dataResult.IsError)
                 {
                     var error = dataResult.ErrorCode;
+                    IsLoadingData = false;
+                    _isSubscribe = false;
                     return;
                 }
 
@@ -631,11 +632,12 @@ namespace Registrator.UI.ViewModels
                ChartData.FilterEndDate,
                _tokenSource.Token);
 
-                // On error IsLoadingData stays true and the new start is not persisted to
+                // On error IsLoadingData is cleared and the new start is not persisted to
                 // settings.
                 if (dataResult.IsError)
                 {
                     var error = dataResult.ErrorCode;
+                    IsLoadingData = false;
                     return;
                 }
 
