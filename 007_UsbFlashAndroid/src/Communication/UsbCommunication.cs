@@ -102,12 +102,12 @@ namespace UsbFlash.Android.Communication
             // The temporary array is sized by the stream's RemainingCapacity, and the transfer
             // asks for that many bytes.
             var buffer = new byte[dest.RemainingCapacity()];
-            var bufferLen = deviceConnection.BulkTransfer(InEndpoint, buffer, (int) destPos, (int) dest.RemainingCapacity(), TRANSFER_TIMEOUT);
+            var bufferLen = deviceConnection.BulkTransfer(InEndpoint, buffer, 0, buffer.Length, TRANSFER_TIMEOUT);
             // On failure the stream is left untouched.
             if (bufferLen == -1)
                 return bufferLen;
 
-            dest.Write(buffer, 0, buffer.Length);
+            dest.Write(buffer, 0, bufferLen);
             // The position is set to just after the received bytes, whatever Write left it at. For
             // example, a start of 512 with 31 bytes received gives 543.
             dest.Seek(destPos + bufferLen, SeekOrigin.Begin);
@@ -137,7 +137,7 @@ namespace UsbFlash.Android.Communication
             if (bufferLen == -1)
                 return bufferLen;
 
-            dest.Put(buffer, 0, remaining);
+            dest.Position(destPos + bufferLen);
 
             return bufferLen;
         }
@@ -157,7 +157,7 @@ namespace UsbFlash.Android.Communication
             // position must point at the data still to be sent.
             var buffer = src.ToArray();
 
-            var bufferLen = deviceConnection.BulkTransfer(OutEndpoint, buffer, (int)srcPos, (int)src.RemainingCapacity(), TRANSFER_TIMEOUT);
+            var bufferLen = deviceConnection.BulkTransfer(OutEndpoint, buffer, (int)srcPos, (int)(src.Length - srcPos), TRANSFER_TIMEOUT);
             if (bufferLen == -1)
                 return bufferLen;
 
@@ -218,7 +218,7 @@ namespace UsbFlash.Android.Communication
             if (controlLen == -1)
                 return controlLen;
 
-            buffer.Write(destBuffer, 0, destBuffer.Length);
+            buffer.Write(destBuffer, 0, controlLen);
 
             return controlLen;
         }
@@ -248,7 +248,7 @@ namespace UsbFlash.Android.Communication
             if (controlLen == -1)
                 return controlLen;
 
-            buffer.Put(destBuffer);
+            buffer.Put(destBuffer, 0, controlLen);
 
             return controlLen;
         }
