@@ -133,7 +133,7 @@ namespace UsbFlash.Android.Data
 
         public void Close()
         {
-            usbCommunication.Close();
+            usbCommunication?.Close();
         }
 
         /// <summary>
