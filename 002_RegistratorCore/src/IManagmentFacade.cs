@@ -198,7 +198,7 @@ namespace Registrator.Core {
         /// <summary>
         /// Принудительное обновление канала
         /// </summary>
-        void InvokeUpdatе();
+        void InvokeUpdate();
 
         /// <summary>
         /// Creates the channels recorded during add-channel initialisation. `IChannelManager`

@@ -382,7 +382,7 @@ namespace Registrator.Core
         /// The last character of the name is not a Latin "e"; callers must use the name exactly as
         /// written.
         /// </summary>
-        public void InvokeUpdatе()
+        public void InvokeUpdate()
         {
             _communicator.InvokeAll();
         }

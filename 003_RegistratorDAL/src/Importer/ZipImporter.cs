@@ -36,7 +36,7 @@ namespace Registrator.DAL.Importer
         #endregion Fields & Property
 
 
-        #region Сtor
+        #region Ctor
 
         public ZipImporter(bool isBinImportData = true, int channelCount = 32)
         {
@@ -112,7 +112,7 @@ namespace Registrator.DAL.Importer
             this.isBinImportData = isBinImportData;
             this.channelCount = channelCount;
         }
-        #endregion Сtor
+        #endregion Ctor
 
         public Result<TData, DALError> Read<TData>(ITextImporter<TData> importer, string path, string password) where TData : IBaseRegistratorImportData
         {

@@ -180,7 +180,7 @@ namespace Registrator.UI.ViewModels
                 await _navigationService.Close(this);
             });
 
-            _managmentFacade.InvokeUpdatе();
+            _managmentFacade.InvokeUpdate();
         }
 
         public List<DialogAlarmModel> GetNewUp()
