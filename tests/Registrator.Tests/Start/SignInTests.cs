@@ -18,7 +18,7 @@ namespace Registrator.Tests.Start
         }
 
         /// <summary>
-        /// Job 2: a wrong password shows the error message and stays on the login screen; the admin's password, the
+        /// A wrong password shows the error message and stays on the login screen; the admin's password, the
         /// last five characters of the factory number (Setup), signs in and shows the main screen with its channel tiles.
         /// </summary>
         [Fact]
@@ -59,7 +59,7 @@ namespace Registrator.Tests.Start
             return (LoginViewModel)app.TopActivity();
         }
 
-        /// <summary>Job 3's entry: the login screen's setting button opens the service menu.</summary>
+        /// <summary>The login screen's setting button opens the service menu.</summary>
         [Fact]
         public void SettingButton_OpensServiceMenu()
         {

@@ -16,7 +16,7 @@ namespace Registrator.Tests.Start
             this.app = app;
         }
 
-        /// <summary>Job 1: the launcher runs Setup, which opens the databases in the data folder, and the app starts at the login screen offering the built-in admin.</summary>
+        /// <summary>The launcher runs Setup, which opens the databases in the data folder, and the app starts at the login screen offering the built-in admin.</summary>
         [Fact]
         public void Start_ShowsLoginScreenWithBuiltInAdmin_DatabasesInDataFolder()
         {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Registrator.Tests.Jobs.Measuring
 {
-    /// <summary>Job 14: channels (ChannelsSetting, ChannelEdit, ColorPicker, DialogSpinner).</summary>
+    /// <summary>Channels (ChannelsSetting, ChannelEdit, ColorPicker, DialogSpinner).</summary>
     [Collection("App")]
     public class ChannelTests : IDisposable
     {

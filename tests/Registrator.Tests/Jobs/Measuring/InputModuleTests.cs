@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Registrator.Tests.Jobs.Measuring
 {
-    /// <summary>Job 12: input modules (ModulesInputSetting, ModuleInputEdit, ModuleDialog, ParamEdit, DialogFileExplorer).</summary>
+    /// <summary>Input modules (ModulesInputSetting, ModuleInputEdit, ModuleDialog, ParamEdit, DialogFileExplorer).</summary>
     [Collection("App")]
     public class InputModuleTests : IDisposable
     {

@@ -12,7 +12,7 @@ using DataType = Registrator.Core.Common.DataType;
 
 namespace Registrator.Tests.Jobs.Measuring
 {
-    /// <summary>Job 4: the live channel tiles of the current group (Channels).</summary>
+    /// <summary>The live channel tiles of the current group (Channels).</summary>
     [Collection("App")]
     public class LiveTileTests : IDisposable
     {

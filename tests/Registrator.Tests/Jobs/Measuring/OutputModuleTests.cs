@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Registrator.Tests.Jobs.Measuring
 {
-    /// <summary>Job 13: output (relay) modules and their outputs (ModulesOutputSetting, ModuleOutputEdit, LightParamEdit).</summary>
+    /// <summary>Output (relay) modules and their outputs (ModulesOutputSetting, ModuleOutputEdit, LightParamEdit).</summary>
     [Collection("App")]
     public class OutputModuleTests : IDisposable
     {

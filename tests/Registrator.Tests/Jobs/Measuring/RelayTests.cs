@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Registrator.Tests.Jobs.Measuring
 {
-    /// <summary>Job 15: relays of a channel, rules that switch outputs, written to the module over Modbus (RelaysSetting, RelayEdit).</summary>
+    /// <summary>Relays of a channel, rules that switch outputs, written to the module over Modbus (RelaysSetting, RelayEdit).</summary>
     [Collection("App")]
     public class RelayTests : IDisposable
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Registrator.Tests.Jobs.Shell
 {
-    /// <summary>Job 17: the network settings (NetworkSetting; NetworkService and NetSettingsManager on the device's network).</summary>
+    /// <summary>The network settings (NetworkSetting; NetworkService and NetSettingsManager on the device's network).</summary>
     [Collection("App")]
     public class NetworkSettingTests
     {

@@ -22,7 +22,7 @@ using Xunit;
 
 namespace Registrator.Tests.Jobs.Shell
 {
-    /// <summary>Job 19: the main screen's shell (toggle, status bar, battery, shutdown and reboot).</summary>
+    /// <summary>The main screen's shell (toggle, status bar, battery, shutdown and reboot).</summary>
     [Collection("App")]
     public class ShellTests
     {

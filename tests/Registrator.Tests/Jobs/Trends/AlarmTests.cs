@@ -19,7 +19,7 @@ namespace Registrator.Tests.Jobs.Trends
         }
 
         /// <summary>
-        /// Job 8: a reading past the channel's alarm limit raises an alarm, which the main screen shows in the
+        /// A reading past the channel's alarm limit raises an alarm, which the main screen shows in the
         /// alarm dialog; back inside the limit the alarm goes (it stays listed, no longer active, and unread),
         /// and the warning limit crossed on the way was logged once; acknowledging marks it read and closes
         /// the dialog.

@@ -23,7 +23,7 @@ namespace Registrator.Tests.Jobs.Trends
         }
 
         /// <summary>
-        /// Job 6: a tile opens its channel: the stored readings give its minimum, maximum and averages, a new
+        /// A tile opens its channel: the stored readings give its minimum, maximum and averages, a new
         /// reading reaches its live trend and the figures; a period (a finish before the start is refused) shows
         /// the readings stored in it; its settings open from there; back from it shows the tiles alone.
         /// </summary>

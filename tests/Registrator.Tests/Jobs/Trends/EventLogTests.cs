@@ -22,7 +22,7 @@ namespace Registrator.Tests.Jobs.Trends
         }
 
         /// <summary>
-        /// Job 9: the journal lists today's logged events, newest first, and a new one goes on top; it is
+        /// The journal lists today's logged events, newest first, and a new one goes on top; it is
         /// filtered by user, channel and type; a period (a finish before the start is refused) lists the events
         /// logged in it.
         /// </summary>

@@ -19,7 +19,7 @@ namespace Registrator.Tests.Jobs.Trends
         }
 
         /// <summary>
-        /// Job 7: from the tiles' group dialog a group is added with chosen channels (an empty name is refused),
+        /// From the tiles' group dialog a group is added with chosen channels (an empty name is refused),
         /// chosen (the tiles and the trends then show just its channels), renamed (a name that exists is refused)
         /// and deleted (the first group, all channels, is the current one again).
         /// </summary>

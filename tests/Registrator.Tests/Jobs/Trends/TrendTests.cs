@@ -22,7 +22,7 @@ namespace Registrator.Tests.Jobs.Trends
         }
 
         /// <summary>
-        /// Job 5: the live trend of the current group's channels draws each new reading; paused, it draws none;
+        /// The live trend of the current group's channels draws each new reading; paused, it draws none;
         /// an archive period (a finish before the start is refused) shows the readings stored in that period only;
         /// a Y range is applied to the chart, and a minimum above the maximum is refused.
         /// </summary>

@@ -17,7 +17,7 @@ namespace Registrator.Tests.Jobs.Updates
         }
 
         /// <summary>
-        /// Job 11, check: the main screen checks the update server (the stand-in its server list names) and the stick
+        /// Check: the main screen checks the update server (the stand-in its server list names) and the stick
         /// when it appears. With the running build on the server and a newer one on the stick, the update dialog
         /// says the server has none newer and shows the stick's build; with the stick pulled out it says the stick
         /// has none. With a newer build on the server, it shows it.

@@ -25,7 +25,7 @@ namespace Registrator.Tests.Jobs.Updates
         }
 
         /// <summary>
-        /// Job 11, download from the server: with the server not answering, the download dialog ends in its error
+        /// Download from the server: with the server not answering, the download dialog ends in its error
         /// with the retry; retried with a file whose checksum does not match, in the error again; retried with the
         /// right file, the files come with progress into the update folder, checked. Install later keeps them: the
         /// update dialog then offers to install the server's build.
@@ -94,7 +94,7 @@ namespace Registrator.Tests.Jobs.Updates
         }
 
         /// <summary>
-        /// Job 11, download from the stick: a file whose checksum does not match ends in the dialog's error with the
+        /// Download from the stick: a file whose checksum does not match ends in the dialog's error with the
         /// retry; with the right file the retry copies the files with progress into the update folder, checked.
         /// Install now hands the build to the panel's installer as the app does: it writes the new build into its
         /// version file next to the package and closes the app (logs out, stops, Android's exit).

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Registrator.Tests.Jobs.Usb
 {
-    /// <summary>Job 18: the registrator settings screen (RegistratorSettings).</summary>
+    /// <summary>The registrator settings screen (RegistratorSettings).</summary>
     [Collection("App")]
     public class RegistratorSettingsTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Registrator.Tests.Jobs.Usb
 {
-    /// <summary>Job 10: the USB stick (DialogUsbInfo, DialogArchivingCommand, DialogExtractUsb).</summary>
+    /// <summary>The USB stick (DialogUsbInfo, DialogArchivingCommand, DialogExtractUsb).</summary>
     [Collection("App")]
     public class UsbStickTests
     {

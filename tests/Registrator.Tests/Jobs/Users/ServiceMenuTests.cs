@@ -21,7 +21,7 @@ namespace Registrator.Tests.Jobs.Users
         }
 
         /// <summary>
-        /// Job 3: from the login screen's service menu the admin password is reset with the serial key; a wrong
+        /// From the login screen's service menu the admin password is reset with the serial key; a wrong
         /// key is refused with the password unchanged; the right key sets the new password and shows the main
         /// screen as the admin. The key is what the dialog's own rule takes: the last five characters of the
         /// factory number. Afterwards the admin password is set back to the factory-number rule for later tests.
@@ -62,7 +62,7 @@ namespace Registrator.Tests.Jobs.Users
         }
 
         /// <summary>
-        /// Job 3: the service menu's factory reset asks first (no changes nothing); yes removes the users but the
+        /// The service menu's factory reset asks first (no changes nothing); yes removes the users but the
         /// admin, sets the settings back to their defaults and the admin password to the factory-number rule, and
         /// shows the login screen, where the admin signs in. A reboot is asked for only when the reset fails
         /// (DialogStartSettingViewModel), so a successful one asks for none.

@@ -18,7 +18,7 @@ namespace Registrator.Tests.Jobs.Users
         }
 
         /// <summary>
-        /// Job 2: on the main screen's login dialog another user signs in (a wrong password is refused, the admin
+        /// On the main screen's login dialog another user signs in (a wrong password is refused, the admin
         /// stays); log out shows the login screen, where the admin signs in again.
         /// </summary>
         [Fact]

@@ -18,7 +18,7 @@ namespace Registrator.Tests.Jobs.Users
         }
 
         /// <summary>
-        /// Job 16: the admin lists the users, adds one (a repeat that differs is refused with nothing added), edits
+        /// The admin lists the users, adds one (a repeat that differs is refused with nothing added), edits
         /// it; the user signs in and, having channel rights only, is refused the input module page with the app's
         /// message; the admin deletes the user.
         /// </summary>
