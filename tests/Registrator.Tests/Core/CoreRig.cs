@@ -36,7 +36,7 @@ namespace Registrator.Tests.Core
     }
 
     /// <summary>
-    /// Core built the way 004's Setup builds it (databases in a temp folder, the same constructors
+    /// Core built the way Registrator.Droid's Setup builds it (databases in a temp folder, the same constructors
     /// and arguments), with Core's own constructors where Setup's call has another shape.
     /// </summary>
     internal sealed class CoreRig : IDisposable
@@ -263,7 +263,7 @@ namespace Registrator.Tests.Core
         }
     }
 
-    /// <summary>The app's file service (004 FileService) over a plain folder.</summary>
+    /// <summary>The app's file service (Registrator.Droid's FileService) over a plain folder.</summary>
     internal sealed class TestFileService : IFileService
     {
         private readonly string _folder;

@@ -26,7 +26,7 @@ namespace Registrator.Tests.Droid
         {
             var problems = new List<string>();
             var lists = 0;
-            foreach (var file in Directory.GetFiles(Path.Combine(RepoRoot(), "004_RegistratorDroid", "src"), "*.cs", SearchOption.AllDirectories))
+            foreach (var file in Directory.GetFiles(Path.Combine(RepoRoot(), "Registrator.Droid", "src"), "*.cs", SearchOption.AllDirectories))
             {
                 var source = File.ReadAllText(file);
                 var name = Regex.Match(source, @"namespace ([\w.]+)").Groups[1].Value + "." + Regex.Match(source, @"class (\w+)").Groups[1].Value;
