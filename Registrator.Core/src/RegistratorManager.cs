@@ -91,11 +91,16 @@ namespace Registrator.Core
 
         /// <summary>
         /// Unlike ResetToDefault, this has no try/catch: an exception leaves updates and the timer
-        /// stopped. A failed import is still returned to the caller, and updates restart either
-        /// way.
+        /// stopped. A file that cannot be read with the password is refused before anything is
+        /// removed; a later failed import is still returned to the caller, and updates restart
+        /// either way.
         /// </summary>
         public async Task<Result<ISettingsData, DALError>> ImportSettings(string fileName, string password)
         {
+            var readResult = new Registrator.DAL.Importer.SettingsImporter().Read(fileName, password);
+            if (readResult.IsError)
+                return readResult;
+
             await _managmentFacade.StopUpdate();
             _usbFacade.StopTimer();
 

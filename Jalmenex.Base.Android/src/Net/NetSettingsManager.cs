@@ -224,9 +224,8 @@ namespace Jalmenex.Base.Android.Net
                     EthernetNetworkInterface = GetEthernetNetworkInterface();
                     if (EthernetNetworkInterface == null)
                     {
-                        // No interface whose name contains "eth" was found; the code returned here
-                        // is WIFI_OFF.
-                        return new Result<INetInfo, NetError>(NetError.WIFI_OFF, string.Empty);
+                        // No interface whose name contains "eth" was found.
+                        return new Result<INetInfo, NetError>(NetError.ETH_INTERFACE_ERROR, string.Empty);
                     }
                 }
 

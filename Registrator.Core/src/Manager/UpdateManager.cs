@@ -227,14 +227,14 @@ namespace Registrator.Core.Manager
         public async Task<Result<IUpdateInfo, DownloadUpdateError>> Download(IProgress<int> progress,
             CancellationToken token, Action<int, int> send)
         {
+            if (isDownloading)
+            {
+                return new Result<IUpdateInfo, DownloadUpdateError>(DownloadUpdateError.DownloadingProgress,
+                    string.Empty);
+            }
+
             try
             {
-                if (isDownloading)
-                {
-                    return new Result<IUpdateInfo, DownloadUpdateError>(DownloadUpdateError.DownloadingProgress,
-                        string.Empty);
-                }
-
                 int current = 1;
                 int length = ServerList.Length;
 
@@ -307,14 +307,14 @@ namespace Registrator.Core.Manager
             CancellationToken token, Action<int, int> send)
         {
 
+            if (isDownloadingFromUsb)
+            {
+                return new Result<IUpdateInfo, DownloadUpdateError>(DownloadUpdateError.DownloadingProgress,
+                    String.Empty);
+            }
+
             try
             {
-                if (isDownloadingFromUsb)
-                {
-                    return new Result<IUpdateInfo, DownloadUpdateError>(DownloadUpdateError.DownloadingProgress,
-                        String.Empty);
-                }
-
                 isDownloadingFromUsb = true;
                 send(1, 1);
 

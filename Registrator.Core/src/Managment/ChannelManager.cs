@@ -131,7 +131,7 @@ namespace Registrator.Core.Managment
 
             var enabledByte = Core.ModelsConvertExtension.ToByte(new[] { form.AlarmMaxEnable, form.AlarmMinEnable, form.WarningMaxEnable, form.WarningMinEnable });
 
-            _channelDbManager.Create(new ChannelConfData
+            if (_channelDbManager.Create(new ChannelConfData
             {
                 Id = initModel.Id,
 
@@ -149,7 +149,10 @@ namespace Registrator.Core.Managment
                 WarningMaxLevel = form.WarningMax,
                 WarningMinLevel = form.WarningMin,
                 EnableAlarmWarning = enabledByte,
-            });
+            }).IsError)
+            {
+                return new Result<int, ChannelError>(ChannelError.InternalError, "internal error");
+            }
 
             if (_channelConfDbManager.IsClosed() && _channelConfDbManager.Open().IsError)
             {
@@ -255,6 +258,11 @@ namespace Registrator.Core.Managment
                 WarningMinLevel = form.WarningMin,
                 EnableAlarmWarning = enabledByte,
             });
+
+            if (result.IsError)
+            {
+                return new Result<int, ChannelError>(ChannelError.InternalError, "internal error");
+            }
 
             if (_channelConfDbManager.IsClosed() && _channelConfDbManager.Open().IsError)
             {

@@ -34,10 +34,11 @@ namespace Registrator.DAL.Exporter
             IsHeader = isHeader;
         }
 
-        public FastExcelExporter(IRegistratorInfo registratorInfo, string path, bool isHeader = true)
+        public FastExcelExporter(IRegistratorInfo registratorInfo, string path, string tempaleFile, bool isHeader = true)
         {
             RegistratorInfo = registratorInfo;
             IsHeader = isHeader;
+            TempaleFile = tempaleFile;
             Open(path);
         }
 
@@ -72,8 +73,8 @@ namespace Registrator.DAL.Exporter
                     fi = new FileInfo(FileName);
                 }
 
-                // TempaleFile must be set before Open, including before the constructor that takes
-                // a path; otherwise the error is returned as ExcelOpenError.
+                // TempaleFile must be set before Open (the constructor that takes a path takes it
+                // too); otherwise the error is returned as ExcelOpenError.
                 doc = new FastExcel.FastExcel(new FileInfo(TempaleFile), fi);
                 return new Result<bool, DALError>(true);
             }

@@ -21,8 +21,8 @@ namespace Registrator.DAL.Importer
         IDataImporterProgressor
     {
         /// <summary>
-        /// Any value above 1 is replaced by the ushort version read from the stream. A value of 1
-        /// reads with no version header.
+        /// Any value above 1 means the ushort version is read from the stream. A value of 1 reads
+        /// with no version header.
         /// </summary>
         private int version = 3 /*для удобства тестирования*/;
 
@@ -145,13 +145,13 @@ namespace Registrator.DAL.Importer
                 List<IChannelData> datas = new List<IChannelData>();
                 List<IChannelDataConfData> datasConf = new List<IChannelDataConfData>();
 
-                // The version read from the stream overwrites the field. Reusing the same instance
-                // then dispatches on the last file's version, and a file of version 1 makes later
-                // reads skip the header.
+                // The version read from the stream is kept for this read only, so a reused
+                // instance reads the next file's header as well.
+                var fileVersion = version;
                 if (version > 1)
-                    version = binaryReader.ReadUInt16();
+                    fileVersion = binaryReader.ReadUInt16();
 
-                switch (version)
+                switch (fileVersion)
                 {
                     case 1:
                         return (new DataBinaryImporterVersion1()).Read(

@@ -126,8 +126,8 @@ namespace Registrator.DAL.Importer
                     // be read.
                     if (registratorInfo == null)
                         return new Result<IImportDataEx, DALError>(DALError.ExcelParseError, "Не корректный первый лист данных");
-                    // The last worksheet is read as the event log only when the event flag is set;
-                    // with the flag cleared, that sheet falls through to the data branch instead.
+                    // The last worksheet is the event log: it is read only when the event flag is
+                    // set, and never as a channel sheet.
                     if (sheetNum == sheetCount - 1 && (importType & ImportType.@event) == ImportType.@event)
                     {
                         if (Type == ParseType.SAX)
@@ -135,7 +135,7 @@ namespace Registrator.DAL.Importer
                         else
                             ParseDOM(worksheetPart, eventList);
                     }
-                    else if ((importType & ImportType.data) == ImportType.data)
+                    else if ((importType & ImportType.data) == ImportType.data && sheetNum != sheetCount - 1)
                     {
                         // The channel number is the text after the last dot in the sheet name, so
                         // "Канал.3" gives channel 3. A name without a dot is parsed whole, and

@@ -28,8 +28,9 @@ namespace Registrator.Droid.Customs
             set
             {
                 _state = value;
-                // A layout request is made as well as a redraw, because visibility is changed
-                // inside OnDraw.
+                // Visibility is set here as well as in OnDraw, because an invisible view is not
+                // drawn and so could not show itself again.
+                Visibility = value == ChannelRelayModel.UiRelayState.Nope ? ViewStates.Invisible : ViewStates.Visible;
                 RequestLayout();
                 Invalidate();
             }
@@ -98,9 +99,8 @@ namespace Registrator.Droid.Customs
             base.OnDraw(canvas);
             if (_state == ChannelRelayModel.UiRelayState.Nope)
             {
-                // Visibility is toggled from inside the draw pass. Invisible views are not drawn,
-                // so going from Nope back to visible relies on the State setter requesting a
-                // layout and redraw.
+                // Invisible views are not drawn, so going from Nope back to visible relies on the
+                // State setter.
                 Visibility = ViewStates.Invisible;
                 return;
             }

@@ -29,10 +29,7 @@ namespace Registrator.UI.ViewModels
                 Validate();
             }
         }
-        /// <summary>
-        /// IsDisabled returns the same value as IsEnabled, not its inverse.
-        /// </summary>
-        public bool IsDisabled => _isEnabled;
+        public bool IsDisabled => !_isEnabled;
 
         private double _minY;
         public double MinY

@@ -145,7 +145,7 @@ namespace Registrator.UI.ViewModels
                 if (_list_end - _list_start > 3 * LIST_SIZE)
                 {
                     var toDeleteCount = _list_end - _list_start - 3 * LIST_SIZE;
-                    _list_end = 3 * LIST_SIZE;
+                    _list_end = _list_start + 3 * LIST_SIZE;
                     _interaction.Raise(new NewAlarmInteraction(toDeleteCount, true));
                 }
             });

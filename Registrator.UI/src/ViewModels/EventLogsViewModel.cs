@@ -302,14 +302,14 @@ namespace Registrator.UI.ViewModels
 
         /// <summary>
         /// Keeps the window the view holds at no more than 300 entries. For example, with start 0
-        /// and end 305, the view is told to drop 5 entries and the end goes back to 300.
+        /// and end 305, the view is told to drop 5 entries and the end goes back to start + 300.
         /// </summary>
         public void DropDown()
         {
             if (_list_end - _list_start <= 300) return;
 
             var needDrop = (_list_end - _list_start) - 300;
-            _list_end = 300;
+            _list_end = _list_start + 300;
             _interaction.Raise(new NewEventLogInteraction(needDrop));
 
         }

@@ -149,7 +149,7 @@ namespace Registrator.UI.ViewModels
         }
 
         /// <summary>
-        /// Loads the templates for the OnlySimpleEn filter and starts from the first one. A
+        /// Loads the templates of output modules and starts from the first one. A
         /// temporary user template is created from it, so parameter edits go to that copy and not
         /// to the shared template. With an empty template list, SelectedItem is null and the call
         /// on line 154 throws.
@@ -185,9 +185,7 @@ namespace Registrator.UI.ViewModels
 
             TemplateItems.Clear();
 
-            // This list uses the OnlySimpleRs filter, while InitNewModule uses OnlySimpleEn.
-            // TemplateIndex only points at the same template if both filters return the same
-            // order.
+            // The same filter as InitNewModule, so TemplateIndex points at the same template.
             foreach (var item in _managmentTemplate.GetTemplates(DeviceFilter.Output))
             {
                 TemplateItems.Add(item);
@@ -221,8 +219,7 @@ namespace Registrator.UI.ViewModels
         }
 
         /// <summary>
-        /// Rebuilds an existing device after a round trip through the parameter editor. Unlike
-        /// RestoreNewModule, TimeOut is not restored here.
+        /// Rebuilds an existing device after a round trip through the parameter editor.
         /// </summary>
         private void RestoreEditModule()
         {
@@ -233,6 +230,7 @@ namespace Registrator.UI.ViewModels
             Name.Value = _moduleModel.GetData().Name;
             _extendedSetting.IsSaveModel = true;
             _extendedSetting.Address.Value = _moduleModel.GetData().Adders;
+            _extendedSetting.TimeOut.Value = _moduleModel.GetData().TimeOut;
             _extendedSetting.NetworkAddress.Value = _moduleModel.GetData().TcpAddress;
             _extendedSetting.Port.Value = _moduleModel.GetData().TcpPort;
             _extendedSetting.SelectedSerialSetup =

@@ -88,6 +88,14 @@ namespace Registrator.Tests.DAL
             Assert.False(events.IsError, events.Message);
             Assert.Equal(Rows(Events), Rows(events.Data.Data));
             Assert.Equal(new[] { 0, 3 }, events.Data.Data.OrderBy(it => it.DateTime).Select(it => it.UserId));
+
+            // One workbook with both, its event sheet last, read for the readings alone.
+            var both = new ExportDataEx(Data().ChannelConf, Readings, Data().DataConf, Events);
+            Assert.False(new ExcelExporterEx(Info).Write(File("both.xlsx"), both, new ExportConf()).IsError);
+            var onlyData = new ExcelImporterEx(Day).Read(File("both.xlsx"), ImportType.data);
+            Assert.False(onlyData.IsError, onlyData.Message);
+            Assert.Equal(Rows(Readings), Rows(onlyData.Data.Data));
+            Assert.Empty(onlyData.Data.Events);
         }
 
         [Fact]

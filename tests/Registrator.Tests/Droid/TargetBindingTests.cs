@@ -5,6 +5,7 @@ using Android.Graphics.Drawables;
 using Android.Support.Design.Button;
 using Android.Views;
 using Android.Widget;
+using System.Reflection;
 using MvvmCross.Binding.Bindings.Target.Construction;
 using MvvmCross.Droid.Support.V7.AppCompat.Widget;
 using Registrator.Droid;
@@ -139,6 +140,13 @@ namespace Registrator.Tests.Droid
 
             Set(relay, "RelayState", ChannelRelayModel.UiRelayState.Error);
             Assert.Equal(ChannelRelayModel.UiRelayState.Error, relay.State);
+
+            // Hidden with no relay; a hidden view is not drawn, yet a state with a relay shows it again.
+            Set(relay, "RelayState", ChannelRelayModel.UiRelayState.Nope);
+            typeof(RelayPicture).GetMethod("OnDraw", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(relay, new object[] { new Canvas() });
+            Assert.Equal(ViewStates.Invisible, relay.Visibility);
+            Set(relay, "RelayState", ChannelRelayModel.UiRelayState.On);
+            Assert.Equal(ViewStates.Visible, relay.Visibility);
         }
 
         [Fact]

@@ -109,8 +109,8 @@ namespace Registrator.UI.Validation.Rules
         public ValidationObject(bool DefaultValidate = true)
         {
             Errors = new MvxObservableCollection<string>();
-            IsValid = DefaultValidate;
             IsEditable = true;
+            IsValid = DefaultValidate;
         }
 
         public ValidationObject(T value, bool isEditable = true)

@@ -30,7 +30,7 @@ namespace Registrator.Tests.Jobs.Measuring
 
         /// <summary>
         /// A relay module over Modbus TCP at the stand-in comes with its four outputs (an empty name is refused);
-        /// an output is renamed (an empty name is refused) and another deleted, and the module is deleted.
+        /// an output is renamed (an empty name is refused) and another deleted, the module keeping its timeout, and the module is deleted.
         /// </summary>
         [Fact]
         public void RelayModule_AddedWithItsOutputs_OutputsEditedAndDeleted_ModuleDeleted()
@@ -48,6 +48,7 @@ namespace Registrator.Tests.Jobs.Measuring
             dialog.DialogModel.SelectedProtocol = dialog.DialogModel.ProtocolItems.Single(p => p.Protocol == Protocol.ModbusTCP);
             dialog.DialogModel.NetworkAddress.Value = "127.0.0.1";
             dialog.DialogModel.Port.Value = (uint)module.Port;
+            dialog.DialogModel.TimeOut.Value = 500;
             dialog.SaveCommand.Execute();
             AppFixture.WaitUntil(() => !app.ShownViewModels.Contains(dialog), "communication dialog closed");
 
@@ -64,7 +65,7 @@ namespace Registrator.Tests.Jobs.Measuring
             list = app.WaitForShown<ModulesOutputSettingViewModel>(vm => vm.ModelsSetting.Any(m => m.Name == name));
             Assert.Equal("ModbusTCP", list.ModelsSetting.Single(m => m.Name == name).Interface);
             var saved = app.IoC.Resolve<IManagmentFacade>().GetDevices(DeviceFilter.Output).Data.Single(d => d.Name == name);
-            Assert.Equal(("127.0.0.1", (uint)module.Port), (saved.TcpAddress, saved.TcpPort));
+            Assert.Equal(("127.0.0.1", (uint)module.Port, 500u), (saved.TcpAddress, saved.TcpPort, saved.ReadTimeout));
 
             // Output 1 renamed (an empty name refused first).
             list.ModelsSetting.Single(m => m.Name == name).EditModule();
@@ -91,7 +92,7 @@ namespace Registrator.Tests.Jobs.Measuring
             edit.SaveCommand.Execute();
             list = app.WaitForShown<ModulesOutputSettingViewModel>(vm => vm.ModelsSetting.Any(m => m.Name == name));
             saved = app.IoC.Resolve<IManagmentFacade>().GetDevices(DeviceFilter.Output).Data.Single(d => d.Name == name);
-            Assert.Equal((uint)module.Port, saved.TcpPort);
+            Assert.Equal(((uint)module.Port, 500u, 500u), (saved.TcpPort, saved.ReadTimeout, saved.WriteTimeout));
 
             // The module deleted, after the question.
             list.ModelsSetting.Single(m => m.Name == name).EditModule();

@@ -1,6 +1,10 @@
+using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DALMELIO.Updater;
 using Newtonsoft.Json.Linq;
 using Registrator.Core;
 using Registrator.Core.Manager;
@@ -157,6 +161,40 @@ namespace Registrator.Tests.Jobs.Updates
                     app.IoC.Resolve<IUsbFacade>().StartTimer();
                     app.SignInAgain();
                 }
+            }
+        }
+
+        /// <summary>
+        /// While a download from the server and one from the stick run, every further download of either kind is
+        /// refused as in progress, not only the first.
+        /// </summary>
+        [Fact]
+        public void WhileDownloadsRun_EveryFurtherDownloadIsRefused()
+        {
+            var updates = app.IoC.Resolve<IUpdateManager>();
+            using var running = new CountdownEvent(2);
+            using var release = new ManualResetEventSlim();
+            void Hold(int current, int length)
+            {
+                running.Signal();
+                release.Wait();
+            }
+
+            var fromServer = Task.Run(() => updates.Download(new Progress<int>(), CancellationToken.None, Hold));
+            var fromStick = Task.Run(() => updates.DownloadFromUsb(new Progress<int>(), CancellationToken.None, Hold));
+            try
+            {
+                Assert.True(running.Wait(AppFixture.Timeout), "both downloads running");
+                for (var i = 0; i < 2; i++)
+                {
+                    Assert.Equal(DownloadUpdateError.DownloadingProgress, updates.Download(new Progress<int>(), CancellationToken.None, (c, l) => { }).Result.ErrorCode);
+                    Assert.Equal(DownloadUpdateError.DownloadingProgress, updates.DownloadFromUsb(new Progress<int>(), CancellationToken.None, (c, l) => { }).Result.ErrorCode);
+                }
+            }
+            finally
+            {
+                release.Set();
+                Task.WhenAll(fromServer, fromStick).ContinueWith(_ => { }).Wait(AppFixture.Timeout);
             }
         }
 

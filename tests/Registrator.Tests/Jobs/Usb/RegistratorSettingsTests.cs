@@ -208,6 +208,16 @@ namespace Registrator.Tests.Jobs.Usb
                 app.WaitForShown<MessageDialogViewModel>(vm => vm.Message == "Конфигурация сохранена на USB-носитель").ButtonClick();
                 Assert.True(File.Exists(Path.Combine(UsbSteps.StickFolder(uuid), fileName + "." + SettingsSyncManager.FileExt)));
 
+                // Imported with a wrong password: refused, and the modules and the channel stay.
+                screen.Password = "другой";
+                AppFixture.Tap(screen.ImportConfigCommand);
+                app.WaitForShown<DialogSpinnerViewModel>().Items.Single(i => i.Value == fileName).SelectCommand();
+                app.WaitForShown<QuestionDialogViewModel>(vm => vm.Model.Key == "import_config").PositiveClick();
+                app.WaitForShown<MessageDialogViewModel>(vm => vm.Message.StartsWith("Ошибка импорта конфигурации")).ButtonClick();
+                Assert.Contains(managment.GetDevices(DeviceFilter.Input).Data, d => d.Name == inputName);
+                Assert.Contains(managment.GetChannels().Data, c => c.Id == channel.Id);
+                screen.Password = "пароль";
+
                 // What another job's screens would do: the relay, the channel and both modules removed.
                 Assert.False(relays.DeleteRelay(relay.Data).IsError);
                 Assert.False(managment.DeleteChannel(channel.Id).IsError);
