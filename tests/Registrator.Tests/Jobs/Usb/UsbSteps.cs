@@ -195,6 +195,10 @@ namespace Registrator.Tests.Jobs.Usb
             syncManager.GetType().GetMethod("InnerHandleTimer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(syncManager, null);
         }
 
+        /// <summary>The export controller that the USB facade drives.</summary>
+        public static Registrator.Export.UsbDeviceController ExportController(this AppFixture app) =>
+            (Registrator.Export.UsbDeviceController)Field(app.IoC.Resolve<IUsbFacade>(), "_usbDevController");
+
         /// <summary>The export controller's file type (what it writes on the stick).</summary>
         public static Registrator.DAL.Sync.FileType ExportFileType(this AppFixture app) =>
             ((Registrator.Export.UsbDeviceController)Field(app.IoC.Resolve<IUsbFacade>(), "_usbDevController")).Conf.FileType;

@@ -56,8 +56,7 @@ namespace Registrator.Tests.Jobs.Usb
                 var reading = app.WaitReadings(channel, 1).Last();
                 var csv = (Func<string[]>)(() => UsbSteps.DayFiles(uuid, DateTime.Today, "csv"));
                 var xlsx = (Func<string[]>)(() => UsbSteps.DayFiles(uuid, DateTime.Today, "xlsx"));
-                AppFixture.WaitUntil(() => csv().Any(), "the export on attaching done");
-                Thread.Sleep(500);
+                AppFixture.WaitUntil(() => csv().Any() && !app.ExportController().IsSyncRunning, "the export on attaching done");
                 usb.OnSyncResultByTimer += CountTimerResult;
                 UsbSteps.EmptyStick(uuid);
                 app.ArchivingTimerElapses();
