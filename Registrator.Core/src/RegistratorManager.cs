@@ -7,6 +7,7 @@ using Registrator.Core.Service;
 using Registrator.Core.Settings;
 using Registrator.Core.Usb;
 using Registrator.DAL;
+using Registrator.DAL.Importer;
 using Registrator.DAL.Sync;
 using Microsoft.AppCenter.Crashes;
 using Registrator.Core.Users;
@@ -97,7 +98,7 @@ namespace Registrator.Core
         /// </summary>
         public async Task<Result<ISettingsData, DALError>> ImportSettings(string fileName, string password)
         {
-            var readResult = new Registrator.DAL.Importer.SettingsImporter().Read(fileName, password);
+            var readResult = new SettingsImporter().Read(fileName, password);
             if (readResult.IsError)
                 return readResult;
 

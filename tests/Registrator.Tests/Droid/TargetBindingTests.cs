@@ -1,3 +1,4 @@
+using System.Reflection;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -5,7 +6,6 @@ using Android.Graphics.Drawables;
 using Android.Support.Design.Button;
 using Android.Views;
 using Android.Widget;
-using System.Reflection;
 using MvvmCross.Binding.Bindings.Target.Construction;
 using MvvmCross.Droid.Support.V7.AppCompat.Widget;
 using Registrator.Droid;

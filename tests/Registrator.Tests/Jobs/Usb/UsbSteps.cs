@@ -201,7 +201,7 @@ namespace Registrator.Tests.Jobs.Usb
 
         /// <summary>The export controller's file type (what it writes on the stick).</summary>
         public static Registrator.DAL.Sync.FileType ExportFileType(this AppFixture app) =>
-            ((Registrator.Export.UsbDeviceController)Field(app.IoC.Resolve<IUsbFacade>(), "_usbDevController")).Conf.FileType;
+            app.ExportController().Conf.FileType;
 
         private static object Field(object owner, string name)
         {
